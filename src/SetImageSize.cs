@@ -1,0 +1,128 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Sizes an Image or RawImage to its parent or the Canvas while keeping the source aspect ratio. It
+/// either covers the target or fits inside it.
+/// </summary>
+public class SetImageSize : MonoBehaviour
+{
+    public bool fitRootRect = false;
+    public FitMode fitMode = FitMode.EnvelopeTarget;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        StartCoroutine(ISetSize());
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+
+    public enum FitMode
+    {
+        EnvelopeTarget,
+        FitInTarget
+    }
+
+    public void SetSize()
+    {
+        StartCoroutine(ISetSize());
+    }
+
+    IEnumerator ISetSize()
+    {
+        // Waits for the end of the frame so layout has given the parent its final rect.
+        yield return new WaitForEndOfFrame();
+
+        var parents = transform.parent.GetComponent<RectTransform>();
+        var size = transform.GetComponent<RectTransform>();
+
+        if (fitRootRect)
+        {
+            parents = GameObject.Find("Canvas").GetComponent<RectTransform>();
+        }
+
+        Vector2 reSize = Vector2.zero;
+        bool isSet = false;
+        // An Image takes priority over a RawImage. With neither, nothing is resized.
+        if (transform.GetComponent<Image>() != null)
+        {
+            isSet = true;
+            var img = transform.GetComponent<Image>();
+            img.preserveAspect = true;
+            if (img.sprite != null)
+            {
+                reSize = img.sprite.rect.size;
+            }
+        }
+        else if (transform.GetComponent<RawImage>() != null)
+        {
+            isSet = true;
+            var img = transform.GetComponent<RawImage>();
+            if (img.texture != null)
+            {
+                reSize = new Vector2(img.texture.width, img.texture.height);
+            }
+        }
+
+        // Anchors are centered before sizing, so sizeDelta becomes the absolute size.
+        if (isSet)
+        {
+            size.sizeDelta = parents.sizeDelta;
+            size.anchorMax = new Vector2(0.5f, 0.5f);
+            size.anchorMin = new Vector2(0.5f, 0.5f);
+            size.sizeDelta = GetSize(parents.rect.size, reSize);
+        }
+    }
+
+    /// <summary>
+    /// Scales the parent size to the child's aspect ratio. For example, a 1920x1080 child reduces
+    /// to 16:9. Against a 1000x1000 parent, Envelope gives about 1778x1000 and FitIn gives
+    /// 1000x562.5.
+    /// </summary>
+    public Vector2 GetSize(Vector2 parentsize, Vector2 childsize)
+    {
+        // A zero-sized child, such as a missing sprite, gives a GCD of 0, and the result becomes
+        // NaN or infinity.
+        var gcd = new Vector2(childsize.x, childsize.y) / (float)getGCD((int)childsize.x, (int)childsize.y);
+        var size = new Vector2();
+        size.y = parentsize.y;
+        size.x = parentsize.x;
+        if (fitMode == FitMode.EnvelopeTarget)
+        {
+            if (size.x / gcd.x * gcd.y < size.y)
+            {
+                size.x = size.y / gcd.y * gcd.x;
+            }
+            else
+            {
+                size.y = size.x / gcd.x * gcd.y;
+            }
+        }
+        else if (fitMode == FitMode.FitInTarget)
+        {
+            if (size.x / gcd.x * gcd.y > size.y)
+            {
+                size.x = size.y / gcd.y * gcd.x;
+            }
+            else
+            {
+                size.y = size.x / gcd.x * gcd.y;
+            }
+        }
+        return size;
+    }
+
+    static int getGCD(int x, int y)
+    {
+        if (y == 0)
+            return x;
+        else
+            return getGCD(y, x % y);
+    }
+}

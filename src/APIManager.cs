@@ -60,7 +60,7 @@ public class APIManager : MonoBehaviour
   /// error or unparseable JSON it stops early, and the last value is then the null from the error
   /// branch or the WWW object.
   /// </summary>
-  public IEnumerator GetData(string url, Dictionary<string, string> parameters, WWWForm form, UnityAction retryAction, UnityAction cancelAction)
+  public IEnumerator GetData(string url, Dictionary<string, string> parameters, WWWForm form, UnityAction retryAction, UnityAction cancelAction = null)
   {
     // The retry and cancel callbacks are static, so a second request started before this one ends
     // replaces the callbacks used by every open error dialog.
@@ -343,6 +343,11 @@ public class APIManager : MonoBehaviour
     return (int)(lv * lv * HeaderController.me.exp_curve.exp_curve_a + lv * HeaderController.me.exp_curve.exp_curve_b + HeaderController.me.exp_curve.exp_curve_c);
   }
 
+  public enum ErrorCodes
+  {
+    ERROR_NONE = 0,
+  }
+
   [Serializable]
   public class ResponseBase
   {
@@ -436,6 +441,11 @@ public class AvatarImageCreator : MonoBehaviour
   /// new texture arrives, so the previous outfit stays visible until then. The coroutine yields
   /// about once per item to spread the work across frames.
   /// </summary>
+  public IEnumerator CreateAvatarsImage(Transform root, AvatarAPI.UserDeck deck, AvatarAPI.UserAvatar[] userAvatars, AvatarAPI.Avatar[] avatars, AvatarAPI.AvatarLayer[] avatarlayers)
+  {
+    return CreateAvatarsImage(root, deck, userAvatars, avatars, avatarlayers, null, new Vector2(1, 1));
+  }
+
   public IEnumerator CreateAvatarsImage(
     Transform root,
     AvatarAPI.UserDeck deck,

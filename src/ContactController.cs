@@ -73,7 +73,7 @@ public class ContactController : ModalController
 
         string mailAddress = @"support@tencount-mail.example";
         string subject = @"【テンカウント for App react】お問い合わせ, " + profilectrl.result_userprofile.response.profile.nickname + ", " + profilectrl.result_userprofile.response.profile.friend_code;
-        int pin = profilectrl.result_userprofile.response.profile.pin;
+        int pin = int.Parse(profilectrl.result_userprofile.response.profile.pin);
         string breakline = "\n";
         string body = "";
         // Three blank lines leave room above the divider for the player's message.

@@ -27,7 +27,7 @@ public class DownloadManager : MonoBehaviour
         }
     }
 
-    public void GetTexture(Image image, string filename, string id, string name)
+    public void GetTexture(Image image, string filename, string id, string name = "")
     {
         StartCoroutine(IGetTexture(image, filename, id, name));
     }
@@ -110,7 +110,7 @@ public class DownloadManager : MonoBehaviour
         yield return keisen;
     }
 
-    public IEnumerator IGetTexture(Image image, string filename, string id, string name)
+    public IEnumerator IGetTexture(Image image, string filename, string id, string name = "")
     {
         yield return StartCoroutine(IGetTexture(image, filename, id, name, false, null));
     }

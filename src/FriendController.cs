@@ -655,7 +655,7 @@ public class FriendController : MonoBehaviour
     public void FriendRequestAdd(int id, string nickname, User user) {
 		StartCoroutine (IFriendRequestAdd (id, nickname, user));
 	}
-	public IEnumerator IFriendRequestAdd(int id, string nickname, User user) {
+	public IEnumerator IFriendRequestAdd(int id, string nickname, User user = null) {
 		string url = "friend_request_add.php";
 		Dictionary<string, string> form = new Dictionary<string, string> ();
 		form.Add ("d", APIManager.GetDeviceID ());

@@ -1,4 +1,5 @@
-using NewsAPI;
+using static NewsAPI;
+using API = NewsAPI;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using PRIVALOR;
 
 public class PuzzleDataController : MonoBehaviour
 {
@@ -42,7 +41,7 @@ public class PuzzleDataController : MonoBehaviour
         public bool isPlayed;
 
         public int count_y;
-        public PRIVALOR.AvatarAPI.Avatar cond_avatar;
+        public AvatarAPI.Avatar cond_avatar;
         public Serif(int id, int cond_cell, int cond_count, int avatar_attribute_id, int right_flag, string text, string cond_avatar_id)
         {
             this.id = id;
@@ -515,9 +514,7 @@ public class PuzzleDataController : MonoBehaviour
         var limitdiffence = GetCellVariety();
 
         string text = "";
-        // The loop bound is the number of stage cells, not celltypecount, so ids above
-        // cells.Length are not summed here; with 4 stage cells only ids 1..4 get stage weights.
-        for (int i = 1; i <= cells.Length; i++)
+        for (int i = 1; i <= celltypecount; i++)
         {
             foreach (PuzzleCell cell in cells) {
                 if (cell.puzzle_cell_id == i) {

@@ -581,7 +581,7 @@ public class ScenarioSelectController : MonoBehaviour
                                          GetScenarioRead(cell);
 
                                          MiniGameReadyController.isIDSelectMode = true;
-                                         ConnectDataController.peepID = cell.peep_id;
+                                         MiniGameDataController.minigameID = cell.peep_id;
 
                                          SceneDirector.ShowMiniGameReadyScene();
                                      });

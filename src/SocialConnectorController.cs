@@ -8,7 +8,7 @@ public class SocialConnectorController : MonoBehaviour
     /// Shares the fixed text and URL, with a screenshot only when takeScreenShot is true; a failed
     /// capture or share shows an error modal.
     /// </summary>
-    public IEnumerator IShare(bool takeScreenShot)
+    public IEnumerator IShare(bool takeScreenShot = false)
     {
         string shareText = "テンカウント for App react #テンカウント #10countApp";
         string shareUrl = "https://share.example/10count_game/react.html";

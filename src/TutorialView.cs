@@ -47,9 +47,24 @@ public class TutorialView : MonoBehaviour
     public const int SHIRO = 1;
     public const int KURO = 2;
 
+    /// <summary>
+    /// flags に渡す表示の種類
+    /// </summary>
+    public static class ShowType
+    {
+        public const int Background = SHIRO + KURO;
+    }
+
+    public static class TutorialTextType
+    {
+        public const int NoText = KURO;
+        public const int GoNext = SHIRO + KURO;
+    }
+
     public string MaskName, KuroName;
     
     public float MessageBoxY; // y座標をずらす
+    public float MessageBoxX; // x座標をずらす
 
     RectTransform topMaskRect { get { return TopMask.GetComponent<RectTransform>(); } }
     RectTransform leftMaskRect { get { return LeftMask.GetComponent<RectTransform>(); } }
@@ -66,8 +81,10 @@ public class TutorialView : MonoBehaviour
     /// <param name="mr">マスク抜きゲームオブジェクトからのマージン</param>
     /// <param name="mb">マスク抜きゲームオブジェクトからのマージン</param>
     /// <param name="ml">マスク抜きゲームオブジェクトからのマージン</param>
-    public static void Show(string gameObjectName, string message, UnityAction onClick, int mt = 0, int mr = 0, int mb = 0, int ml = 0, int flags = SHIRO + KURO, float msgY = 0, string rootName = "Canvas")
+    public static void Show(string gameObjectName, string message = "", UnityAction onClick = null, int mt = 0, int mr = 0, int mb = 0, int ml = 0, int flags = SHIRO + KURO, float msgY = 0, string rootName = "Canvas", float positionX = 0, string canvasname = null, UnityAction onNext = null)
     {
+        rootName = canvasname ?? rootName;
+        onClick = onNext ?? onClick;
         // Static entry point: builds the overlay from the TutorialView prefab; targets are
         // resolved later in Start, after the instance exists.
         var g = Instantiate(Resources.Load ("Common/Prefabs/TutorialView")) as GameObject;
@@ -83,6 +100,7 @@ public class TutorialView : MonoBehaviour
         t.MarginLeft = ml;
         
         t.MessageBoxY = msgY;
+        t.MessageBoxX = positionX;
 
         t.KuroImage.SetActive ((flags & KURO) != 0);//kuroimageを表示するかどうか
         // The overlay destroys itself before the callback runs, so onClick may open the next
@@ -132,6 +150,7 @@ public class TutorialView : MonoBehaviour
         var pos = MessageBox.GetComponent<RectTransform>().position;
         // Shift is in world position units, applied once on top of the prefab layout.
         pos.y +=  MessageBoxY;
+        pos.x += MessageBoxX;
         MessageBox.GetComponent<RectTransform>().position = pos;
 
         fingerY = fingerVy = 0.0f;

@@ -74,6 +74,11 @@ namespace Modal
         public static ItemUse result_ItemUse;
         public static ItemBuy result_ItemBuy;
 
+        public void Initialize()
+        {
+            Initialize(null, null, null);
+        }
+
         public void Initialize(string modaltext, string accepttext, UnityAction accept)
         {
             // The panel stays hidden until the item list arrives, so a failed fetch never shows an

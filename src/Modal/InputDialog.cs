@@ -5,6 +5,15 @@ using UnityEngine.Events;
 namespace Modal
 {
     /// <summary>
+    /// 入力欄の種類（値は入力欄の行数）
+    /// </summary>
+    public enum INPUT_TYPE
+    {
+        Default = 1,
+        MultiLine = 3
+    }
+
+    /// <summary>
     /// Text entry dialog that disables accept while the text breaks the length limits; a limit of 0
     /// or less is off.
     /// </summary>
@@ -41,6 +50,11 @@ namespace Modal
             { 
                 this.errorText = this.inputfield.transform.parent.Find("Error/Text").GetComponent<Text>();
             }
+        }
+
+        public void Initialize(string titleText, string modaltext, string accepttext, string canceltext, UnityAction accept, UnityAction cancel, string firsttext, INPUT_TYPE type, int minLength, int maxLength)
+        {
+            this.Initialize(titleText, modaltext, accepttext, canceltext, accept, cancel, firsttext, (int)type, minLength, maxLength);
         }
 
         public void Initialize(string titleText, string modaltext, string accepttext, string canceltext, UnityAction accept, UnityAction cancel, string firsttext, int line, int minLength, int maxLength)

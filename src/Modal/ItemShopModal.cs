@@ -27,6 +27,11 @@ namespace Modal
             this.ShowBlocker(false);
         }
 
+        public void Initialize()
+        {
+            Initialize(null, null, null);
+        }
+
         public void Initialize(string modaltext, string accepttext, UnityAction accept)
         {
             this.StartCoroutine(this.IInitialize(modaltext, accepttext, accept));

@@ -76,6 +76,16 @@ namespace Modal
             Initialize(modaltext,accepttext,canceltext,accept,cancel,false);
         }
 
+        public void Initialize(string modaltext = null, string accepttext = null)
+        {
+            Initialize(modaltext, accepttext, null, null, null);
+        }
+
+        public void Initialize(string modaltext, string accepttext, string canceltext, UnityAction accept)
+        {
+            Initialize(modaltext, accepttext, canceltext, accept, null);
+        }
+
         public void Initialize(string modaltext, string accepttext, UnityAction accept)
         {
             Initialize(modaltext, accepttext, null, accept, null, false);

@@ -36,7 +36,7 @@ namespace Modal
 
         public void Initialize(string modaltext, string categoriestitle
                              , List<string> categories, string accepttext, string canceltext, UnityAction accept
-                             , UnityAction cancel, string firsttext, int line)
+                             , UnityAction cancel, string firsttext = "", int line = 3)
         {
             // The empty string leaves the input dialog's second text field blank.
             Initialize(modaltext,"", accepttext, canceltext, accept, cancel, firsttext, line);

@@ -65,6 +65,11 @@ namespace Modal
             ShowBlocker(false);
         }
 
+        public void Initialize()
+        {
+            Initialize(null, null, null);
+        }
+
         public void Initialize(string modaltext, string accepttext, UnityAction accept)
         {
             //初期化時は表示しない

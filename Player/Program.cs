@@ -1,0 +1,96 @@
+// The start: Unity's part. A table of the scenes (root objects and the components the code expects
+// on them), the first scene, then the console runner in place of the screen and touch input.
+using System;
+using Modal;
+using TenCount.Story;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    // Scenes whose code refreshes the header after a server call, and the scenes the grand menu marks.
+    static readonly string[] Header = { "B01HomeScene", "B04PresentBox", "B06Friend", "CAvatar", "DPuzzle", "EKarteScene", "E02ScenarioSelect", "FGachaScene", "G01MiniGameReady", "HEvent", "XAProfile", "XBShop" };
+    static readonly string[] GrandMenu = { "B01HomeScene", "CAvatar", "DPuzzle", "EKarteScene", "E02ScenarioSelect", "FGachaScene" };
+    static bool registered;
+
+    static void Add(string scene, string path, params Type[] components) { SceneTable.Add(scene, path, components); }
+
+    // Every scene has a camera (Camera.main), an event system and the root canvas "Canvas" that the code finds by name.
+    static void Scene(string scene, params Type[] onCanvas)
+    {
+        Add(scene, "Main Camera", typeof(Camera));
+        Add(scene, "EventSystem", typeof(EventSystem), typeof(EventSystemUpdater));
+        Add(scene, "Canvas", typeof(Canvas));
+        Add(scene, "Canvas", onCanvas);
+        if (Array.IndexOf(Header, scene) >= 0) Add(scene, "Canvas/Header", typeof(HeaderController));
+        if (Array.IndexOf(GrandMenu, scene) >= 0) Add(scene, "Canvas/Y09_GrandMenu", typeof(GrandMenuController));
+    }
+
+    // Prefab content, keyed by the Resources path: the side menu that the header opens, and the puzzle
+    // data that DPuzzle fills and D03PuzzleGameScene reads, so it must survive the scene load.
+    static void Prefab(string path, params Type[] components) { SceneTable.Add(path, "", components); }
+
+    public static void Register()
+    {
+        if (registered) return;
+        registered = true;
+        Scene("A00Opening", typeof(OpeningController));
+        Scene("A01Title", typeof(TitleController));
+        SceneTable.Count("A01Title", "TitleController.TitleBackgroundImages", 3);
+        Scene("A01aTutorial", typeof(TutorialController));
+        Scene("A05LoginBonus", typeof(LoginBonusController));
+        Scene("B01HomeScene", typeof(HomeController));
+        Scene("B04PresentBox", typeof(PresentController));
+        Scene("B06Friend", typeof(FriendController));
+        Add("B06Friend", "Canvas/Mypage/Tab", typeof(TabController));
+        Scene("B08FriendTalk", typeof(FriendMessageController));
+        Scene("B09Mission", typeof(MissionController));
+        Scene("CAvatar", typeof(AvatarSelectController));
+        Add("CAvatar", "Canvas/TouchBlockMask");
+        Scene("DPuzzle", typeof(PuzzlePreparationController));
+        Add("D03PuzzleGameScene", "PuzzleGameController", typeof(PuzzleGameController), typeof(FriendController));
+        Scene("D03PuzzleGameScene");
+        Add("D03PuzzleGameScene", "Canvas/Main", typeof(PuzzleGameStagingController));
+        Add("D03PuzzleGameScene", "Canvas/MenuWindow", typeof(MenuWindowController));
+        Add("D03PuzzleGameScene", "SkillCanvas", typeof(Canvas));
+        Add("D03PuzzleGameScene", "ResultCanvas", typeof(Canvas), typeof(PuzzleResultCanvasController));
+        SceneTable.Count("D03PuzzleGameScene", "PuzzleResultCanvasController.rankImages", 3);
+        Scene("E02ScenarioSelect", typeof(ScenarioSelectController));
+        SceneTable.Count("E02ScenarioSelect", "ScenarioSelectController.cellobjects", 10);
+        Scene("StoryScene");
+        Add("StoryScene", "Canvas/Message", typeof(Message));
+        Add("StoryScene", "Canvas/NameBox", typeof(NameBox));
+        Add("StoryScene", "Canvas/NextArrow", typeof(NextArrow));
+        Add("StoryScene", "Canvas/LogView", typeof(LogView));
+        Add("StoryScene", "Canvas", typeof(StoryManager), typeof(FileLoader));
+        Scene("EKarteScene", typeof(ScenarioController));
+        Scene("FGachaScene", typeof(GachaController));
+        Scene("G01MiniGameReady", typeof(MiniGameReadyController));
+        Add("G02MiniGameScene", "Background");
+        Add("G02MiniGameScene", "Objects");
+        Add("G02MiniGameScene", "Characters");
+        Scene("G02MiniGameScene", typeof(MiniGameController));
+        Add("G02MiniGameScene", "Canvas/MenuWindow", typeof(MenuWindowController));
+        Scene("HEvent", typeof(EventTopController));
+        Scene("XAProfile", typeof(ProfileController));
+        Scene("XBShop", typeof(ShopController));
+        Scene("XCItemBox", typeof(ItemBoxController));
+        Scene("XDAvatarList", typeof(AvatrerListController));
+        Scene("XEAlbum", typeof(AlbumController));
+        Scene("XIMyPageBackground", typeof(MyPageBackgroundController));
+        Scene("XI02MyPageAR", typeof(ARController));
+        Scene("DebugAvatarSelect", typeof(DebugSetAvatar));
+        Scene("TutorialMovie", typeof(TutorialMovieController));
+        Prefab("Common/Prefabs/B11_Menu", typeof(MenuController));
+        Prefab("Common/Prefabs/Manager/PuzzleDataController", typeof(PuzzleDataController), typeof(DontDestoryGameobjectInDebug));
+    }
+
+    public static void Main()
+    {
+        Register();
+        SceneManager.LoadScene("A00Opening");
+        EngineLoop.Frame();
+        ConsoleRunner.Run(Console.In, Console.Out);
+    }
+}

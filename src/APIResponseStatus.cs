@@ -1,0 +1,8 @@
+
+/// <summary>
+/// APIのレスポンス status の値
+/// </summary>
+public enum APIResponseStatus
+{
+    Success = 0,
+}

@@ -11,6 +11,8 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 
+namespace GameServer;
+
 class Bad : Exception { public Bad(string m) : base(m) { } }
 class UA { public int Id, AvatarId, Level = 1, Exp, SkillPt, Lock; }
 class Gift { public int Id, Item, Qty; public string Desc; public DateTime At; }
@@ -41,6 +43,7 @@ public static class Program
   static readonly DateTime Began = DateTime.Now;
   static Dictionary<string, string> Q;
   static string StateFile;
+  static bool Log;
   static readonly JsonSerializerOptions Saved = new JsonSerializerOptions { IncludeFields = true };
   static int nextUA = 1, nextGift = 1;
   static readonly string[] Keys = { "exp", "heart", "free_diamond", "premium_diamond", "sp", "fp", "ep", "ep_total", "kp", "ticket", "peep_ticket", "avatar_capacity" };
@@ -58,6 +61,7 @@ public static class Program
     {
       if (args[i] == "--port") port = int.Parse(args[i + 1]);
       if (args[i] == "--state") state = args[i + 1];
+      if (args[i] == "--log") Log = args[i + 1] == "1";
     }
     Start(port, state == "" ? null : state);
     Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/api/2/");
@@ -120,7 +124,7 @@ public static class Program
       if (!(e is Bad)) Console.Error.WriteLine(e);
       env = new JsonObject { ["status"] = 3, ["message"] = e is Bad ? e.Message : "サーバーエラー: " + e.Message };
     }
-    Console.WriteLine(c.Request.HttpMethod + " " + name + " d=" + Q.GetValueOrDefault("d") + " -> " + env["status"]);
+    if (Log) Console.WriteLine(c.Request.HttpMethod + " " + name + " d=" + Q.GetValueOrDefault("d") + " -> " + env["status"]);
     if (StateFile != null)
     {
       Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(StateFile)));
@@ -484,8 +488,9 @@ public static class Program
     {
       var p = Pl(); var o = User(Int("id")); string type = Str("type");
       if (type != "allow" && type != "deny") throw new Bad("パラメータ type が不正です。");
+      if (type == "allow" && o.Requests.Contains(p.Id) && p.Friends.Count >= I(R["friend_max"])) throw new Bad("フレンド数が上限に達しています。");
       bool a = o.Requests.Remove(p.Id);
-      if (a && type == "allow") { if (p.Friends.Count >= I(R["friend_max"])) throw new Bad("フレンド数が上限に達しています。"); p.Friends.Add(o.Id); o.Friends.Add(p.Id); p.Requests.Remove(o.Id); }
+      if (a && type == "allow") { p.Friends.Add(o.Id); o.Friends.Add(p.Id); p.Requests.Remove(o.Id); }
       return new JsonObject { ["affected"] = a };
     },
     ["friend_request_delete.php"] = () => { var p = Pl(); return new JsonObject { ["affected"] = p.Requests.Remove(User(Int("id")).Id) ? 1 : 0 }; },

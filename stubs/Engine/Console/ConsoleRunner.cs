@@ -144,6 +144,7 @@ namespace UnityEngine
             GameObject go = path == "" ? null : Resolve(path);
             if (go == null) o.WriteLine("error: no object at '" + path + "'");
             else if (!go.activeInHierarchy) { o.WriteLine("error: '" + path + "' is not active"); go = null; }
+            else if (!CanvasGroup.All(go.transform, g => g.blocksRaycasts)) { o.WriteLine("error: a CanvasGroup blocks input to '" + path + "'"); go = null; }
             return go;
         }
 
@@ -238,8 +239,8 @@ namespace UnityEngine
             if ((go = Target(rest, o)) == null) return;
             EventSystem.pointerTarget = go;
             PointerEventData d = Data(go);
-            Hover(null, go, d);
             Pointer(d.position, TouchPhase.Began);
+            Hover(null, go, d);
             GameObject press = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(go, d, (h, e) => h.OnPointerDown((PointerEventData)e));
             EngineLoop.Frame();
             Pointer(d.position, TouchPhase.Ended);
@@ -260,8 +261,8 @@ namespace UnityEngine
             GameObject first = objs[0], last = first;
             PointerEventData d = Data(first);
             EventSystem.pointerTarget = first;
-            Hover(null, first, d);
             Pointer(d.position, TouchPhase.Began);
+            Hover(null, first, d);
             GameObject press = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(first, d, (h, e) => h.OnPointerDown((PointerEventData)e));
             EngineLoop.Frame();
             GameObject drag = ExecuteEvents.GetEventHandler<IDragHandler>(first);

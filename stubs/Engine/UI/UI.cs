@@ -49,7 +49,7 @@ namespace UnityEngine.UI
     {
         public bool interactable = true;
         public Image image { get { return GetComponent<Image>(); } }
-        public virtual bool IsInteractable() { return interactable; }
+        public virtual bool IsInteractable() { return interactable && CanvasGroup.All(transform, g => g.interactable); }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -119,8 +119,8 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum ContentType { Standard, IntegerNumber }
+        public enum LineType { SingleLine, MultiLineNewline }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
@@ -217,7 +217,7 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public enum Constraint { Flexible, FixedColumnCount }
         public Vector2 cellSize = new Vector2(100, 100);
         public Constraint constraint;
         public int constraintCount = 2;
@@ -261,8 +261,8 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter }
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
 
     public struct UIVertex
     {
@@ -300,6 +300,13 @@ namespace UnityEngine
         public float alpha = 1f;
         public bool interactable = true;
         public bool blocksRaycasts = true;
+        // Whether every enabled CanvasGroup on t and its parents allows what f asks.
+        internal static bool All(Transform t, Func<CanvasGroup, bool> f)
+        {
+            for (; t != null; t = t.parent)
+                foreach (var g in t.GetComponents<CanvasGroup>()) if (g.enabled && !f(g)) return false;
+            return true;
+        }
     }
 
     public static class RectTransformUtility

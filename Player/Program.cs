@@ -36,6 +36,7 @@ public static class Program
         if (registered) return;
         registered = true;
         Scene("A00Opening", typeof(OpeningController));
+        // OptionTopController (TitleController.OnClickTransfer) is added on demand: placed here it would fill the ModalController field MenuModal, which Awake hides.
         Scene("A01Title", typeof(TitleController));
         SceneTable.Count("A01Title", "TitleController.TitleBackgroundImages", 3);
         Scene("A01aTutorial", typeof(TutorialController));
@@ -54,9 +55,13 @@ public static class Program
         Add("D03PuzzleGameScene", "Canvas/Main", typeof(PuzzleGameStagingController));
         Add("D03PuzzleGameScene", "Canvas/MenuWindow", typeof(MenuWindowController));
         Add("D03PuzzleGameScene", "SkillCanvas", typeof(Canvas));
-        Add("D03PuzzleGameScene", "ResultCanvas", typeof(Canvas), typeof(PuzzleResultCanvasController));
+        // rewardContent (a child of the controller's object) must sit two levels below the ScrollRect.
+        Add("D03PuzzleGameScene", "ResultCanvas", typeof(Canvas));
+        Add("D03PuzzleGameScene", "ResultCanvas/Result", typeof(PuzzleResultCanvasController));
         SceneTable.Count("D03PuzzleGameScene", "PuzzleResultCanvasController.rankImages", 3);
-        Scene("E02ScenarioSelect", typeof(ScenarioSelectController));
+        // mapContent (a child of the controller's object) must sit two levels below the ScrollRect.
+        Scene("E02ScenarioSelect");
+        Add("E02ScenarioSelect", "Canvas/Scroll View/Viewport", typeof(ScenarioSelectController));
         SceneTable.Count("E02ScenarioSelect", "ScenarioSelectController.cellobjects", 10);
         Scene("StoryScene");
         Add("StoryScene", "Canvas/Message", typeof(Message));

@@ -42,11 +42,12 @@ namespace UnityEngine
         }
 
         // a type a placeholder may add on demand: a concrete component, not an engine base class that others derive from
+        // a Canvas is scene structure: only the table places one (the code tests for it to find the top canvas)
         internal static bool Concrete(Type t)
         {
             bool r;
             if (!concrete.TryGetValue(t, out r))
-                concrete[t] = r = typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !(IsEngine(t) && t.Assembly.GetTypes().Any(s => s.BaseType == t));
+                concrete[t] = r = typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t != typeof(Canvas) && !(IsEngine(t) && t.Assembly.GetTypes().Any(s => s.BaseType == t));
             return r;
         }
         static readonly Dictionary<Type, bool> concrete = new Dictionary<Type, bool>();

@@ -102,7 +102,7 @@ namespace UnityEngine.SceneManagement
                 string[] parts = e.Key.Split('/');
                 GameObject root = Runtime.roots.FirstOrDefault(g => g.m_Scene == active && g.name == parts[0]) ?? Runtime.Placeholder(parts[0], null);
                 Transform t = parts.Length == 1 ? root.transform : root.transform.Find(e.Key.Substring(parts[0].Length + 1));
-                foreach (Type type in e.Value) placed.Add(t.gameObject.GetComponent(type));
+                foreach (Type type in e.Value) placed.Add(t.gameObject.Find(type) ?? t.gameObject.AddComponent(type));
             }
             Runtime.EndBuild();
             Runtime.Guard(() => { if (sceneUnloaded != null) sceneUnloaded(new Scene(old)); });

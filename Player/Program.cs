@@ -1,7 +1,6 @@
 // The start: Unity's part. A table of the scenes (root objects and the components the code expects
 // on them), the first scene, then the console runner in place of the screen and touch input.
 using System;
-using Modal;
 using TenCount.Story;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -26,10 +25,6 @@ public static class Program
         if (Array.IndexOf(Header, scene) >= 0) Add(scene, "Canvas/Header", typeof(HeaderController));
         if (Array.IndexOf(GrandMenu, scene) >= 0) Add(scene, "Canvas/Y09_GrandMenu", typeof(GrandMenuController));
     }
-
-    // Prefab content, keyed by the Resources path: the side menu that the header opens, and the puzzle
-    // data that DPuzzle fills and D03PuzzleGameScene reads, so it must survive the scene load.
-    static void Prefab(string path, params Type[] components) { SceneTable.Add(path, "", components); }
 
     public static void Register()
     {
@@ -59,10 +54,12 @@ public static class Program
         Add("D03PuzzleGameScene", "ResultCanvas", typeof(Canvas));
         Add("D03PuzzleGameScene", "ResultCanvas/Result", typeof(PuzzleResultCanvasController));
         SceneTable.Count("D03PuzzleGameScene", "PuzzleResultCanvasController.rankImages", 3);
+        SceneTable.Count("D03PuzzleGameScene", "AnimationImage.sprites", 1);
         // mapContent (a child of the controller's object) must sit two levels below the ScrollRect.
         Scene("E02ScenarioSelect");
         Add("E02ScenarioSelect", "Canvas/Scroll View/Viewport", typeof(ScenarioSelectController));
         SceneTable.Count("E02ScenarioSelect", "ScenarioSelectController.cellobjects", 10);
+        SceneTable.Count("E02ScenarioSelect", "AnimationImage.sprites", 1);
         Scene("StoryScene");
         Add("StoryScene", "Canvas/Message", typeof(Message));
         Add("StoryScene", "Canvas/NameBox", typeof(NameBox));
@@ -87,8 +84,11 @@ public static class Program
         Scene("XI02MyPageAR", typeof(ARController));
         Scene("DebugAvatarSelect", typeof(DebugSetAvatar));
         Scene("TutorialMovie", typeof(TutorialMovieController));
-        Prefab("Common/Prefabs/B11_Menu", typeof(MenuController));
-        Prefab("Common/Prefabs/Manager/PuzzleDataController", typeof(PuzzleDataController), typeof(DontDestoryGameobjectInDebug));
+        // Prefab contents, keyed by the Resources path: the side menu that the header opens; the puzzle data
+        // that DPuzzle fills and D03PuzzleGameScene reads (it must survive the load); the load screen's canvas.
+        Add("Common/Prefabs/B11_Menu", "", typeof(MenuController));
+        Add("Common/Prefabs/Manager/PuzzleDataController", "", typeof(PuzzleDataController), typeof(DontDestoryGameobjectInDebug));
+        Add("Common/Prefabs/Load", "LoadCanvas", typeof(Canvas));
     }
 
     public static void Main()

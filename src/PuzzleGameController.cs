@@ -125,11 +125,13 @@ public class PuzzleGameController : MonoBehaviour
         }
 
         cells = new CellController[maxrow, maxcol];
+        int[] weights = PuzzleDataController.GetCellProbabilities();
+        int[] hps = PuzzleDataController.GetCellHP();
         for (int row = 0; row < maxrow; row++)
         {
             for (int col = 0; col < maxcol; col++)
             {
-                CreateCell(row, col, DrawAttribute());
+                CreateCell(row, col, DrawAttribute(weights), hps);
             }
         }
         UpdateCells();
@@ -199,21 +201,20 @@ public class PuzzleGameController : MonoBehaviour
         return (0 <= row && row < maxrow && 0 <= col && col < maxcol) ? cells[row, col] : null;
     }
 
-    CellController CreateCell(int row, int col, int attribute_id)
+    CellController CreateCell(int row, int col, int attribute_id, int[] hps)
     {
         GameObject obj = Instantiate(prefabCell);
         obj.transform.SetParent(board);
         obj.transform.localScale = new Vector3(1f, 1f, 1f);
         CellController cell = obj.GetComponent<CellController>();
-        cell.Initialize(this, row, col, attribute_id);
+        cell.Initialize(this, row, col, attribute_id, hps[attribute_id]);
         cells[row, col] = cell;
         return cell;
     }
 
     // 出現率の重みで属性を引く
-    int DrawAttribute()
+    int DrawAttribute(int[] weights)
     {
-        int[] weights = PuzzleDataController.GetCellProbabilities();
         int sum = 0;
         foreach (int w in weights) sum += w;
         int r = UnityEngine.Random.Range(0, sum);
@@ -303,7 +304,7 @@ public class PuzzleGameController : MonoBehaviour
 
         List<CellController> deleted = DestroyCells(targets);
         AddScore(cell, deleted, chain);
-        if (createBomb) CreateCell(row, col, 7);
+        if (createBomb) CreateCell(row, col, 7, PuzzleDataController.GetCellHP());
         Fall();
 
         SEController.GetController().PlaySE(isBomb ? SEController.SEType.PuzzleBomb : 0 < activeSkills.Count ? SEController.SEType.PuzzleCellDeleteOnSkillActive : SEController.SEType.PuzzleCellDelete);
@@ -368,6 +369,8 @@ public class PuzzleGameController : MonoBehaviour
     // 列ごとに下へ詰め、空いた分を上から補充する。位置は Update で落とす
     void Fall()
     {
+        int[] weights = PuzzleDataController.GetCellProbabilities();
+        int[] hps = PuzzleDataController.GetCellHP();
         for (int col = 0; col < maxcol; col++)
         {
             int bottom = maxrow - 1;
@@ -382,7 +385,7 @@ public class PuzzleGameController : MonoBehaviour
             }
             for (int row = bottom; 0 <= row; row--)
             {
-                CellController c = CreateCell(row, col, DrawAttribute());
+                CellController c = CreateCell(row, col, DrawAttribute(weights), hps);
                 c.AddPositionDelta(0f, GetCellPosition(row - bottom - 1, col).y - GetCellPosition(row, col).y);
             }
         }
@@ -415,10 +418,14 @@ public class PuzzleGameController : MonoBehaviour
         float[] cellbonus = PuzzleDataController.CellScoreBonus();
         AvatarAPI.ResponseAvatarDeckAPI prepare = PuzzleDataController.GetController().result_PuzzlePrepare.response;
         float add = 0;
+        List<int> done = new List<int>();
         foreach (CellController c in targets)
         {
-            add += (PuzzleDataController.GetBaseScore(c.attribute_id) + PuzzleDataController.GetBaseScoreBonus(c.attribute_id) * (targets.Count - 1)
-                + PuzzleDataController.GetCharacterBonus(c, prepare)) * cellbonus[c.attribute_id];
+            // 属性ごとに 1 回だけ計算して個数を掛ける
+            if (done.Contains(c.attribute_id)) continue;
+            done.Add(c.attribute_id);
+            add += targets.FindAll(x => x.attribute_id == c.attribute_id).Count * cellbonus[c.attribute_id] * (PuzzleDataController.GetBaseScore(c.attribute_id)
+                + PuzzleDataController.GetBaseScoreBonus(c.attribute_id) * (targets.Count - 1) + PuzzleDataController.GetCharacterBonus(c, prepare));
         }
         PuzzleDataController.AvatarEffect puzzle = startdata.puzzle;
         float chainratio = 1f + Math.Max(chaincount - 1, 0) * (chaincount < puzzle.chain_threshold ? puzzle.chain_ratio_low : puzzle.chain_ratio_high);
@@ -502,11 +509,12 @@ public class PuzzleGameController : MonoBehaviour
     // 削除スキル: 消したセルの場所に attribute_id のセルを置く
     public void DeleteSkill(List<CellController> targets, int attribute_id)
     {
+        int[] hps = PuzzleDataController.GetCellHP();
         foreach (CellController c in targets)
         {
             if (c.type == CellController.CellType.box) boxcount++;
             deletecell[c.attribute_id]++;
-            CreateCell(c.row, c.col, attribute_id);
+            CreateCell(c.row, c.col, attribute_id, hps);
             c.DestoryCell();
         }
         UpdateCells();

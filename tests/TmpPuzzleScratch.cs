@@ -1,24 +1,28 @@
 using System;
-using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 namespace Tests {
 [Collection("Engine")]
 public class TmpPuzzleScratch {
-  [Fact] public void Scratch() {
-    var sw = Stopwatch.StartNew(); string s = "";
-    var m = typeof(PuzzleGameTests).GetMethod("Play", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-    var gc = (PuzzleGameController)m.Invoke(null, new object[] { 20, 0, "", 0 });
-    s += "play=" + sw.ElapsedMilliseconds + " frame=" + Time.frameCount;
-    sw.Restart(); for (int i = 0; i < 30; i++) EngineLoop.Frame(); s += " 30frames=" + sw.ElapsedMilliseconds;
-    sw.Restart(); gc.OnClickCell(gc.GetCell(0, 0)); s += " tap=" + sw.ElapsedMilliseconds;
-    sw.Restart(); for (int i = 0; i < 30; i++) EngineLoop.Frame(); s += " 30frames=" + sw.ElapsedMilliseconds;
-    sw.Restart(); for (int i = 0; i < 42; i++) PuzzleDataController.GetCellProbabilities(); s += " probs=" + sw.ElapsedMilliseconds;
-    sw.Restart(); for (int i = 0; i < 42; i++) PuzzleDataController.GetCellHP(); s += " hp=" + sw.ElapsedMilliseconds;
-    sw.Restart(); for (int i = 0; i < 42; i++) UnityEngine.Object.Instantiate(gc.prefabCell); s += " inst=" + sw.ElapsedMilliseconds;
-    sw.Restart(); for (int i = 0; i < 42; i++) GameObject.Find("Canvas/Main/StagingOverlay"); s += " find=" + sw.ElapsedMilliseconds;
-    sw.Restart(); for (int i = 0; i < 42; i++) { var g = UnityEngine.Object.Instantiate(gc.prefabCell); g.GetComponent<CellController>().Initialize(gc, 0, 0, 1); } s += " init=" + sw.ElapsedMilliseconds;
-    throw new Exception(s);
+  [Fact] public void Flow() {
+    Type.GetType("Program, Player").GetMethod("Register").Invoke(null, null);
+    GameServer.Program.Start(18791);
+    Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:18791");
+    var http = new HttpClient();
+    string dj = http.GetStringAsync("http://127.0.0.1:18791/api/2/device_add.php").Result;
+    string d = dj.Substring(dj.IndexOf("\"d\":\"") + 5, 32);
+    http.GetStringAsync("http://127.0.0.1:18791/api/2/user_add.php?d=" + d + "&nickname=tester").Wait();
+    PlayerPrefs.SetString("DEVICE_ID", d); PlayerPrefs.SetInt("IsPlayingTutorial", 0); PlayerPrefs.SetInt("HowToReadPuzzle", 1);
+    var o = new StringWriter(); PuzzleDataController.GetController().GetComponent<DontDestoryGameobjectInDebug>();
+    var err = new StringWriter(); Console.SetError(err);
+    SceneManager.LoadScene("DPuzzle");
+    foreach (string cmd in File.ReadAllLines("/tmp/pcmds.txt")) { o.WriteLine("> " + cmd); ConsoleRunner.Execute(cmd, o); }
+    var gc = GameObject.Find("PuzzleGameController").GetComponent<PuzzleGameController>();
+    o.WriteLine("active=" + gc.isGameActive + " staging=" + PuzzleGameStagingController.isSkillStaging + " taps=" + PuzzleGameController.remainTapCount + " score=" + gc.score + " terms=" + PuzzleDataController.GetTermsOfCellDestory());
+    for (int r = 0; r < gc.maxrow; r++) { string row = ""; for (int c = 0; c < gc.maxcol; c++) row += gc.GetCell(r, c).attribute_id + "(" + gc.GetCell(r, c).hp + ") "; o.WriteLine(row); }
+    File.WriteAllText("/tmp/pout.txt", o.ToString()); File.WriteAllText("/tmp/perr.txt", err.ToString());
   }
 }}

@@ -207,7 +207,9 @@ public class PuzzleGameController : MonoBehaviour
         obj.transform.SetParent(board);
         obj.transform.localScale = new Vector3(1f, 1f, 1f);
         CellController cell = obj.GetComponent<CellController>();
-        cell.Initialize(this, row, col, attribute_id, hps[attribute_id]);
+        // 4 引数版と同じく hp を先に入れる (GetCellHP を 1 セルごとに引かない)
+        cell.hp = hps[attribute_id];
+        cell.Initialize(this, row, col, attribute_id, cell.hp);
         cells[row, col] = cell;
         return cell;
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -41,6 +43,35 @@ namespace Tests
             var output = new StringWriter();
             foreach (string c in commands) ConsoleRunner.Execute(c, output);
             return output.ToString();
+        }
+
+        // Runs a coroutine of the game's on its component until it ends; returns the value it yielded last.
+        public static object Call(MonoBehaviour on, IEnumerator routine)
+        {
+            bool done = false;
+            on.StartCoroutine(Then(routine, () => done = true));
+            for (int i = 0; i < 3000 && !done; i++) if (EngineLoop.RunUntilIdle(1) == 0) EngineLoop.Frame();
+            EngineLoop.RunUntilIdle(3000);
+            return routine.Current;
+        }
+
+        static IEnumerator Then(IEnumerator routine, Action end) { yield return routine; end(); }
+
+        // A request as its caller makes it: GetData with the device id and the pairs, parsed into the caller's class.
+        public static T Get<T>(string php, params string[] pairs)
+        {
+            var q = new Dictionary<string, string> { { "d", APIManager.GetDeviceID() } };
+            for (int i = 0; i + 1 < pairs.Length; i += 2) q[pairs[i]] = pairs[i + 1];
+            return JsonUtility.FromJson<T>((string)Call(APIManager.GetAPIManager(), APIManager.GetAPIManager().GetData(php, q, null, null)));
+        }
+
+        // Signs a new player up as TutorialController does: device_add, then user_add; then loads the scene.
+        public static void SignUp(string nickname, string scene = null)
+        {
+            AddAPI api = AddAPI.GetAPI();
+            AddAPI.SetDeviceID(((AddAPI.ResponseDeviceAdd)Call(api, api.IPostDeviceAddAPI(null))).response.d);
+            Assert.Equal(0, ((APIManager.ResponseBase)Call(api, api.IPostUserAdd(nickname, "よろしくお願いします。", null))).status);
+            if (scene != null) { SceneManager.LoadScene(scene); EngineLoop.RunUntilIdle(3000); }
         }
 
         public static string Show() { return Run("show"); }

@@ -192,7 +192,7 @@ namespace UnityEngine
         }
 
         static readonly object NoCopy = new object();
-        static bool IsEngine(Type t) { return t.Assembly == typeof(Object).Assembly; }
+        internal static bool IsEngine(Type t) { return t.Assembly == typeof(Object).Assembly; }
         static bool Serialized(FieldInfo f)
         {
             return !f.IsStatic && !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
@@ -203,7 +203,7 @@ namespace UnityEngine
             FieldInfo[] r;
             if (fields.TryGetValue(type, out r)) return r;
             List<FieldInfo> list = new List<FieldInfo>();
-            for (Type t = type; t != typeof(Object); t = t.BaseType)
+            for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
                 if (t != typeof(Component) && t != typeof(MonoBehaviour)) foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (IsEngine(t) ? !(t == typeof(Transform) && f.FieldType != typeof(Vector3) && f.FieldType != typeof(Quaternion)) : Serialized(f)) list.Add(f);
             return fields[type] = list.ToArray();
@@ -258,6 +258,9 @@ namespace UnityEngine
         {
             GameObject g = new GameObject(name, parent == null ? SceneManagement.SceneManager.active : null);
             g.isPlaceholder = true;
+            string path = name;
+            for (Transform p = parent; p != null; p = p.m_Parent) path = p.name + "/" + path;
+            g.m_Active = !SceneTable.IsInactive(path);
             if (parent != null)
             {
                 g.m_FillDepth = parent.gameObject.m_FillDepth;
@@ -290,7 +293,7 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject))
             {
                 Component placed = t == typeof(GameObject) || !lookup ? null : SceneManagement.SceneManager.Placed(t);
-                if (placed != null) return placed;
+                if (placed != null || lookup && SceneTable.Places(t)) return placed;
                 if (t.IsAbstract || t.IsInterface || owner.m_GameObject.m_FillDepth >= MaxFillDepth) return null;
                 GameObject g = Placeholder(name, owner.transform);
                 g.m_FillDepth = owner.m_GameObject.m_FillDepth + 1;

@@ -1,6 +1,7 @@
 // The start: Unity's part. A table of the scenes (root objects and the components the code expects
 // on them), the first scene, then the console runner in place of the screen and touch input.
 using System;
+using Modal;
 using TenCount.Story;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -31,12 +32,13 @@ public static class Program
         if (registered) return;
         registered = true;
         Scene("A00Opening", typeof(OpeningController));
-        // OptionTopController (TitleController.OnClickTransfer) is added on demand: placed here it would fill the ModalController field MenuModal, which Awake hides.
-        Scene("A01Title", typeof(TitleController));
+        Scene("A01Title", typeof(TitleController), typeof(OptionTopController));
         SceneTable.Count("A01Title", "TitleController.TitleBackgroundImages", 3);
         Scene("A01aTutorial", typeof(TutorialController));
+        foreach (string modal in new[] { "InputNameModal", "InputBirthdayModal", "CheckInputModal" }) SceneTable.Inactive("A01aTutorial", "Canvas/" + modal);
         Scene("A05LoginBonus", typeof(LoginBonusController));
         Scene("B01HomeScene", typeof(HomeController));
+        SceneTable.Inactive("B01HomeScene", "Canvas/A06ForceInformation");
         Scene("B04PresentBox", typeof(PresentController));
         Scene("B06Friend", typeof(FriendController));
         Add("B06Friend", "Canvas/Mypage/Tab", typeof(TabController));
@@ -49,10 +51,12 @@ public static class Program
         Scene("D03PuzzleGameScene");
         Add("D03PuzzleGameScene", "Canvas/Main", typeof(PuzzleGameStagingController));
         Add("D03PuzzleGameScene", "Canvas/MenuWindow", typeof(MenuWindowController));
+        SceneTable.Inactive("D03PuzzleGameScene", "Canvas/MenuWindow");
         Add("D03PuzzleGameScene", "SkillCanvas", typeof(Canvas));
         // rewardContent (a child of the controller's object) must sit two levels below the ScrollRect.
         Add("D03PuzzleGameScene", "ResultCanvas", typeof(Canvas));
         Add("D03PuzzleGameScene", "ResultCanvas/Result", typeof(PuzzleResultCanvasController));
+        SceneTable.Inactive("D03PuzzleGameScene", "ResultCanvas/Result");
         SceneTable.Count("D03PuzzleGameScene", "PuzzleResultCanvasController.rankImages", 3);
         SceneTable.Count("D03PuzzleGameScene", "AnimationImage.sprites", 1);
         // mapContent (a child of the controller's object) must sit two levels below the ScrollRect.
@@ -65,6 +69,7 @@ public static class Program
         Add("StoryScene", "Canvas/NameBox", typeof(NameBox));
         Add("StoryScene", "Canvas/NextArrow", typeof(NextArrow));
         Add("StoryScene", "Canvas/LogView", typeof(LogView));
+        SceneTable.Inactive("StoryScene", "Canvas/LogView");
         Add("StoryScene", "Canvas", typeof(StoryManager), typeof(FileLoader));
         Scene("EKarteScene", typeof(ScenarioController));
         Scene("FGachaScene", typeof(GachaController));
@@ -74,6 +79,7 @@ public static class Program
         Add("G02MiniGameScene", "Characters");
         Scene("G02MiniGameScene", typeof(MiniGameController));
         Add("G02MiniGameScene", "Canvas/MenuWindow", typeof(MenuWindowController));
+        SceneTable.Inactive("G02MiniGameScene", "Canvas/MenuWindow");
         Scene("HEvent", typeof(EventTopController));
         Scene("XAProfile", typeof(ProfileController));
         Scene("XBShop", typeof(ShopController));
@@ -85,10 +91,13 @@ public static class Program
         Scene("DebugAvatarSelect", typeof(DebugSetAvatar));
         Scene("TutorialMovie", typeof(TutorialMovieController));
         // Prefab contents, keyed by the Resources path: the side menu that the header opens; the puzzle data
-        // that DPuzzle fills and D03PuzzleGameScene reads (it must survive the load); the load screen's canvas.
+        // that DPuzzle fills and D03PuzzleGameScene reads (it must survive the load); the load screen's canvas;
+        // the tutorial guide's default pointer anchor; the option modal, whose backup reads the profile on its own object.
         Add("Common/Prefabs/B11_Menu", "", typeof(MenuController));
         Add("Common/Prefabs/Manager/PuzzleDataController", "", typeof(PuzzleDataController), typeof(DontDestoryGameobjectInDebug));
         Add("Common/Prefabs/Load", "LoadCanvas", typeof(Canvas));
+        Add("Common/Prefabs/TutorialView", "KuroImageAnchor");
+        Add("Common/Prefabs/Modal/XF01", "", typeof(OptionTopController), typeof(ProfileController));
     }
 
     public static void Main()

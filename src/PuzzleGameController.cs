@@ -104,7 +104,7 @@ public class PuzzleGameController : MonoBehaviour
     /// <summary>
     /// 開始レスポンスからスキル・盤面・タップ数を作る。
     /// </summary>
-    public void InitializeGame()
+    void InitializeGame()
     {
         startdata = PuzzleDataController.GetController().result_PuzzleStart.response;
         PuzzleGameStagingController.isSkillStaging = false;
@@ -229,7 +229,7 @@ public class PuzzleGameController : MonoBehaviour
     }
 
     // 上下左右でつながった同じ属性のセル
-    public List<CellController> GetGroup(CellController cell)
+    List<CellController> GetGroup(CellController cell)
     {
         List<CellController> group = new List<CellController> { cell };
         for (int i = 0; i < group.Count; i++)

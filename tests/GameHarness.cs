@@ -51,7 +51,7 @@ namespace Tests
             bool done = false;
             on.StartCoroutine(Then(routine, () => done = true));
             for (int i = 0; i < 3000 && !done; i++) if (EngineLoop.RunUntilIdle(1) == 0) EngineLoop.Frame();
-            EngineLoop.RunUntilIdle(3000);
+            Settle();
             return routine.Current;
         }
 
@@ -65,14 +65,23 @@ namespace Tests
             return JsonUtility.FromJson<T>((string)Call(APIManager.GetAPIManager(), APIManager.GetAPIManager().GetData(php, q, null, null)));
         }
 
-        // Signs a new player up as TutorialController does: device_add, then user_add; then loads the scene.
+        // Signs a new player up as TutorialController does (device_add, then user_add), ends the tutorial as a
+        // take-over does, then loads the scene.
         public static void SignUp(string nickname, string scene = null)
         {
             AddAPI api = AddAPI.GetAPI();
             AddAPI.SetDeviceID(((AddAPI.ResponseDeviceAdd)Call(api, api.IPostDeviceAddAPI(null))).response.d);
             Assert.Equal(0, ((APIManager.ResponseBase)Call(api, api.IPostUserAdd(nickname, "よろしくお願いします。", null))).status);
-            if (scene != null) { SceneManager.LoadScene(scene); EngineLoop.RunUntilIdle(3000); }
+            TutorialManager.CurrentStep = TutorialManager.Last;
+            TutorialManager.IsPlaying = false;
+            if (scene != null) Load(scene);
         }
+
+        // Loads a scene on the same device, as SceneDirector would.
+        public static void Load(string scene) { SceneManager.LoadScene(scene); Settle(); }
+
+        // Runs frames until three in a row leave nothing pending (RunUntilIdle alone stops at a coroutine's `yield return null`).
+        public static void Settle() { for (int i = 0, idle = 0; idle < 3 && i < 3000; i++) if (EngineLoop.RunUntilIdle(1) == 0) { idle++; EngineLoop.Frame(); } else idle = 0; }
 
         public static string Show() { return Run("show"); }
     }

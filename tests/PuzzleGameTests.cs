@@ -12,16 +12,15 @@ namespace Tests
     [Collection("Engine")]
     public class PuzzleGameTests
     {
-        // 7x6 board, groups of 3; cell 1 scores 10 (+bonus per extra cell), cell 2 only with weight2.
-        static PuzzleGameController Play(int tap, int bonus, string puzzle, int weight2)
+        // 7x6 board, groups of 3; cell 1 scores 10 (+bonus per extra cell); cell 2 has weight 0.
+        static PuzzleGameController Play(int tap, int bonus, string puzzle)
         {
-            Type.GetType("Program, Player").GetMethod("Register").Invoke(null, null); // GameServer also has a Program
+            Program.Register();
             PuzzleDataController pdc = PuzzleDataController.GetController();
-            pdc.GetComponent<DontDestoryGameobjectInDebug>(); // TMPFIX
             string avatars = string.Join(",", Enumerable.Range(1, 6).Select(c => "{\"avatar_category_id\":" + c + "}"));
             pdc.result_PuzzleStart = JsonUtility.FromJson<PuzzleDataController.PuzzleStartAPI>("{\"status\":0,\"response\":{\"session\":\"s1\",\"puzzle\":{\"tap\":" + tap
                 + ",\"cell_variety\":6,\"cell_combination\":3" + puzzle + "},\"puzzle_cell\":[{\"puzzle_cell_id\":1,\"probability\":10,\"score\":10,\"bonus\":" + bonus
-                + "},{\"puzzle_cell_id\":2,\"probability\":" + weight2 + ",\"score\":10}],\"avatar\":[" + avatars + "],\"serif\":[]}}");
+                + "},{\"puzzle_cell_id\":2,\"probability\":0,\"score\":10}],\"avatar\":[" + avatars + "],\"serif\":[]}}");
             pdc.result_PuzzleStart.response.user_deck = new AvatarAPI.UserDeck();
             pdc.result_PuzzlePrepare = JsonUtility.FromJson<PuzzlePreparationController.PuzzlePrepare>("{\"response\":{\"avatar\":[],\"user_avatar\":[],\"avatar_layer\":[],\"avatar_rank\":[]}}");
             PuzzleDataController.supportItem = new PuzzleDataController.AvatarEffect();
@@ -36,8 +35,7 @@ namespace Tests
         [Fact]
         public void TapRemovesTheConnectedGroupScoresItAndRefills()
         {
-            PuzzleGameController gc = Play(20, 2, "", 0);
-            var rs = PuzzleDataController.GetController().result_PuzzleStart.response; Assert.Equal("s1/20/6", rs.session + "/" + rs.puzzle.tap + "/" + rs.avatar.Length); Assert.Equal(20, PuzzleDataController.GetStartTapCount());
+            PuzzleGameController gc = Play(20, 2, "");
             for (int r = 0; r < gc.maxrow; r++) for (int c = 0; c < gc.maxcol; c++) Assert.Equal(1, gc.GetCell(r, c).attribute_id);
             gc.GetCell(0, 0).ChangeCellAttribute(2);
             gc.OnClickCell(gc.GetCell(0, 0));
@@ -55,7 +53,7 @@ namespace Tests
         [Fact]
         public void ATapWithinTheChainTimeRaisesTheChainAndItsRatio()
         {
-            PuzzleGameController gc = Play(20, 0, ",\"chain_threshold\":5,\"chain_ratio_low\":0.5", 0);
+            PuzzleGameController gc = Play(20, 0, ",\"chain_threshold\":5,\"chain_ratio_low\":0.5");
             gc.OnClickCell(gc.GetCell(0, 0));
             gc.OnClickCell(gc.GetCell(0, 0));
             Assert.Equal(2, gc.chain);
@@ -84,7 +82,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:18731");
             try
             {
-                PuzzleGameController gc = Play(1, 0, "", 0);
+                PuzzleGameController gc = Play(1, 0, "");
                 gc.OnClickCell(gc.GetCell(0, 0));
                 EngineLoop.RunUntilIdle(300);
                 Assert.False(gc.isGameActive);

@@ -1,31 +1,85 @@
 using System;
 using System.IO;
+using System.Linq;
 using TenCount.Story;
 using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
+    // The story scene (E-05) as ScenarioSelectController opens it: _scenarioText and _endAction set, then StoryScene loaded.
     public class StoryTests
     {
-        [Fact]
-        public void Scratch()
+        static int ends;
+
+        // Starts the scene with the scenario; returns the StoryManager and what the game logged meanwhile.
+        static StoryManager Play(string scenario, out string log)
         {
-            var err = new StringWriter(); var prev = Console.Error; Console.SetError(err);
-            int ends = 0;
+            ends = 0;
             StoryManager._endAction = () => ends++;
-            StoryManager._scenarioText = "[bgm clip=\"bgm_a.mp3\"]\n[layer id=0 storage=\"bg_a\" x=100 time=1]\n[screen color=\"#000000\" alpha=0 time=1]\n[chara name=kurose]\nHello there\n[r]\nsecond\n[se clip=\"se_a.mp3\"]\n[voice clip=\"v_a.mp3\"]\n[shake time=0.5]\n[wait]\n[clear]\nNext page\n[wait]\n";
-            var o = new StringWriter();
-            var pf = Resources.Load("Common/Prefabs/Load") as GameObject;
-            if (pf.transform.Find("LoadCanvas").GetComponent<Canvas>() == null) pf.transform.Find("LoadCanvas").gameObject.AddComponent<Canvas>();
-            GameHarness.Start("StoryScene");
-            foreach (var c in new[] { "show", "call StoryManager.OnClick", "show", "call StoryManager.OnClick", "show", "call StoryManager.OnClick", "show", "call StoryManager.OnClickMenuLog", "show", "call StoryManager.OnClickMenuSkip", "show" })
-            { o.WriteLine("> " + c); o.Write(GameHarness.Run(c)); }
-            o.WriteLine("ends=" + ends);
-            void Dump(Transform t, string ind) { o.WriteLine(ind + t.name + " a=" + t.gameObject.activeSelf + " " + string.Join(",", System.Linq.Enumerable.Select(t.GetComponents<Component>(), x => x.GetType().Name + (x is UnityEngine.UI.Text ? "'" + ((UnityEngine.UI.Text)x).text + "'" : "")))); foreach (Transform c in t) Dump(c, ind + "  "); }
-            foreach (var r in EngineLoop.Roots()) Dump(r.transform, "");
-            Console.SetError(prev);
-            File.WriteAllText("/tmp/story/out.txt", o.ToString()); File.WriteAllText("/tmp/story/err.txt", err.ToString());
+            StoryManager._scenarioText = scenario;
+            var err = new StringWriter();
+            TextWriter prev = Console.Error;
+            Console.SetError(err);
+            try { GameHarness.Start("StoryScene"); }
+            finally { Console.SetError(prev); }
+            log = err.ToString();
+            return GameObject.Find("Canvas").GetComponent<StoryManager>();
+        }
+
+        [Fact]
+        public void ScenarioTypesCompletesWaitsLogsAndSkipsToOneEnd()
+        {
+            string log;
+            StoryManager sm = Play("[bgm clip=\"bgm_a.mp3\" volume=0.8]\n[layer id=0 storage=\"bg_a\" x=100 time=1]\n[screen color=\"#000000\" alpha=0 time=1]\n"
+                + "[name text=\"Mika\"]\nGood morning, this is the first line.\n[r]\nSecond line.\n[wait]\n[clear]\n[chara name=kurose]\n"
+                + "[se clip=\"se_a.mp3\"]\n[voice clip=\"voice_a.mp3\"]\n[shake time=0.5]\nThird line after the wait.\n[wait]\n", out log);
+            Assert.Equal(100f, sm.Layers[0].rectTransform.anchoredPosition.x);
+            Assert.Equal(0f, sm.ScreenLayer.color.a);
+            Assert.True(sm.AudioSources[0].isPlaying);
+
+            string typing = GameHarness.Run("wait 0.3", "show");
+            Assert.Contains("Canvas/NameBox/NameText \"Mika\"", typing);
+            Assert.Contains(">Good mor</color>", typing);
+            string held = GameHarness.Run("call StoryManager.OnClick", "wait 1", "show");
+            Assert.Contains(">Good morning, this is the first line.\\nSecond line.</color>\"", held);
+            Assert.DoesNotContain("Third", held);
+
+            string next = GameHarness.Run("call StoryManager.OnClick", "wait 0.1", "show");
+            Assert.Contains("Canvas/NameBox/NameText \"Kurose\"", next);
+            Assert.Contains(">Th</color>", next);
+            Assert.Same(sm.FileLoader.GetTexture("chara_kurose"), sm.Layers[1].texture);
+            Assert.Same(sm.FileLoader.GetAudio("voice_a.mp3"), sm.AudioSources[2].clip);
+
+            Assert.Contains("Canvas/LogView/LogText \"\\n【Mika】\\nGood morning, this is the first line.\\nSecond line.\\n【Kurose】\\nThird line after the wait.\"",
+                GameHarness.Run("call StoryManager.OnClickMenuLog", "show"));
+            GameHarness.Run("call StoryManager.OnClickMenuSkip");
+            Assert.Equal(1, ends);
+            GameHarness.Run("wait 2", "call StoryManager.OnClick", "wait 2");
+            Assert.Equal(1, ends);
+        }
+
+        [Fact]
+        public void FilesAreFetchedOnceImagesFirstBeforeTheScriptRuns()
+        {
+            string log;
+            StoryManager sm = Play("[bgm clip=\"bgm_b.mp3\"]\n[se clip=\"bgm_b.mp3\"]\n[layer id=0 storage=\"bg_b\"]\n[layer id=2 storage=\"bg_b\"]\nHi\n[wait]\n", out log);
+            var loaded = log.Split('\n').Where(l => l.StartsWith("Loaded ")).ToArray();
+            Assert.Equal(new[] { "Loaded Image: chara_kurose", "Loaded Image: chara_shirotani", "Loaded Image: chara_huwa", "Loaded Image: chara_natsuya",
+                "Loaded Image: bg_b", "Loaded Audio: bgm_b.mp3" }, loaded);
+            Assert.Contains("/api/2/file.php?name=bgm_b.mp3", log);
+            Assert.NotNull(sm.AudioSources[0].clip);
+            Assert.Same(sm.FileLoader.GetAudio("bgm_b.mp3"), sm.AudioSources[0].clip);
+        }
+
+        [Fact]
+        public void UnknownCommandStopsWithItsLine()
+        {
+            string log;
+            Play("Hello\n[dance step=1]\n", out log);
+            int line = Resources.Load<TextAsset>("Sub").text.Split('\n').Length + 1;
+            Assert.Contains("AnimaScript line " + line + ": unknown command 'dance': [dance step=1]", log);
+            Assert.DoesNotContain("Hello", GameHarness.Show());
         }
     }
 }

@@ -60,9 +60,9 @@ namespace UnityEngine
 
         static void Wait(string rest)
         {
-            if (rest == "") { EngineLoop.RunUntilIdle(waitFrames); return; }
-            int frames = (int)Math.Ceiling(float.Parse(rest, CultureInfo.InvariantCulture) / EngineLoop.frameTime);
+            int frames = (int)Math.Ceiling((rest == "" ? 1f : float.Parse(rest, CultureInfo.InvariantCulture)) / EngineLoop.frameTime);
             for (int i = 0; i < frames; i++) EngineLoop.Frame();
+            if (rest == "") EngineLoop.RunUntilIdle(waitFrames);
         }
 
         // ---- the screen ----

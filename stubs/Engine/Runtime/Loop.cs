@@ -20,7 +20,6 @@ namespace UnityEngine
         public static readonly List<Func<bool>> PendingSources = new List<Func<bool>>();
         public static readonly List<Action<float, float>> Tickers = new List<Action<float, float>>();
 
-        static bool WaitsOnTime { get { return Runtime.Coroutines().Any(c => c.WaitsOnTime); } }
         public static bool Pending
         {
             get { return Runtime.Live().Any(b => b.m_On && !b.m_Started) || Runtime.Coroutines().Any(c => c.Waiting) || PendingSources.Any(p => p()) || SceneManagement.SceneManager.pending != null; }
@@ -60,7 +59,7 @@ namespace UnityEngine
             int n = 0;
             while (n < maxFrames && Pending)
             {
-                if (!WaitsOnTime) Thread.Sleep(5);
+                if (Runtime.Coroutines().Any(c => c.WaitsOnWeb)) Thread.Sleep(5);
                 Frame();
                 n++;
             }
@@ -116,8 +115,9 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Stack.Add(routine); }
 
-        internal bool WaitsOnTime { get { return !m_Done && (m_Wait is WaitForSeconds || m_Wait is Coroutine && ((Coroutine)m_Wait).WaitsOnTime); } }
-        internal bool Waiting { get { return !m_Done && (m_Wait is WaitForSeconds || m_Wait is CustomYieldInstruction || m_Wait is AsyncOperation); } }
+        // resumes on a later frame by itself: time, a web request or operation, a finished nested coroutine, a yielded result value
+        internal bool Waiting { get { return !m_Done && m_Wait != null && !(m_Wait is WaitForEndOfFrame) && !(m_Wait is Coroutine && !((Coroutine)m_Wait).m_Done); } }
+        internal bool WaitsOnWeb { get { return !m_Done && (m_Wait is WWW || m_Wait is Networking.UnityWebRequestAsyncOperation); } }
         internal bool Ready(bool endOfFrame)
         {
             if (m_Done) return false;

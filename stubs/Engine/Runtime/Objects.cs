@@ -59,6 +59,7 @@ namespace UnityEngine
         internal bool m_Active = true;
         internal SceneManagement.SceneData m_Scene;   // roots: the scene they belong to; null = asset (prefab template)
         internal int m_FillDepth;
+        internal bool m_Table;   // built by the scene table, which names its game components exactly
         public bool isPlaceholder;
         public int layer;
 
@@ -121,7 +122,7 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             Component c = Find(type);
-            if (c == null && isPlaceholder && Runtime.Concrete(type) && !m_Destroyed)
+            if (c == null && isPlaceholder && Runtime.Concrete(type) && !m_Destroyed && !(m_Table && !Runtime.IsEngine(type)))
                 c = AddComponent(type);
             return c;
         }

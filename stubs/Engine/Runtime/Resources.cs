@@ -31,7 +31,17 @@ namespace UnityEngine
                 string file = FileFor(path, type);
                 if (file != null) return cache[type.FullName + ":" + path] = FromFile(file, type, false);
                 if (prefabType)
-                    o = new GameObject(Path.GetFileName(path), (SceneManagement.SceneData)null) { isPlaceholder = true };
+                {
+                    GameObject g = new GameObject(Path.GetFileName(path), (SceneManagement.SceneData)null) { isPlaceholder = true };
+                    Runtime.BeginBuild();
+                    foreach (KeyValuePair<string, Type[]> e in SceneTable.Entries(path) ?? new List<KeyValuePair<string, Type[]>>())
+                    {
+                        GameObject t = e.Key == "" ? g : g.transform.Find(e.Key).gameObject;
+                        foreach (Type c in e.Value) if (t.Find(c) == null) t.AddComponent(c);
+                    }
+                    Runtime.EndBuild();
+                    o = g;
+                }
                 else if (!type.IsAbstract)
                 {
                     o = (Object)Activator.CreateInstance(type, true);

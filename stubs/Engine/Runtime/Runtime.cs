@@ -43,14 +43,38 @@ namespace UnityEngine
 
         // a type a placeholder may add on demand: a concrete component, not an engine base class that others derive from
         // a Canvas is scene structure: only the table places one (the code tests for it to find the top canvas)
+        // a game type that the code tests for (GetComponent<T>() == null or != null) and adds itself is the code's to add
         internal static bool Concrete(Type t)
         {
             bool r;
             if (!concrete.TryGetValue(t, out r))
-                concrete[t] = r = typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t != typeof(Canvas) && !(IsEngine(t) && t.Assembly.GetTypes().Any(s => s.BaseType == t));
+                concrete[t] = r = typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t != typeof(Canvas) && !(IsEngine(t) && t.Assembly.GetTypes().Any(s => s.BaseType == t)) && !CodeAdds(t.Assembly).Contains(t);
             return r;
         }
         static readonly Dictionary<Type, bool> concrete = new Dictionary<Type, bool>();
+        static readonly Dictionary<Assembly, HashSet<Type>> codeAdds = new Dictionary<Assembly, HashSet<Type>>();
+        // the T of the assembly's AddComponent<T>() calls and of its GetComponent<T>() calls compared with null (call/callvirt to a MethodSpec token, then ldnull)
+        static HashSet<Type> CodeAdds(Assembly a)
+        {
+            HashSet<Type> added, tested = new HashSet<Type>();
+            if (codeAdds.TryGetValue(a, out added)) return added;
+            added = codeAdds[a] = new HashSet<Type>();
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            if (a != typeof(Object).Assembly) foreach (Type c in a.GetTypes()) foreach (MethodBase m in c.GetMethods(all).Concat<MethodBase>(c.GetConstructors(all)))
+            {
+                byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                for (int i = 0; il != null && i + 5 < il.Length; i++)
+                    if ((il[i] == 0x28 || il[i] == 0x6F) && il[i + 4] == 0x2B)
+                        try
+                        {
+                            MethodBase g = c.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1));
+                            if (g.Name == "AddComponent" || g.Name == "GetComponent" && il[i + 5] == 0x14) (g.Name == "AddComponent" ? added : tested).Add(g.GetGenericArguments()[0]);
+                        }
+                        catch (Exception) { }
+            }
+            added.IntersectWith(tested);
+            return added;
+        }
 
         internal static void Send(MonoBehaviour b, string message)
         {

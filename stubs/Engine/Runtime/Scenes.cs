@@ -10,6 +10,7 @@ namespace UnityEngine
         internal static readonly List<string> names = new List<string>();
         static readonly Dictionary<string, List<KeyValuePair<string, Type[]>>> entries = new Dictionary<string, List<KeyValuePair<string, Type[]>>>();
         static readonly Dictionary<string, int> counts = new Dictionary<string, int>();
+        static readonly HashSet<string> inactive = new HashSet<string>();
 
         public static void Add(string scene, string path, params Type[] components)
         {
@@ -17,6 +18,11 @@ namespace UnityEngine
             entries[scene].Add(new KeyValuePair<string, Type[]>(path, components));
         }
         public static void Count(string scene, string typeAndField, int count) { counts[scene + "|" + typeAndField] = count; }
+        // the scene holds the object at path inactive: built so, no Awake/OnEnable until the code activates it
+        public static void Inactive(string scene, string path) { inactive.Add(scene + "|" + path); }
+
+        internal static bool IsInactive(string path) { return inactive.Contains(SceneManagement.SceneManager.active.name + "|" + path); }
+        internal static bool Places(Type type) { return entries.Values.Any(l => l.Any(e => Array.IndexOf(e.Value, type) >= 0)); }
 
         internal static int CountOf(string typeAndField, int fallback)
         {
@@ -76,11 +82,10 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName, LoadSceneMode mode) { pending = sceneName; }
         public static void LoadScene(int sceneBuildIndex) { pending = SceneTable.names[sceneBuildIndex]; }
 
-        // a component that the table placed in the loaded scenes
+        // a component of exactly that type that the table placed in the loaded scenes
         internal static Component Placed(Type type)
         {
-            if (type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
-            return placed.FirstOrDefault(c => c && type.IsInstanceOfType(c) && (c.transform.root.gameObject.m_Scene == active || c.transform.root.gameObject.m_Scene == ddol));
+            return placed.FirstOrDefault(c => c && c.GetType() == type && (c.transform.root.gameObject.m_Scene == active || c.transform.root.gameObject.m_Scene == ddol));
         }
 
         // end of frame: unload the old scene, build the new one from the table, then Awake/OnEnable
@@ -102,6 +107,7 @@ namespace UnityEngine.SceneManagement
                 string[] parts = e.Key.Split('/');
                 GameObject root = Runtime.roots.FirstOrDefault(g => g.m_Scene == active && g.name == parts[0]) ?? Runtime.Placeholder(parts[0], null);
                 Transform t = parts.Length == 1 ? root.transform : root.transform.Find(e.Key.Substring(parts[0].Length + 1));
+                t.gameObject.m_Table = true;
                 foreach (Type type in e.Value) placed.Add(t.gameObject.Find(type) ?? t.gameObject.AddComponent(type));
             }
             Runtime.EndBuild();

@@ -17,6 +17,7 @@ namespace UnityEngine
         readonly Task task;
         readonly Action done;
         bool finished;
+        static int doneFrame = -1;
         internal byte[] Data = new byte[0];
         internal long Code;
         internal string Error, Reason;
@@ -25,7 +26,8 @@ namespace UnityEngine
         static WebCall()
         {
             EngineLoop.Tickers.Add((dt, udt) => { foreach (WebCall c in open.ToArray()) { bool d = c.IsDone; } });
-            EngineLoop.PendingSources.Add(() => open.Count > 0);
+            // the frame after a request ends is pending too, so a caller that polls in Update can start the next one
+            EngineLoop.PendingSources.Add(() => open.Count > 0 || doneFrame == Time.frameCount);
         }
 
         internal WebCall(string url, byte[] form, Action done)
@@ -82,6 +84,7 @@ namespace UnityEngine
                 {
                     finished = true;
                     open.Remove(this);
+                    doneFrame = Time.frameCount;
                     if (done != null) done();
                 }
                 return finished;

@@ -31,6 +31,7 @@ namespace DG.Tweening
         internal TweenCallback onStart, onUpdate, onStepComplete, onComplete;
 
         internal virtual void Startup() { }
+        internal virtual bool NoOp() { return false; }
         internal virtual void Apply(float eased) { }
 
         // Eased position within loop number `loop` at fraction f of it (Yoyo runs the odd loops backwards).
@@ -99,6 +100,9 @@ namespace DG.Tweening
         }
 
         internal override void Apply(float eased) { set(lerp(from, to, eased)); }
+
+        // a tween that changes nothing (its value already at the end), such as one the code starts again each frame
+        internal override bool NoOp() { return delay <= 0 && !relative && loops == 1 && Equals(get(), endValue) && (!started || Equals(from, to)); }
     }
 
     internal static class TweenManager
@@ -108,7 +112,7 @@ namespace DG.Tweening
         static TweenManager()
         {
             EngineLoop.Tickers.Add(Update);
-            EngineLoop.PendingSources.Add(() => tweens.Exists(t => t.active && t.playing && t.loops >= 0 && !Dead(t)));
+            EngineLoop.PendingSources.Add(() => tweens.Exists(t => t.active && t.playing && t.loops >= 0 && !Dead(t) && !t.NoOp()));
         }
 
         internal static void Add(Tween t) { tweens.Add(t); }
@@ -224,7 +228,7 @@ namespace DG.Tweening
 
     internal static class Lerp
     {
-        internal static float Float(float a, float b, float t) { return a + (b - a) * t; }
+        internal static float Float(float a, float b, float t) { return t == 1 ? b : a + (b - a) * t; }
         internal static int Int(int a, int b, float t) { return (int)Math.Round(a + (b - a) * (double)t); }
         internal static Vector2 V2(Vector2 a, Vector2 b, float t) { return new Vector2(Float(a.x, b.x, t), Float(a.y, b.y, t)); }
         internal static Vector3 V3(Vector3 a, Vector3 b, float t) { return new Vector3(Float(a.x, b.x, t), Float(a.y, b.y, t), Float(a.z, b.z, t)); }

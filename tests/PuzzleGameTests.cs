@@ -97,5 +97,33 @@ namespace Tests
                 Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
             }
         }
+
+        [Fact]
+        public void ScratchPe()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("pe", "DPuzzle");
+            var o = new System.Text.StringBuilder();
+            Action<string> R = l => { o.AppendLine("> " + l); o.Append(GameHarness.Run(l)); System.IO.File.WriteAllText("/tmp/pe-out.txt", o.ToString()); };
+            R("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル");
+            R("call PuzzlePreparationController.OnClickClinicStart");
+            R("wait");
+            R("show");
+            var gc = GameObject.Find("PuzzleGameController").GetComponent<PuzzleGameController>();
+            int lone = 0, groups = 0;
+            for (int k = 0; k < 200 && PuzzleGameController.remainTapCount > 0; k++)
+            {
+                var cell = gc.GetCell(UnityEngine.Random.Range(0, 7), UnityEngine.Random.Range(0, 6));
+                int before = PuzzleGameController.remainTapCount;
+                string name = cell.name;
+                o.AppendLine("# tap " + name + " attr " + cell.attribute_id + " score " + gc.score + " taps " + before + " gauges " + string.Join(",", gc.skillGauges.Select(g => g.value.ToString("0.00"))));
+                if (before == PuzzleGameController.remainTapCount) { }
+                GameHarness.Run("click PuzzleGameController/board/" + name);
+                if (before == PuzzleGameController.remainTapCount) { if (lone++ < 2) R("show"); }
+                else if (groups++ < 2) R("show");
+            }
+            R("wait");
+            R("show");
+        }
     }
 }

@@ -812,7 +812,9 @@ public static class Program
     ["peep_list.php"] = () => { var p = Pl(); return new JsonObject { ["me"] = Me(p), ["peep"] = AC(S["peep"], "rewards") }; },
     ["peep_start.php"] = () =>
     {
-      var p = Pl(); int id = Int("id"); var pe = Get(Peeps, id, "ノゾキミ"); string consume = Str("consume");
+      var p = Pl(); int id = Int("id"); string consume = Str("consume");
+      if (id == 0) id = I(Arr(S["peep"])[0]["id"]); // outside the map the client always starts stage 0: the first peep
+      var pe = Get(Peeps, id, "ノゾキミ");
       if (consume == "bp") { Check(p, "bp", I(R["bp_max"])); Pay(p, "bp", I(R["bp_max"]), "ノゾキミ"); }
       else if (consume == "peep_ticket") Pay(p, "peep_ticket", 1, "ノゾキミ");
       else if (consume == "diamond") Pay(p, "diamond", I(R["peep_diamond"]), "ノゾキミ");

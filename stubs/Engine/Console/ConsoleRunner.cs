@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -16,6 +17,8 @@ namespace UnityEngine
     public static class ConsoleRunner
     {
         public static int settleFrames = 600, waitFrames = 3600;
+        // what the start adds to show for a game component that draws something of its own (e.g. a puzzle cell's colour)
+        public static Func<Component, string> describe;
 
         public static void Run(TextReader input, TextWriter output)
         {
@@ -55,6 +58,7 @@ namespace UnityEngine
                 Debug.LogException(e);
                 output.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
             }
+            EngineLoop.Frame();
             EngineLoop.RunUntilIdle(settleFrames);
         }
 
@@ -92,7 +96,8 @@ namespace UnityEngine
             }
         }
 
-        static string Quote(string s) { return "\"" + s.Replace("\n", "\\n") + "\""; }
+        // rich-text tags are shown as the player sees them: without the tags
+        static string Quote(string s) { return "\"" + Regex.Replace(s, "</?(color|b|i|size)(=[^>]*)?>", "").Replace("\n", "\\n") + "\""; }
 
         static string Describe(GameObject go)
         {
@@ -116,6 +121,11 @@ namespace UnityEngine
                     else if (c is Toggle) parts.Add("[toggle " + (((Toggle)c).isOn ? "on" : "off") + off + "]");
                     else if (c is Slider) parts.Add("[slider " + ((Slider)c).value.ToString("0.###", CultureInfo.InvariantCulture) + off + "]");
                     else if (c is InputField) parts.Add("[input " + Quote(((InputField)c).text) + off + "]");
+                }
+                else if (describe != null)
+                {
+                    string s = describe(c);
+                    if (!string.IsNullOrEmpty(s)) parts.Add("[" + s + "]");
                 }
             }
             return string.Join(" ", parts);

@@ -63,8 +63,9 @@ public static class Program
         // face images by attribute id (1..6), skill voices by (rank - 1) / 2 for ranks 5..8
         foreach (string f in new[] { "LaughtFaceImages", "WorriedFaceImages" }) SceneTable.Count("D03PuzzleGameScene", "PuzzleGameStagingController." + f, 7);
         foreach (string f in new[] { "Kurose", "Shirotani", "Huha", "Natsuya" }) SceneTable.Count("D03PuzzleGameScene", "PuzzleGameStagingController.voice_Skill_" + f, 4);
-        // a board cell shows its attribute (爆弾/宝箱 for bombs and boxes) and the hits it still takes
-        ConsoleRunner.describe = c => c is CellController ? AvatarAPI.GetAttributeName(((CellController)c).attribute_id) + (1 < ((CellController)c).hp ? " hp " + ((CellController)c).hp : "") : null;
+        // a board cell shows its attribute (爆弾/宝箱 for bombs and boxes) and the hits it still takes; the result its rank's stars
+        ConsoleRunner.describe = c => c is CellController ? AvatarAPI.GetAttributeName(((CellController)c).attribute_id) + (1 < ((CellController)c).hp ? " hp " + ((CellController)c).hp : "")
+            : c is PuzzleResultCanvasController && ((PuzzleResultCanvasController)c).response != null ? "rank " + ((PuzzleResultCanvasController)c).response.result.rank : null;
         // mapContent (a child of the controller's object) must sit two levels below the ScrollRect.
         Scene("E02ScenarioSelect");
         Add("E02ScenarioSelect", "Canvas/Scroll View/Viewport", typeof(ScenarioSelectController));

@@ -101,6 +101,7 @@ namespace Tests
         [Fact]
         public void ScratchPe()
         {
+            var err = new System.IO.StreamWriter("/tmp/pe-err.txt") { AutoFlush = true }; Console.SetError(err);
             GameHarness.Start();
             GameHarness.SignUp("pe", "DPuzzle");
             var o = new System.Text.StringBuilder();
@@ -116,12 +117,25 @@ namespace Tests
                 var cell = gc.GetCell(UnityEngine.Random.Range(0, 7), UnityEngine.Random.Range(0, 6));
                 int before = PuzzleGameController.remainTapCount;
                 string name = cell.name;
-                o.AppendLine("# tap " + name + " attr " + cell.attribute_id + " score " + gc.score + " taps " + before + " gauges " + string.Join(",", gc.skillGauges.Select(g => g.value.ToString("0.00"))));
+                o.AppendLine("# skills " + gc.skillcount + " staging " + PuzzleGameStagingController.isSkillStaging + " tap " + name + " attr " + cell.attribute_id + " score " + gc.score + " taps " + before + " gauges " + string.Join(",", gc.skillGauges.Select(g => g.value.ToString("0.00"))));
                 if (before == PuzzleGameController.remainTapCount) { }
                 GameHarness.Run("click PuzzleGameController/board/" + name);
                 if (before == PuzzleGameController.remainTapCount) { if (lone++ < 2) R("show"); }
                 else if (groups++ < 2) R("show");
             }
+            R("wait");
+            R("show");
+            R("call PuzzleResultCanvasController.OnClickResult1End");
+            R("call PuzzleResultCanvasController.OnClickResult2End");
+            R("wait");
+            R("show");
+            R("click ResultCanvas/Result/rectTransform_Result3/Modal/Button_Retry");
+            R("wait");
+            R("show");
+            R("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル");
+            R("call PuzzlePreparationController.OnClickClinicStart");
+            R("wait");
+            R("call MenuWindowController.OnClickEnd");
             R("wait");
             R("show");
         }

@@ -6,6 +6,7 @@ using TenCount.Story;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -66,6 +67,17 @@ public static class Program
         // a board cell shows its attribute (爆弾/宝箱 for bombs and boxes) and the hits it still takes; the result its rank's stars
         ConsoleRunner.describe = c => c is CellController ? AvatarAPI.GetAttributeName(((CellController)c).attribute_id) + (1 < ((CellController)c).hp ? " hp " + ((CellController)c).hp : "")
             : c is PuzzleResultCanvasController && ((PuzzleResultCanvasController)c).response != null ? "rank " + ((PuzzleResultCanvasController)c).response.result.rank : null;
+        // the level-up cut-in sits on its own backdrop (inactive), which the result turns off again after the cut-in
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name != "D03PuzzleGameScene") return;
+            GameObject backdrop = new GameObject("LevelUpBackdrop");
+            backdrop.AddComponent<Image>();
+            backdrop.SetActive(false);
+            PuzzleResultCanvasController result = GameObject.Find("ResultCanvas").transform.Find("Result").GetComponent<PuzzleResultCanvasController>();
+            backdrop.transform.SetParent(result.transform);
+            result.imgLevelUpCutIn.SetParent(backdrop.transform);
+        };
         // mapContent (a child of the controller's object) must sit two levels below the ScrollRect.
         Scene("E02ScenarioSelect");
         Add("E02ScenarioSelect", "Canvas/Scroll View/Viewport", typeof(ScenarioSelectController));

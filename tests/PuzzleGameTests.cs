@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -98,46 +99,32 @@ namespace Tests
             }
         }
 
+        // A new player through the console: a stage's start on DPuzzle, the board, a tap that clears a group, the taps run out, the server's result.
         [Fact]
-        public void ScratchPe()
+        public void AStageFromDPuzzleToTheResultThroughTheConsole()
         {
-            var err = new System.IO.StreamWriter("/tmp/pe-err.txt") { AutoFlush = true }; Console.SetError(err);
             GameHarness.Start();
-            GameHarness.SignUp("pe", "DPuzzle");
-            var o = new System.Text.StringBuilder();
-            Action<string> R = l => { o.AppendLine("> " + l); o.Append(GameHarness.Run(l)); System.IO.File.WriteAllText("/tmp/pe-out.txt", o.ToString()); };
-            R("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル");
-            R("call PuzzlePreparationController.OnClickClinicStart");
-            R("wait");
-            R("show");
-            var gc = GameObject.Find("PuzzleGameController").GetComponent<PuzzleGameController>();
-            int lone = 0, groups = 0;
-            for (int k = 0; k < 200 && PuzzleGameController.remainTapCount > 0; k++)
-            {
-                var cell = gc.GetCell(UnityEngine.Random.Range(0, 7), UnityEngine.Random.Range(0, 6));
-                int before = PuzzleGameController.remainTapCount;
-                string name = cell.name;
-                o.AppendLine("# skills " + gc.skillcount + " staging " + PuzzleGameStagingController.isSkillStaging + " tap " + name + " attr " + cell.attribute_id + " score " + gc.score + " taps " + before + " gauges " + string.Join(",", gc.skillGauges.Select(g => g.value.ToString("0.00"))));
-                if (before == PuzzleGameController.remainTapCount) { }
-                GameHarness.Run("click PuzzleGameController/board/" + name);
-                if (before == PuzzleGameController.remainTapCount) { if (lone++ < 2) R("show"); }
-                else if (groups++ < 2) R("show");
-            }
-            R("wait");
-            R("show");
-            R("call PuzzleResultCanvasController.OnClickResult1End");
-            R("call PuzzleResultCanvasController.OnClickResult2End");
-            R("wait");
-            R("show");
-            R("click ResultCanvas/Result/rectTransform_Result3/Modal/Button_Retry");
-            R("wait");
-            R("show");
-            R("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル");
-            R("call PuzzlePreparationController.OnClickClinicStart");
-            R("wait");
-            R("call MenuWindowController.OnClickEnd");
-            R("wait");
-            R("show");
+            GameHarness.SignUp("パズル", "DPuzzle");
+            string screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル", "wait", "call PuzzlePreparationController.OnClickClinicStart", "wait", "wait 3", "show");
+            Assert.Contains("== D03PuzzleGameScene", screen);
+            Assert.Matches("PuzzleGameController/board/6, 5 \\[(黒瀬|城谷|不破|夏屋|爆弾)\\] \\[button\\]", screen);
+            int taps = PuzzleGameController.remainTapCount;
+            Assert.Contains("remainTapText \"" + taps + "\"", screen);
+            Assert.Contains("scoreText \"0\"", screen);
+
+            foreach (Match m in Regex.Matches(screen, "(PuzzleGameController/board/\\d, \\d) \\[")) if (PuzzleGameController.remainTapCount == taps) GameHarness.Run("click " + m.Groups[1].Value);
+            screen = GameHarness.Show();
+            Assert.Contains("remainTapText \"" + (taps - 1) + "\"", screen);
+            Assert.DoesNotContain("scoreText \"0\"", screen);
+            Assert.Equal(42, Regex.Matches(screen, "PuzzleGameController/board/\\d, \\d \\[").Count);
+
+            PuzzleGameController.remainTapCount = 1;
+            foreach (Match m in Regex.Matches(screen, "(PuzzleGameController/board/\\d, \\d) \\[")) if (PuzzleGameController.remainTapCount == 1) GameHarness.Run("click " + m.Groups[1].Value);
+            screen = GameHarness.Run("wait", "wait 3", "show");
+            var result = PuzzleDataController.GetController().result_PuzzleEnd.response.result;
+            Assert.Contains("ResultCanvas/Result [rank " + result.rank + "]", screen);
+            Assert.Contains("ResultCanvas/Result/scoreText \"" + result.score.ToString("#,0") + "\"", screen);
+            Assert.Contains("== B01HomeScene", GameHarness.Run("click ResultCanvas/Result/rectTransform_Result3/Modal/Button_Back_Result3", "wait", "show"));
         }
     }
 }

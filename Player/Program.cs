@@ -35,6 +35,12 @@ public static class Program
         Scene("A00Opening", typeof(OpeningController));
         Scene("A01Title", typeof(TitleController), typeof(OptionTopController));
         SceneTable.Count("A01Title", "TitleController.TitleBackgroundImages", 3);
+        // a scene's own modals are hidden, not destroyed, when they close, so the scene can show them again
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            foreach (GameObject root in scene.GetRootGameObjects())
+                foreach (ModalController modal in root.GetComponentsInChildren<ModalController>(true)) modal.leaveModalWhenClose = true;
+        };
         Scene("A01aTutorial", typeof(TutorialController));
         foreach (string modal in new[] { "InputNameModal", "InputBirthdayModal", "CheckInputModal" }) SceneTable.Inactive("A01aTutorial", "Canvas/" + modal);
         Scene("A05LoginBonus", typeof(LoginBonusController));

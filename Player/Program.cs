@@ -54,6 +54,9 @@ public static class Program
         Scene("CAvatar", typeof(AvatarSelectController));
         Add("CAvatar", "Canvas/TouchBlockMask");
         Scene("DPuzzle", typeof(PuzzlePreparationController));
+        // the stage detail's SupportItems: the four support toggles, then one last child that is not a toggle
+        for (int i = 0; i < 4; i++) Add("Common/Prefabs/Modal/StageDetailModal", "Modal/SupportItems/Child" + i, typeof(Toggle));
+        Add("Common/Prefabs/Modal/StageDetailModal", "Modal/SupportItems/Frame");
         Add("D03PuzzleGameScene", "PuzzleGameController", typeof(PuzzleGameController), typeof(FriendController));
         Scene("D03PuzzleGameScene");
         Add("D03PuzzleGameScene", "Canvas/Main", typeof(PuzzleGameStagingController));
@@ -96,6 +99,12 @@ public static class Program
         Add("StoryScene", "Canvas/LogView", typeof(LogView));
         SceneTable.Inactive("StoryScene", "Canvas/LogView");
         Add("StoryScene", "Canvas", typeof(StoryManager), typeof(FileLoader));
+        // the message, name box and next arrow sit in the message box, which hide UI turns off
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name != "StoryScene") return;
+            foreach (string part in new[] { "Message", "NameBox", "NextArrow" }) GameObject.Find("Canvas/" + part).transform.SetParent(GameObject.Find("Canvas/MessageBox").transform);
+        };
         Scene("EKarteScene", typeof(ScenarioController));
         Scene("FGachaScene", typeof(GachaController));
         Scene("G01MiniGameReady", typeof(MiniGameReadyController));
@@ -106,6 +115,7 @@ public static class Program
         Add("G02MiniGameScene", "Canvas/MenuWindow", typeof(MenuWindowController));
         SceneTable.Inactive("G02MiniGameScene", "Canvas/MenuWindow");
         Scene("HEvent", typeof(EventTopController));
+        SceneTable.Inactive("HEvent", "Canvas/H04");
         Scene("XAProfile", typeof(ProfileController));
         Scene("XBShop", typeof(ShopController));
         Scene("XCItemBox", typeof(ItemBoxController));

@@ -105,8 +105,11 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.SignUp("パズル", "DPuzzle");
-            string screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル", "wait", "call PuzzlePreparationController.OnClickClinicStart", "wait", "wait 3", "show");
+            GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル", "wait");
+            for (int i = 0; i < 4; i++) GameHarness.Run("click Canvas/StageDetailModal(Clone)/Modal/SupportItems/Child" + i);
+            string screen = GameHarness.Run("call PuzzlePreparationController.OnClickClinicStart", "wait", "wait 3", "show");
             Assert.Contains("== D03PuzzleGameScene", screen);
+            Assert.Equal(10, PuzzleDataController.supportItem.cell[7].probability);
             Assert.Matches("PuzzleGameController/board/6, 5 \\[(黒瀬|城谷|不破|夏屋|爆弾)\\] \\[button\\]", screen);
             int taps = PuzzleGameController.remainTapCount;
             Assert.Contains("remainTapText \"" + taps + "\"", screen);
@@ -117,6 +120,13 @@ namespace Tests
             Assert.Contains("remainTapText \"" + (taps - 1) + "\"", screen);
             Assert.DoesNotContain("scoreText \"0\"", screen);
             Assert.Equal(42, Regex.Matches(screen, "PuzzleGameController/board/\\d, \\d \\[").Count);
+            // a chain of 2 scores the seed's ratio (0.1) on top
+            PuzzleGameController gc = GameObject.Find("PuzzleGameController").GetComponent<PuzzleGameController>();
+            int before = gc.score;
+            gc.AddScore(null, new[] { gc.GetCell(0, 0) }.ToList(), 1);
+            int one = gc.score - before;
+            gc.AddScore(null, new[] { gc.GetCell(0, 0) }.ToList(), 2);
+            Assert.Equal(one * 1.1, gc.score - before - one, 1.1);
 
             PuzzleGameController.remainTapCount = 1;
             foreach (Match m in Regex.Matches(screen, "(PuzzleGameController/board/\\d, \\d) \\[")) if (PuzzleGameController.remainTapCount == 1) GameHarness.Run("click " + m.Groups[1].Value);

@@ -39,14 +39,14 @@ namespace Tests
             Assert.True(sm.AudioSources[0].isPlaying);
 
             string typing = GameHarness.Run("wait 0.3", "show");
-            Assert.Contains("Canvas/NameBox/NameText \"Mika\"", typing);
+            Assert.Contains("Canvas/MessageBox/NameBox/NameText \"Mika\"", typing);
             Assert.Contains("\"Good mor\"", typing);
             string held = GameHarness.Run("call StoryManager.OnClick", "wait 1", "show");
             Assert.Contains("\"Good morning, this is the first line.\\nSecond line.\"", held);
             Assert.DoesNotContain("Third", held);
 
             string next = GameHarness.Run("call StoryManager.OnClick", "wait 0.1", "show");
-            Assert.Contains("Canvas/NameBox/NameText \"Kurose\"", next);
+            Assert.Contains("Canvas/MessageBox/NameBox/NameText \"Kurose\"", next);
             Assert.Matches("MessageText \"Th[a-z ]*\"", next);
             Assert.Same(sm.FileLoader.GetTexture("chara_kurose"), sm.Layers[1].texture);
             Assert.Same(sm.FileLoader.GetAudio("voice_a.mp3"), sm.AudioSources[2].clip);

@@ -123,6 +123,8 @@ public static class Program
     {
       if (!(e is Bad)) Console.Error.WriteLine(e);
       env = new JsonObject { ["status"] = 3, ["message"] = e is Bad ? e.Message : "サーバーエラー: " + e.Message };
+      // the callers read response.me whatever the status: a known player's error answer carries it
+      if (Devices.TryGetValue(Q.GetValueOrDefault("d") ?? "", out var known) && known != null) env["response"] = new JsonObject { ["me"] = Me(known) };
     }
     if (Log) Console.WriteLine(c.Request.HttpMethod + " " + name + " d=" + Q.GetValueOrDefault("d") + " -> " + env["status"]);
     if (StateFile != null)

@@ -1,6 +1,6 @@
 // Stand-in for Unity's JsonUtility: public and [SerializeField] instance fields, nested [Serializable]
 // classes, arrays and List<T>, numbers, strings, bools, enums as numbers. Unknown keys are ignored;
-// missing keys and values of another kind keep the field's value.
+// missing keys and values of another kind keep the field's value, but a class field is never left null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,20 +59,24 @@ namespace UnityEngine
 
         static bool Supported(Type t) { Type e = Element(t); return Plain(e ?? t); }
 
-        static object Fill(object target, Dictionary<string, object> json)
+        static object Fill(object target, Dictionary<string, object> json, int depth = 0)
         {
             foreach (FieldInfo f in Fields(target.GetType()))
             {
                 object v;
-                if (!json.TryGetValue(f.Name, out v)) continue;
+                json.TryGetValue(f.Name, out v);
+                // Unity never leaves a [Serializable] class field null: a missing key or a null makes the object
+                // (down to its nesting limit of 10, which ends a class that holds its own type)
+                if (v == null && depth < 10 && f.GetValue(target) == null && Element(f.FieldType) == null && f.FieldType.IsClass && f.FieldType != typeof(string)) v = new Dictionary<string, object>();
+                if (v == null) continue;
                 bool ok;
-                object value = Convert(f.FieldType, v, f.GetValue(target), out ok);
+                object value = Convert(f.FieldType, v, f.GetValue(target), out ok, depth + 1);
                 if (ok) f.SetValue(target, value);
             }
             return target;
         }
 
-        static object Convert(Type t, object v, object current, out bool ok)
+        static object Convert(Type t, object v, object current, out bool ok, int depth)
         {
             ok = true;
             Type e = Element(t);
@@ -84,7 +88,7 @@ namespace UnityEngine
                 for (int i = 0; i < items.Count; i++)
                 {
                     bool itemOk;
-                    object item = Convert(e, items[i], null, out itemOk);
+                    object item = Convert(e, items[i], null, out itemOk, depth);
                     if (!itemOk) item = e.IsValueType ? Activator.CreateInstance(e) : e == typeof(string) ? "" : New(e);
                     if (t.IsArray) list[i] = item; else list.Add(item);
                 }
@@ -109,7 +113,7 @@ namespace UnityEngine
             }
             var obj = v as Dictionary<string, object>;
             if (obj == null) { ok = false; return null; }
-            return Fill(current ?? New(t), obj);
+            return Fill(current ?? New(t), obj, depth);
         }
 
         static void WriteObject(StringBuilder sb, object obj, int depth)

@@ -46,6 +46,7 @@ public static class Program
         Scene("A05LoginBonus", typeof(LoginBonusController));
         Scene("B01HomeScene", typeof(HomeController));
         SceneTable.Inactive("B01HomeScene", "Canvas/A06ForceInformation");
+        Add("B01HomeScene", "Canvas/A06ForceInformation/Modal/Toggle", typeof(Toggle));
         Scene("B04PresentBox", typeof(PresentController));
         Scene("B06Friend", typeof(FriendController));
         Add("B06Friend", "Canvas/Mypage/Tab", typeof(TabController));
@@ -119,6 +120,8 @@ public static class Program
         // that DPuzzle fills and D03PuzzleGameScene reads (it must survive the load); the load screen's canvas;
         // the tutorial guide's default pointer anchor; the option modal, whose backup reads the profile on its own object.
         Add("Common/Prefabs/B11_Menu", "", typeof(MenuController));
+        // the news modal (opened from the side menu): its detail pane holds the web view that shows a topic's body
+        Add("Common/Prefabs/Modal/B02", "detailrect/WebView", typeof(UniWebView));
         Add("Common/Prefabs/Manager/PuzzleDataController", "", typeof(PuzzleDataController), typeof(DontDestoryGameobjectInDebug));
         Add("Common/Prefabs/Load", "LoadCanvas", typeof(Canvas));
         Add("Common/Prefabs/TutorialView", "KuroImageAnchor");

@@ -328,8 +328,7 @@ public class DownloadManager : MonoBehaviour
 
     public static void CacheDelete()
     {
-        // Deletes the whole image cache recursively; this throws if the folder does not exist yet.
         DirectoryInfo dir = new DirectoryInfo(GetCacheDirectoryPath());
-        dir.Delete(true);
+        if (dir.Exists) dir.Delete(true);
     }
 }

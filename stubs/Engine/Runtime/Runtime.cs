@@ -315,7 +315,9 @@ namespace UnityEngine
                 Component placed = t == typeof(GameObject) || !lookup ? null : SceneManagement.SceneManager.Placed(t);
                 if (placed != null || lookup && SceneTable.Places(t)) return placed;
                 if (t.IsAbstract || t.IsInterface || owner.m_GameObject.m_FillDepth >= MaxFillDepth) return null;
-                GameObject g = Placeholder(name, owner.transform);
+                // a child of that name that the table declares (a prefab's content under the field's object) is the field's object
+                Transform declared = owner.transform.m_Children.FirstOrDefault(c => c.name == name && !c.m_Destroyed);
+                GameObject g = declared != null ? declared.gameObject : Placeholder(name, owner.transform);
                 g.m_FillDepth = owner.m_GameObject.m_FillDepth + 1;
                 return t == typeof(GameObject) ? g : (object)g.GetComponent(t);
             }

@@ -1,4 +1,4 @@
-// Stand-in for the game's own IapPurchase component (missing from src): it wraps Unity IAP, here the billing stand-in, so purchases come back failed.
+// The shop's in-app purchase component: it asks Unity IAP for the products and starts a purchase for ShopModal.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

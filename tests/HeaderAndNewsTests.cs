@@ -1,0 +1,38 @@
+using Xunit;
+using static Tests.GameHarness;
+
+namespace Tests
+{
+    [Collection("Engine")]
+    public class HeaderAndNewsTests
+    {
+        // A buy the server refuses shows its message once, and the header keeps the player's diamonds.
+        [Fact]
+        public void ARefusedBuyShowsOneDialogAndTheHeaderKeepsItsValues()
+        {
+            Start();
+            SignUp("リン");
+            for (int i = 0; i < 16; i++) Get<APIManager.ResponseBase>("item_buy.php", "id", "3");   // 500 - 16 x 30 leaves 20 diamonds
+            Load("B01HomeScene");
+            string screen = Run("call HeaderController.OnClickHealAP", "wait", "click Canvas/Y04ab(Clone)/APContent/ShopPrototype(Clone)",
+                "click Canvas/Y01a(Clone)/Modal/Buttons/Button_Accept", "wait", "show");
+            Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ダイヤが足りません。\"", screen);
+            Assert.DoesNotContain("Y02a(Clone)#1", screen);
+            Assert.Contains("Canvas/Header/Diamond/Value \"20\"", screen);
+        }
+
+        // The side menu's news lists each topic once under "all"; a topic opens its body, back returns, close closes.
+        [Fact]
+        public void ANewsTopicOpensItsBodyAndTheModalGoesBackAndCloses()
+        {
+            Start();
+            SignUp("ソラ", "B01HomeScene");
+            const string All = "Canvas/B02(Clone)/Modal/Contents/List/Content/Child0/Scroll View/Viewport/Content/";
+            string screen = Run("call HeaderController.OnClickMenu", "call MenuController.OnClickNewsButton", "wait", "click " + All + "InfoPrefabs(Clone)", "wait", "show");
+            Assert.DoesNotContain(All + "InfoPrefabs(Clone)#3", screen);
+            Assert.Contains("[web] ゆめの世界へようこそ！", screen);
+            Assert.DoesNotContain("[web]", Run("call InformationController.OnClickBackButton", "show"));
+            Assert.DoesNotContain("B02(Clone)", Run("click Canvas/B02(Clone)/Modal/Buttons/Button_Cancel", "wait", "show"));
+        }
+    }
+}

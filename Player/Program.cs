@@ -94,18 +94,13 @@ public static class Program
         SceneTable.Count("E02ScenarioSelect", "ScenarioSelectController.cellobjects", 10);
         SceneTable.Count("E02ScenarioSelect", "AnimationImage.sprites", 1);
         Scene("StoryScene");
-        Add("StoryScene", "Canvas/Message", typeof(Message));
-        Add("StoryScene", "Canvas/NameBox", typeof(NameBox));
-        Add("StoryScene", "Canvas/NextArrow", typeof(NextArrow));
+        // the message, name box and next arrow sit in the message box, which hide UI turns off
+        Add("StoryScene", "Canvas/MessageBox/Message", typeof(Message));
+        Add("StoryScene", "Canvas/MessageBox/NameBox", typeof(NameBox));
+        Add("StoryScene", "Canvas/MessageBox/NextArrow", typeof(NextArrow));
         Add("StoryScene", "Canvas/LogView", typeof(LogView));
         SceneTable.Inactive("StoryScene", "Canvas/LogView");
         Add("StoryScene", "Canvas", typeof(StoryManager), typeof(FileLoader));
-        // the message, name box and next arrow sit in the message box, which hide UI turns off
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name != "StoryScene") return;
-            foreach (string part in new[] { "Message", "NameBox", "NextArrow" }) GameObject.Find("Canvas/" + part).transform.SetParent(GameObject.Find("Canvas/MessageBox").transform);
-        };
         Scene("EKarteScene", typeof(ScenarioController));
         Scene("FGachaScene", typeof(GachaController));
         Scene("G01MiniGameReady", typeof(MiniGameReadyController));

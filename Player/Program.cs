@@ -49,6 +49,17 @@ public static class Program
         Scene("B04PresentBox", typeof(PresentController));
         Scene("B06Friend", typeof(FriendController));
         Add("B06Friend", "Canvas/Mypage/Tab", typeof(TabController));
+        // the friend tabs: four pages under Content (friends, sent requests, received requests, search), a button for each under Tabs
+        for (int i = 0; i < 4; i++) Add("B06Friend", "Canvas/Mypage/Tab/Content/Child" + i);
+        foreach (string tab in new[] { "Friend", "Requesting", "Add", "Search" }) Add("B06Friend", "Canvas/Mypage/Tab/Tabs/" + tab);
+        SceneTable.Count("B06Friend", "TabController.tabs", 0);
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name != "B06Friend") return;
+            TabController tabs = GameObject.Find("Canvas/Mypage/Tab").GetComponent<TabController>();
+            tabs.tabcontents = new System.Collections.Generic.List<RectTransform> { tabs.transform.Find("Content").GetComponent<RectTransform>() };
+            tabs.tabparent = tabs.transform.Find("Tabs").gameObject;
+        };
         Scene("B08FriendTalk", typeof(FriendMessageController));
         Scene("B09Mission", typeof(MissionController));
         Scene("CAvatar", typeof(AvatarSelectController));

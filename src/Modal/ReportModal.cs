@@ -14,6 +14,9 @@ namespace Modal
     {
         private Transform togglestrans;
 
+        // The reason rows made from the categories; Cause also holds the Title and the template row.
+        private List<Transform> toggles = new List<Transform>();
+
         private int selectIndex;
 
         // Start is called before the first frame update
@@ -51,6 +54,7 @@ namespace Modal
                 GameObject obj = Instantiate(togglePrefab);
 
                 obj.transform.SetParent(togglestrans);
+                toggles.Add(obj.transform);
                 obj.transform.localScale = new Vector3(1f, 1f, 1f);
 
                 Button button = obj.transform.GetComponent<Button>();
@@ -60,8 +64,6 @@ namespace Modal
                 button.transform.Find("Label").GetComponent<Text>().text = categories[i];
             }
 
-            // Destroy is deferred, so the template still counts as child 0 during the
-            // OnClickToggle(0) call below. Later calls index the remaining children.
             Destroy(togglePrefab);
 
             // An empty categories list leaves no rows after the template is gone, so
@@ -74,15 +76,15 @@ namespace Modal
             // Only one checkmark is visible at a time. This is drawn by hand rather than with a
             // ToggleGroup.
             selectIndex = index;
-            for (int i = 0; i < togglestrans.childCount; i++)
+            for (int i = 0; i < toggles.Count; i++)
             {
-                togglestrans.GetChild(i).Find("Background/Checkmark").GetComponent<Image>().enabled = (i == index);
+                toggles[i].Find("Background/Checkmark").GetComponent<Image>().enabled = (i == index);
             }
         }
 
         public string GetSelectedCategoryName()
         {
-            return togglestrans.GetChild(selectIndex).Find("Label").GetComponent<Text>().text;
+            return toggles[selectIndex].Find("Label").GetComponent<Text>().text;
         }
     }
 }

@@ -647,7 +647,7 @@ public static class Program
       Add(p, "exp", exp1, "パズル"); Add(p, "sp", sp1, "パズル"); Add(p, "heart", heart1, "パズル"); Add(p, "fp", p.Friends.Contains(s.Friend) ? 10 : 5, "スキルレンタル");
       int total = score + scoreBonus;
       p.Best[s.Id] = Math.Max(p.Best.GetValueOrDefault(s.Id), total); p.Scores.Add((Now, total));
-      Stat(p, "puzzle_clear", 1); Stat(p, "puzzle_score_max", total, true); Stat(p, "puzzle_score_total", total); Stat(p, "puzzle_treasure", boxes); Stat(p, "puzzle_rank3", rank == 3 ? 1 : 0);
+      Stat(p, "puzzle_clear", 1); Stat(p, "puzzle_score_total", total); Stat(p, "puzzle_treasure", boxes); Stat(p, "puzzle_rank3", rank == 3 ? 1 : 0);
       Stat(p, "puzzle_cell", Opt("cell")); Stat(p, "puzzle_chain", Opt("chain"), true); Stat(p, "puzzle_skill", Opt("skill")); Stat(p, "heart_max", p.V["heart"], true);
       for (int c = 1; c <= 6; c++) Stat(p, "puzzle_cell_" + c, Opt("cell_" + c));
       var tlist = Arr(pz["treasure"]); var treasure = new JsonArray();
@@ -910,6 +910,7 @@ public static class Program
   {
     var o = new JsonObject { ["user_id"] = p.Id, ["user_level"] = Level(p) };
     foreach (var kv in p.Stats) o[kv.Key] = kv.Value;
+    o["puzzle_score_max"] = p.Best.Values.DefaultIfEmpty().Max();
     return o;
   }
 }

@@ -35,6 +35,12 @@ public static class Program
         Scene("A00Opening", typeof(OpeningController));
         Scene("A01Title", typeof(TitleController), typeof(OptionTopController));
         SceneTable.Count("A01Title", "TitleController.TitleBackgroundImages", 3);
+        // the title's debug objects, kept by a debug build only: info and tutorial buttons, device and build text, FPS, the device id panel
+        Add("A01Title", "DebugInfoCanvas", typeof(ActiveOnlyDebugBuild), typeof(TitleDebugButton), typeof(DebugInfoController));
+        Add("A01Title", "DebugInfoCanvas/BuildInfo/Text", typeof(DebugTextController));
+        Add("A01Title", "DebugInfoCanvas/FPS", typeof(ShowDebugInfo));
+        Add("A01Title", "DebugInfoCanvas/Contents/DebugDID");
+        SceneTable.Inactive("A01Title", "DebugInfoCanvas/Contents");
         // a scene's own modals are hidden, not destroyed, when they close, so the scene can show them again
         SceneManager.sceneLoaded += (scene, mode) =>
         {
@@ -46,6 +52,15 @@ public static class Program
         Scene("A05LoginBonus", typeof(LoginBonusController));
         Scene("B01HomeScene", typeof(HomeController));
         SceneTable.Inactive("B01HomeScene", "Canvas/A06ForceInformation");
+        // the minigame stage-select button, shown to a dev_flag-1 account; its Button is added on load (a Button the
+        // table placed would be what every serialized Button field points at)
+        Add("B01HomeScene", "Canvas/Contents/MiniGameStageSelectButton", typeof(DebugButtonController));
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name != "B01HomeScene") return;
+            Button stageSelect = GameObject.Find("Canvas/Contents/MiniGameStageSelectButton").AddComponent<Button>();
+            stageSelect.onClick.AddListener(GameObject.Find("Canvas").GetComponent<HomeController>().OnClickMiniGameStageSelectButton);
+        };
         Scene("B04PresentBox", typeof(PresentController));
         Scene("B06Friend", typeof(FriendController));
         Add("B06Friend", "Canvas/Mypage/Tab", typeof(TabController));

@@ -20,7 +20,7 @@ class Sess { public string Kind; public P P; public int Id, Mission, Friend; pub
 class State { public List<P> Players; public Dictionary<string, int> Devices; public int NextUA, NextGift; }
 class P
 {
-  public int Id, LoginStep, BonusPuzzle; public string Nick = "", Intro = "", Code, Pin, Bg = "", LastScenario = "";
+  public int Id, LoginStep, BonusPuzzle, DevFlag; public string Nick = "", Intro = "", Code, Pin, Bg = "", LastScenario = "";
   public bool TutorialGacha; public DateTime Seen, LastLogin, BonusUntil;
   public Dictionary<string, int> V = new Dictionary<string, int>(), Stats = new Dictionary<string, int>();
   public Dictionary<string, double> G = new Dictionary<string, double>(); public Dictionary<string, DateTime> GAt = new Dictionary<string, DateTime>();
@@ -297,7 +297,7 @@ public static class Program
     foreach (var k in new[] { "ticket", "heart", "premium_diamond", "free_diamond", "sp", "fp", "ep", "kp", "avatar_capacity", "peep_ticket" }) me[k] = p.V[k];
     for (int i = 1; i <= 6; i++) me["support_" + i] = support(i);
     me["diamond"] = Have(p, "diamond"); me["friend_request_count"] = Received(p).Count(); me["peep_diamond"] = I(R["peep_diamond"]);
-    me["exp_curve"] = R["exp_curve"].DeepClone(); me["dev_flag"] = 0;
+    me["exp_curve"] = R["exp_curve"].DeepClone(); me["dev_flag"] = p.DevFlag;
     return me;
   }
 

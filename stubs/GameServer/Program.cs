@@ -20,7 +20,7 @@ class Sess { public string Kind; public P P; public int Id, Mission, Friend; pub
 class State { public List<P> Players; public Dictionary<string, int> Devices; public int NextUA, NextGift; }
 class P
 {
-  public int Id, LoginStep, BonusPuzzle; public string Nick = "", Intro = "", Code, Pin, Bg = "", LastScenario = "";
+  public int Id, LoginStep, BonusPuzzle, DevFlag; public string Nick = "", Intro = "", Code, Pin, Bg = "", LastScenario = "";
   public bool TutorialGacha; public DateTime Seen, LastLogin, BonusUntil;
   public Dictionary<string, int> V = new Dictionary<string, int>(), Stats = new Dictionary<string, int>();
   public Dictionary<string, double> G = new Dictionary<string, double>(); public Dictionary<string, DateTime> GAt = new Dictionary<string, DateTime>();
@@ -299,7 +299,7 @@ public static class Program
     foreach (var k in new[] { "ticket", "heart", "premium_diamond", "free_diamond", "sp", "fp", "ep", "kp", "avatar_capacity", "peep_ticket" }) me[k] = p.V[k];
     for (int i = 1; i <= 6; i++) me["support_" + i] = support(i);
     me["diamond"] = Have(p, "diamond"); me["friend_request_count"] = Received(p).Count(); me["peep_diamond"] = I(R["peep_diamond"]);
-    me["exp_curve"] = R["exp_curve"].DeepClone(); me["dev_flag"] = 0;
+    me["exp_curve"] = R["exp_curve"].DeepClone(); me["dev_flag"] = p.DevFlag;
     return me;
   }
 
@@ -649,7 +649,7 @@ public static class Program
       Add(p, "exp", exp1, "パズル"); Add(p, "sp", sp1, "パズル"); Add(p, "heart", heart1, "パズル"); Add(p, "fp", p.Friends.Contains(s.Friend) ? 10 : 5, "スキルレンタル");
       int total = score + scoreBonus;
       p.Best[s.Id] = Math.Max(p.Best.GetValueOrDefault(s.Id), total); p.Scores.Add((Now, total));
-      Stat(p, "puzzle_clear", 1); Stat(p, "puzzle_score_max", total, true); Stat(p, "puzzle_score_total", total); Stat(p, "puzzle_treasure", boxes); Stat(p, "puzzle_rank3", rank == 3 ? 1 : 0);
+      Stat(p, "puzzle_clear", 1); Stat(p, "puzzle_score_total", total); Stat(p, "puzzle_treasure", boxes); Stat(p, "puzzle_rank3", rank == 3 ? 1 : 0);
       Stat(p, "puzzle_cell", Opt("cell")); Stat(p, "puzzle_chain", Opt("chain"), true); Stat(p, "puzzle_skill", Opt("skill")); Stat(p, "heart_max", p.V["heart"], true);
       for (int c = 1; c <= 6; c++) Stat(p, "puzzle_cell_" + c, Opt("cell_" + c));
       var tlist = Arr(pz["treasure"]); var treasure = new JsonArray();
@@ -912,6 +912,7 @@ public static class Program
   {
     var o = new JsonObject { ["user_id"] = p.Id, ["user_level"] = Level(p) };
     foreach (var kv in p.Stats) o[kv.Key] = kv.Value;
+    o["puzzle_score_max"] = p.Best.Values.DefaultIfEmpty().Max();
     return o;
   }
 }

@@ -313,7 +313,8 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject))
             {
                 Component placed = t == typeof(GameObject) || !lookup ? null : SceneManagement.SceneManager.Placed(t);
-                if (placed != null || lookup && SceneTable.Places(t)) return placed;
+                // a game component that the table places in another scene is none of this one's; an engine one is the field's own
+                if (placed != null || lookup && !IsEngine(t) && SceneTable.Places(t)) return placed;
                 if (t.IsAbstract || t.IsInterface || owner.m_GameObject.m_FillDepth >= MaxFillDepth) return null;
                 // a child of that name that the table declares (a prefab's content under the field's object) is the field's object
                 Transform declared = owner.transform.m_Children.FirstOrDefault(c => c.name == name && !c.m_Destroyed);

@@ -105,6 +105,13 @@ public static class Program
         Scene("G02MiniGameScene", typeof(MiniGameController));
         Add("G02MiniGameScene", "Canvas/MenuWindow", typeof(MenuWindowController));
         SceneTable.Inactive("G02MiniGameScene", "Canvas/MenuWindow");
+        // the framing raycast looks for the characters' masks on their layer (Default); while the game's clock runs a
+        // console command plays a short step, as a player's next touch comes while the game goes on
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == "G02MiniGameScene") GameObject.Find("Canvas").GetComponent<MiniGameController>().targetLayer = 1 << LayerMask.NameToLayer("Default");
+        };
+        ConsoleRunner.playing = () => SceneManager.GetActiveScene().name == "G02MiniGameScene" && MiniGameController.isGameActive;
         Scene("HEvent", typeof(EventTopController));
         Scene("XAProfile", typeof(ProfileController));
         Scene("XBShop", typeof(ShopController));

@@ -28,7 +28,8 @@ namespace Tests
                 probe.Stop();
                 server = GameServer.Program.Start(port);
                 Environment.SetEnvironmentVariable("GAME_API_HOSTS",
-                    "app.game-api.example=http://127.0.0.1:" + port + ",app-beta.game-api.example=http://127.0.0.1:" + port);
+                    "app.game-api.example=http://127.0.0.1:" + port + ",app-beta.game-api.example=http://127.0.0.1:" + port
+                    + ",app.gacha-game.example=http://127.0.0.1:" + port);
                 global::Program.Register();
             }
             string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));

@@ -1,8 +1,10 @@
 // Stands in for the game's server: answers /api/2/<name>.php and file.php on 127.0.0.1 from seed.json, keeping each player's state in memory.
 using System;
 using System.Collections.Generic;
+using System.Buffers.Binary;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -49,6 +51,7 @@ public static class Program
   static readonly string[] Keys = { "exp", "heart", "free_diamond", "premium_diamond", "sp", "fp", "ep", "ep_total", "kp", "ticket", "peep_ticket", "avatar_capacity" };
   static readonly Dictionary<string, string> Names = new Dictionary<string, string> { ["diamond"] = "ダイヤ", ["premium_diamond"] = "有償ダイヤ", ["heart"] = "ハートPt", ["fp"] = "FP", ["ticket"] = "チケット", ["sp"] = "ストーリーPt", ["ep"] = "イベントPt", ["kp"] = "鍵", ["ap"] = "AP", ["bp"] = "BP", ["peep_ticket"] = "ノゾキミチケット" };
   static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAYAAACp8Z5+AAAADElEQVR42mNgoBwAAABEAAHpHptRAAAAAElFTkSuQmCC");
+  static readonly Dictionary<string, byte[]> Images = new Dictionary<string, byte[]>();
   static readonly byte[] Mp3 = Enumerable.Range(0, 38 * 417).Select(i => (byte)(i % 417 == 0 ? 0xFF : i % 417 == 1 ? 0xFB : i % 417 == 2 ? 0x90 : i % 417 == 3 ? 0xC0 : 0)).ToArray();
   static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
   static DateTime Now => DateTime.Now;
@@ -101,6 +104,11 @@ public static class Program
     string raw = c.Request.RawUrl ?? "/", path = raw.Split('?')[0];
     Q = Parse(raw.Contains('?') ? raw.Substring(raw.IndexOf('?') + 1) : "");
     if (c.Request.HasEntityBody) foreach (var kv in Parse(new StreamReader(c.Request.InputStream, Encoding.UTF8).ReadToEnd())) Q[kv.Key] = kv.Value;
+    if (path.StartsWith("/web/gacha"))
+    {
+      byte[] html = GachaHtml(path.StartsWith("/web/gacha_prob/"), path.StartsWith("/web/gacha_prob/") ? Q.GetValueOrDefault("id") : path.Substring(11));
+      Write(c, html == null ? 404 : 200, "text/html; charset=utf-8", html ?? Encoding.UTF8.GetBytes("not found")); return;
+    }
     if (!path.StartsWith("/api/2/")) { Write(c, 404, "text/plain", Encoding.UTF8.GetBytes("not found")); return; }
     string name = path.Substring(7);
     if (name == "file.php")
@@ -108,7 +116,7 @@ public static class Program
       string key = new[] { Q.GetValueOrDefault("name"), Q.GetValueOrDefault("id") }.FirstOrDefault(s => !string.IsNullOrEmpty(s));
       bool audio = key != null && (key.EndsWith(".mp3") || key.EndsWith(".wav"));
       if (key == null || key == "0") Write(c, 404, "text/plain", Encoding.UTF8.GetBytes("no file"));
-      else Write(c, 200, audio ? "audio/mpeg" : "image/png", audio ? Mp3 : Png);
+      else Write(c, 200, audio ? "audio/mpeg" : "image/png", audio ? Mp3 : Images.GetValueOrDefault(key, Png));
       return;
     }
     JsonObject env;
@@ -191,6 +199,46 @@ public static class Program
         cp.Add(new JsonObject { ["id"] = n++, ["avatar_curve_id"] = I(c["id"]), ["x"] = Math.Round(k / 100.0, 2), ["y"] = CurveY(I(c["id"]), k / 100.0) });
     S["avatar_curve_param"] = cp;
     foreach (var u in Arr(S["users"])) NewPlayer(u.AsObject(), true);
+    foreach (var pe in Peeps.Values) foreach (JsonObject x in Arr(pe["bg"]).Concat(Arr(pe["block"])).Concat(Arr(pe["chara"])).Where(x => x["width"] != null))
+        foreach (var kv in x.Where(kv => kv.Key.StartsWith("file_id"))) Images[T(kv.Value)] = BlankPng(I(x["width"]), I(x["height"]));
+  }
+
+  // A transparent PNG of the size the seed gives an image.
+  static byte[] BlankPng(int w, int h)
+  {
+    var z = new MemoryStream();
+    using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true)) for (int y = 0; y < h; y++) zs.Write(new byte[1 + 4 * w]);
+    var png = new MemoryStream(); png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
+    var ihdr = new byte[13]; BinaryPrimitives.WriteInt32BigEndian(ihdr, w); BinaryPrimitives.WriteInt32BigEndian(ihdr.AsSpan(4), h); ihdr[8] = 8; ihdr[9] = 6;
+    foreach (var (type, data) in new[] { ("IHDR", ihdr), ("IDAT", z.ToArray()), ("IEND", new byte[0]) })
+    {
+      byte[] body = Encoding.ASCII.GetBytes(type).Concat(data).ToArray(), n = new byte[4];
+      uint crc = ~body.Aggregate(0xFFFFFFFFu, (c, b) => Enumerable.Range(0, 8).Aggregate(c ^ b, (x, _) => (x & 1) != 0 ? 0xEDB88320 ^ (x >> 1) : x >> 1));
+      BinaryPrimitives.WriteInt32BigEndian(n, data.Length); png.Write(n); png.Write(body); BinaryPrimitives.WriteUInt32BigEndian(n, crc); png.Write(n);
+    }
+    return png.ToArray();
+  }
+
+  // The gacha pages the client opens in a web view, for a page id: /web/gacha/<id> lists each gacha's avatars,
+  // /web/gacha_prob/?id=<id> each one's chance from the pool's weights (rounded so that a gacha's chances add up to 100%).
+  static byte[] GachaHtml(bool prob, string id)
+  {
+    var page = Arr(S["gacha_page"]).FirstOrDefault(pg => T(pg["id"]) == id);
+    if (page == null) return null;
+    var sb = new StringBuilder("<html><body>");
+    foreach (var g in Arr(page["gacha"]))
+    {
+      var pool = Arr(g["pool"]); int sum = pool.Sum(x => I(x[1])), acc = 0, prev = 0;
+      sb.Append("<h2>" + T(g["name"]) + "</h2><ul>");
+      foreach (var x in pool)
+      {
+        var a = Av[I(x[0])]; acc += I(x[1]); int cum = (int)Math.Round(acc * 10000.0 / sum);
+        sb.Append("<li>" + T(a["name"]) + " (" + T(Ranks[I(a["avatar_rank_id"])]["name"]) + ") " + (prob ? ((cum - prev) / 100.0).ToString("0.00", CultureInfo.InvariantCulture) + "%" : T(a["description"])) + "</li>");
+        prev = cum;
+      }
+      sb.Append("</ul>");
+    }
+    return Encoding.UTF8.GetBytes(sb.Append("</body></html>").ToString());
   }
 
   static double CurveY(int id, double x)
@@ -827,7 +875,7 @@ public static class Program
       var p = Pl(); var s = TakeSession(p, "peep"); int score = Int("score"), n = Math.Max(0, Opt("treasure"));
       var rewards = Arr(Peeps[s.Id]["rewards"]); var t = new JsonArray();
       for (int i = 0; i < Math.Min(n, 3) && rewards.Count > 0; i++) { int item = I(rewards[i % rewards.Count]); GiveOrGift(p, item, 1, "ノゾキミ"); t.Add(Treasure(item, 1)); }
-      Stat(p, "peep_clear", 1);
+      Add(p, "fp", Math.Max(0, score), "ノゾキミ"); Stat(p, "peep_clear", 1);
       return new JsonObject { ["me"] = Me(p), ["treasure"] = t, ["session"] = Str("session") };
     },
 

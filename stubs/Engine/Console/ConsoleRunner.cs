@@ -19,6 +19,10 @@ namespace UnityEngine
         public static int settleFrames = 600, waitFrames = 3600;
         // what the start adds to show for a game component that draws something of its own (e.g. a puzzle cell's colour)
         public static Func<Component, string> describe;
+        // what the start sets for a screen that plays on its own clock (something is always pending there): while it is
+        // true a command runs only stepSeconds of frames instead of settling
+        public static Func<bool> playing;
+        public static float stepSeconds = 0.5f;
 
         public static void Run(TextReader input, TextWriter output)
         {
@@ -59,8 +63,11 @@ namespace UnityEngine
                 output.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
             }
             EngineLoop.Frame();
-            EngineLoop.RunUntilIdle(settleFrames);
+            for (int n = 0; n < settleFrames && !Playing() && EngineLoop.RunUntilIdle(1) > 0; n++) { }
+            if (Playing()) for (int i = 0; i < stepSeconds / EngineLoop.frameTime; i++) EngineLoop.Frame();
         }
+
+        static bool Playing() { return playing != null && playing(); }
 
         static void Wait(string rest)
         {
@@ -265,6 +272,22 @@ namespace UnityEngine
         static void Drag(string rest, TextWriter o)
         {
             var path = Words(rest);
+            float v;
+            if (path.Count >= 4 && path.Count % 2 == 0 && path.All(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v)))
+            {
+                // screen points X Y X Y ...: the finger goes down on the first, moves through the others and lifts on the last
+                var at = Vector2.zero;
+                for (int i = 0; i < path.Count; i += 2)
+                {
+                    at = new Vector2(float.Parse(path[i], CultureInfo.InvariantCulture), float.Parse(path[i + 1], CultureInfo.InvariantCulture));
+                    Pointer(at, i == 0 ? TouchPhase.Began : TouchPhase.Moved);
+                    EngineLoop.Frame();
+                }
+                Pointer(at, TouchPhase.Ended);
+                EngineLoop.Frame();
+                PointerOff();
+                return;
+            }
             var objs = new List<GameObject>();
             foreach (string p in path) { GameObject g = Target(p, o); if (g == null) return; objs.Add(g); }
             if (objs.Count == 0) { o.WriteLine("error: drag PATH1 PATH2 ..."); return; }

@@ -1,4 +1,5 @@
-// Stand-in for the UniWebView plug-in: the web view holds its URL or HTML and shows it on the console screen while visible.
+// Stand-in for the UniWebView plug-in: the web view holds its URL or HTML and shows it on the console screen while visible;
+// the page of a loaded URL on a mapped host (GAME_API_HOSTS) is fetched over HTTP and its text shown after the URL.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -27,6 +28,7 @@ public class UniWebView : MonoBehaviour, IConsoleView
     public bool Visible { get; private set; }
     public string Url { get; private set; }
     public string Html { get; private set; }
+    string page;
 
     string pageStarting;
     Action evaluated;
@@ -46,10 +48,12 @@ public class UniWebView : MonoBehaviour, IConsoleView
         get
         {
             if (!Visible) return null;
-            if (Html == null) return "[web] " + Url;
-            return "[web] " + Regex.Replace(Regex.Replace(Html, "<[^>]*>", " "), @"\s+", " ").Trim();
+            if (Html == null) return "[web] " + Url + (page == null ? "" : " " + Text(page));
+            return "[web] " + Text(Html);
         }
     }
+
+    static string Text(string html) { return Regex.Replace(Regex.Replace(html, "<[^>]*>", " "), @"\s+", " ").Trim(); }
 
     public void Show(bool fade = false, UniWebViewTransitionEdge edge = UniWebViewTransitionEdge.None, float duration = 0.4f)
     {
@@ -68,6 +72,9 @@ public class UniWebView : MonoBehaviour, IConsoleView
     {
         Url = url;
         Html = null;
+        page = null;
+        WebCall call = null;
+        if (WebCall.Map(url) != url) call = new WebCall(url, null, () => { if (call.Code == 200 && Url == url) page = System.Text.Encoding.UTF8.GetString(call.Data); });
         pageStarting = url;
         waiting.Add(this);
         Console.WriteLine("[WebView] Load " + url);

@@ -1,0 +1,44 @@
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // A round of the minigame (ノゾキミ) played from home at the console: at the round's second line the judge scores the
+    // framing; the seed puts the characters to the right of where the view starts.
+    [Collection("Engine")]
+    public class MiniGameTests
+    {
+        // What the screen shows just after the first round's judge, for the drags made before it.
+        static string FirstRound(params string[] drags)
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("Peep", "B01HomeScene");
+            GameHarness.Run("call HomeController.OnClickMiniGameButton", "click Canvas/Y01a(Clone)/Modal/Buttons/Button_Accept",
+                "click Canvas/TextAndImageTabModal(Clone)/Modal/Buttons/Button_Accept");
+            MiniGameController gc = GameObject.Find("Canvas").GetComponent<MiniGameController>();
+            for (int i = 0; i < 900 && gc.gameState == 0; i++) EngineLoop.Frame();
+            GameHarness.Run(drags);
+            for (int i = 0; i < 900 && gc.gameState != 3; i++) EngineLoop.Frame();
+            string shown = GameHarness.Run("wait 0.2", "show");
+            // played to its end, as time up stops the view's drift (the menu's quit leaves it running)
+            GameHarness.Run("wait");
+            return shown;
+        }
+
+        [Fact]
+        public void DraggingTheViewOntoTheCharactersPassesTheRound()
+        {
+            string shown = FirstRound("drag 1000 960 0 960", "drag 1000 960 0 960", "drag 1000 960 800 960");
+            Assert.Contains("Canvas/Game/Fukidashi/Text", shown);
+            Assert.Matches("Canvas/PrefabScoreEffect\\(Clone\\)/Value \"\\+ [12]\"", shown);
+        }
+
+        [Fact]
+        public void ARoundWithoutTheCharactersInViewFails()
+        {
+            string shown = FirstRound();
+            Assert.Contains("Canvas/Game/Fukidashi/Text", shown);
+            Assert.DoesNotContain("PrefabScoreEffect", shown);
+        }
+    }
+}

@@ -19,8 +19,8 @@ namespace UnityEngine
         public static int settleFrames = 600, waitFrames = 3600;
         // what the start adds to show for a game component that draws something of its own (e.g. a puzzle cell's colour)
         public static Func<Component, string> describe;
-        // what the start sets for a screen that plays on its own clock (something is always pending there): while it is
-        // true a command runs only stepSeconds of frames instead of settling
+        // what the start sets for a screen that plays on its own clock (something is always pending there): a command
+        // settles only until it is true, then runs stepSeconds of frames
         public static Func<bool> playing;
         public static float stepSeconds = 0.5f;
 

@@ -13,13 +13,14 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.SignUp("Peep", "B01HomeScene");
-            GameHarness.Run("call HomeController.OnClickMiniGameButton", "click Canvas/Y01a(Clone)/Modal/Buttons/Button_Accept",
-                "click Canvas/TextAndImageTabModal(Clone)/Modal/Buttons/Button_Accept");
+            GameHarness.Run("call HomeController.OnClickMiniGameButton", "click Canvas/Y01a(Clone)/Modal/Buttons/Button_Accept");
+            GameHarness.Settle();
+            GameHarness.Run("click Canvas/TextAndImageTabModal(Clone)/Modal/Buttons/Button_Accept");
             MiniGameController gc = GameObject.Find("Canvas").GetComponent<MiniGameController>();
             for (int i = 0; i < 900 && gc.gameState == 0; i++) EngineLoop.Frame();
             GameHarness.Run(drags);
             for (int i = 0; i < 900 && gc.gameState != 3; i++) EngineLoop.Frame();
-            string shown = GameHarness.Run("wait 0.2", "show");
+            string shown = GameHarness.Run("wait 0.5", "show");
             // played to its end, as time up stops the view's drift (the menu's quit leaves it running)
             GameHarness.Run("wait");
             return shown;

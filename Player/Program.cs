@@ -53,6 +53,13 @@ public static class Program
         Scene("B09Mission", typeof(MissionController));
         Scene("CAvatar", typeof(AvatarSelectController));
         Add("CAvatar", "Canvas/TouchBlockMask");
+        // the five lists of C11 (by category) show their inactive icons one by one when C11 is shown
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name != "CAvatar") return;
+            Transform content = GameObject.Find("Canvas").transform.Find("C11/Tab/Content");
+            for (int i = 0; i < 5; i++) content.GetChild(i).Find("Scroll View/Viewport/Content").gameObject.AddComponent<UIFadeInByOrderController>();
+        };
         Scene("DPuzzle", typeof(PuzzlePreparationController));
         Add("D03PuzzleGameScene", "PuzzleGameController", typeof(PuzzleGameController), typeof(FriendController));
         Scene("D03PuzzleGameScene");

@@ -71,8 +71,6 @@ public class APIManager : MonoBehaviour
     fullurl += "?";
     fullurl += "app_version=" + Application.version;
     // Every request carries the app version, a fixed package version of 0 and the platform ID.
-    // Extra parameters are appended without URL escaping, so a key or value containing & or =
-    // changes the query.
     fullurl += "&" + "pkg_version=" + 0;
     fullurl += "&" + "platform_id=" + this.GetPlatFormID();
 
@@ -85,7 +83,7 @@ public class APIManager : MonoBehaviour
     {
       foreach (KeyValuePair<string, string> pair in parameters)
       {
-        fullurl += "&" + pair.Key + "=" + pair.Value;
+        fullurl += "&" + pair.Key + "=" + WWW.EscapeURL(pair.Value);
       }
     }
 

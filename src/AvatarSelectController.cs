@@ -1073,7 +1073,7 @@ public class AvatarSelectController : MonoBehaviour {
 
             HeaderController.UpdateValues(giveResults.me);
             DeleteUserAvatarIcons(userAvatars);
-            InitializeAvatarSelect(SelectType.enhance, true);
+            StartCoroutine(InitializeAvatarSelect(SelectType.enhance, true));
             GameObject stagingObj = Instantiate(prefab_EnhanceStaging);
             RectTransform stagingRect = stagingObj.GetComponent<RectTransform>();
             stagingRect.transform.SetParent(GameObject.Find("Canvas").transform);
@@ -1162,7 +1162,7 @@ public class AvatarSelectController : MonoBehaviour {
             UserAvatarElement userAvatarComp = userAvatarObj.GetComponent<UserAvatarElement>();
             userAvatarComp.userAvatar = newAvatar;
             userAvatarComp.GetComponent<Button>().interactable = false;
-            DownloadManager.GetManager().GetTexture(userAvatarComp.GetComponent<Button>().image, "AvatarIcon", newAvatar.id + "", "");
+            DownloadManager.GetManager().GetTexture(userAvatarComp.GetComponent<Button>().image, "AvatarIcon", newAvatar.avatar.file_id_icon + "", "");
             userAvatarComp.UpdateIconElement();
 
             this.baseAvatar = beforeAvatar;
@@ -1214,7 +1214,7 @@ public class AvatarSelectController : MonoBehaviour {
             background.color = new Color(1,1,1,0);
             background.DOFade(1f, 1f).OnComplete(() => {
 				DeleteUserAvatarIcons(userAvatars);
-                InitializeAvatarSelect(SelectType.evolution, true);
+                StartCoroutine(InitializeAvatarSelect(SelectType.evolution, true));
                 HeaderController.UpdateValues(result.response.me);
 
 				whitemask.DOFade(0f, 1f).OnComplete(() => {
@@ -1274,7 +1274,7 @@ public class AvatarSelectController : MonoBehaviour {
             HeaderController.UpdateValues(result.me);
             C11.Find("Tab/Inner/SellFP/Text").GetComponent<Text>().text = "+ " + 0;
             DeleteUserAvatarIcons(userAvatars);
-            InitializeAvatarSelect(SelectType.sell, true);
+            StartCoroutine(InitializeAvatarSelect(SelectType.sell, true));
 		}
     }
 

@@ -57,8 +57,10 @@ public static class Program
         SceneManager.sceneLoaded += (scene, mode) =>
         {
             if (scene.name != "CAvatar") return;
-            Transform content = GameObject.Find("Canvas").transform.Find("C11/Tab/Content");
-            for (int i = 0; i < 5; i++) content.GetChild(i).Find("Scroll View/Viewport/Content").gameObject.AddComponent<UIFadeInByOrderController>();
+            Transform canvas = GameObject.Find("Canvas").transform;
+            for (int i = 0; i < 5; i++) canvas.Find("C11/Tab/Content").GetChild(i).Find("Scroll View/Viewport/Content").gameObject.AddComponent<UIFadeInByOrderController>();
+            // C13 (the enhance/evolve/sell confirm) is the scene's own modal too; its controller is made here, after the hook above ran
+            canvas.Find("C13").GetComponent<ModalController>().leaveModalWhenClose = true;
         };
         Scene("DPuzzle", typeof(PuzzlePreparationController));
         Add("D03PuzzleGameScene", "PuzzleGameController", typeof(PuzzleGameController), typeof(FriendController));

@@ -464,7 +464,9 @@ public class AvatarSelectController : MonoBehaviour {
                     }else{
                         element = Instantiate(AvatarButtonElement);
                     }
-                    element.gameObject.SetActive(false);
+                    // The page fades its hidden icons in when it is shown; on a reload it is already shown,
+                    // so the new icons show at once.
+                    element.gameObject.SetActive(isReload);
                     element.transform.SetParent(root);
                     element.transform.localScale = new Vector3(1, 1, 1);
                     SEController.AttachSEEmitter(element.transform);

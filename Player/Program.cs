@@ -80,6 +80,15 @@ public static class Program
         Scene("B09Mission", typeof(MissionController));
         Scene("CAvatar", typeof(AvatarSelectController));
         Add("CAvatar", "Canvas/TouchBlockMask");
+        // the five lists of C11 (by category) show their inactive icons one by one when C11 is shown
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name != "CAvatar") return;
+            Transform canvas = GameObject.Find("Canvas").transform;
+            for (int i = 0; i < 5; i++) canvas.Find("C11/Tab/Content").GetChild(i).Find("Scroll View/Viewport/Content").gameObject.AddComponent<UIFadeInByOrderController>();
+            // C13 (the enhance/evolve/sell confirm) is the scene's own modal too; its controller is made here, after the hook above ran
+            canvas.Find("C13").GetComponent<ModalController>().leaveModalWhenClose = true;
+        };
         Scene("DPuzzle", typeof(PuzzlePreparationController));
         // the stage detail's SupportItems: the four support toggles, then one last child that is not a toggle
         for (int i = 0; i < 4; i++) Add("Common/Prefabs/Modal/StageDetailModal", "Modal/SupportItems/Child" + i, typeof(Toggle));

@@ -464,7 +464,9 @@ public class AvatarSelectController : MonoBehaviour {
                     }else{
                         element = Instantiate(AvatarButtonElement);
                     }
-                    element.gameObject.SetActive(false);
+                    // The page fades its hidden icons in when it is shown; on a reload it is already shown,
+                    // so the new icons show at once.
+                    element.gameObject.SetActive(isReload);
                     element.transform.SetParent(root);
                     element.transform.localScale = new Vector3(1, 1, 1);
                     SEController.AttachSEEmitter(element.transform);
@@ -1073,7 +1075,7 @@ public class AvatarSelectController : MonoBehaviour {
 
             HeaderController.UpdateValues(giveResults.me);
             DeleteUserAvatarIcons(userAvatars);
-            InitializeAvatarSelect(SelectType.enhance, true);
+            StartCoroutine(InitializeAvatarSelect(SelectType.enhance, true));
             GameObject stagingObj = Instantiate(prefab_EnhanceStaging);
             RectTransform stagingRect = stagingObj.GetComponent<RectTransform>();
             stagingRect.transform.SetParent(GameObject.Find("Canvas").transform);
@@ -1162,7 +1164,7 @@ public class AvatarSelectController : MonoBehaviour {
             UserAvatarElement userAvatarComp = userAvatarObj.GetComponent<UserAvatarElement>();
             userAvatarComp.userAvatar = newAvatar;
             userAvatarComp.GetComponent<Button>().interactable = false;
-            DownloadManager.GetManager().GetTexture(userAvatarComp.GetComponent<Button>().image, "AvatarIcon", newAvatar.id + "", "");
+            DownloadManager.GetManager().GetTexture(userAvatarComp.GetComponent<Button>().image, "AvatarIcon", newAvatar.avatar.file_id_icon + "", "");
             userAvatarComp.UpdateIconElement();
 
             this.baseAvatar = beforeAvatar;
@@ -1214,7 +1216,7 @@ public class AvatarSelectController : MonoBehaviour {
             background.color = new Color(1,1,1,0);
             background.DOFade(1f, 1f).OnComplete(() => {
 				DeleteUserAvatarIcons(userAvatars);
-                InitializeAvatarSelect(SelectType.evolution, true);
+                StartCoroutine(InitializeAvatarSelect(SelectType.evolution, true));
                 HeaderController.UpdateValues(result.response.me);
 
 				whitemask.DOFade(0f, 1f).OnComplete(() => {
@@ -1274,7 +1276,7 @@ public class AvatarSelectController : MonoBehaviour {
             HeaderController.UpdateValues(result.me);
             C11.Find("Tab/Inner/SellFP/Text").GetComponent<Text>().text = "+ " + 0;
             DeleteUserAvatarIcons(userAvatars);
-            InitializeAvatarSelect(SelectType.sell, true);
+            StartCoroutine(InitializeAvatarSelect(SelectType.sell, true));
 		}
     }
 

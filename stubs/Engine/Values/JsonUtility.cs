@@ -1,6 +1,6 @@
 // Stand-in for Unity's JsonUtility: public and [SerializeField] instance fields, nested [Serializable]
 // classes, arrays and List<T>, numbers, strings, bools, enums as numbers. Unknown keys are ignored;
-// missing keys and values of another kind keep the field's value, but a class field is never left null.
+// missing keys and values of another kind keep the field's value, but a class, array or list field is never left null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -65,9 +65,9 @@ namespace UnityEngine
             {
                 object v;
                 json.TryGetValue(f.Name, out v);
-                // Unity never leaves a [Serializable] class field null: a missing key or a null makes the object
-                // (down to its nesting limit of 10, which ends a class that holds its own type)
-                if (v == null && depth < 10 && f.GetValue(target) == null && Element(f.FieldType) == null && f.FieldType.IsClass && f.FieldType != typeof(string)) v = new Dictionary<string, object>();
+                // Unity never leaves a [Serializable] class, array or list field null: a missing key or a null makes the
+                // object or an empty array (down to its nesting limit of 10, which ends a class that holds its own type)
+                if (v == null && depth < 10 && f.GetValue(target) == null && f.FieldType.IsClass && f.FieldType != typeof(string)) v = Element(f.FieldType) != null ? new List<object>() : (object)new Dictionary<string, object>();
                 if (v == null) continue;
                 bool ok;
                 object value = Convert(f.FieldType, v, f.GetValue(target), out ok, depth + 1);

@@ -11,11 +11,21 @@ using UnityEngine.UI;
 public static class Program
 {
     // Scenes whose code refreshes the header after a server call, and the scenes the grand menu marks.
-    static readonly string[] Header = { "B01HomeScene", "B04PresentBox", "B06Friend", "CAvatar", "DPuzzle", "EKarteScene", "E02ScenarioSelect", "FGachaScene", "G01MiniGameReady", "HEvent", "XAProfile", "XBShop" };
-    static readonly string[] GrandMenu = { "B01HomeScene", "CAvatar", "DPuzzle", "EKarteScene", "E02ScenarioSelect", "FGachaScene" };
+    static readonly string[] Header = { "B01HomeScene", "B04PresentBox", "B06Friend", "B09Mission", "CAvatar", "DPuzzle", "EKarteScene", "E02ScenarioSelect", "FGachaScene", "G01MiniGameReady", "HEvent", "XAProfile", "XBShop" };
+    static readonly string[] GrandMenu = { "B01HomeScene", "B09Mission", "CAvatar", "DPuzzle", "EKarteScene", "E02ScenarioSelect", "FGachaScene" };
     static bool registered;
 
     static void Add(string scene, string path, params Type[] components) { SceneTable.Add(scene, path, components); }
+
+    // Objects that the code finds by name only (the tutorial guide's targets), by path under the objects that hold
+    // them, made once the scene is built: a placeholder's Find makes what is missing, below its serialized fields too.
+    static void Named(string scene, params string[] paths)
+    {
+        SceneManager.sceneLoaded += (s, mode) =>
+        {
+            if (s.name == scene) foreach (string path in paths) GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1));
+        };
+    }
 
     // Every scene has a camera (Camera.main), an event system and the root canvas "Canvas" that the code finds by name.
     static void Scene(string scene, params Type[] onCanvas)
@@ -26,7 +36,12 @@ public static class Program
         Add(scene, "Canvas", onCanvas);
         if (Array.IndexOf(Header, scene) >= 0) Add(scene, "Canvas/Header", typeof(HeaderController));
         if (Array.IndexOf(GrandMenu, scene) >= 0) Add(scene, "Canvas/Y09_GrandMenu", typeof(GrandMenuController));
+        // the grand menu's tabs in the order it marks them: home, story, puzzle, avatar, gacha
+        if (Array.IndexOf(GrandMenu, scene) >= 0) foreach (string tab in new[] { "Button_Home", "Button_Story", "Button_Puzzle", "Button_Avater", "Button_Gacha" }) Add(scene, "Canvas/Y09_GrandMenu/Content/" + tab);
     }
+
+    // a text asset that a scene or prefab assigns: a plain text file under Resources/Legal
+    static TextAsset Legal(string name) { return Resources.Load<TextAsset>("Legal/" + name); }
 
     public static void Register()
     {
@@ -42,16 +57,19 @@ public static class Program
                 foreach (ModalController modal in root.GetComponentsInChildren<ModalController>(true)) modal.leaveModalWhenClose = true;
         };
         Scene("A01aTutorial", typeof(TutorialController));
+        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "A01aTutorial") GameObject.Find("Canvas").GetComponent<TutorialController>().tosText = Legal("Terms"); };
         foreach (string modal in new[] { "InputNameModal", "InputBirthdayModal", "CheckInputModal" }) SceneTable.Inactive("A01aTutorial", "Canvas/" + modal);
         Scene("A05LoginBonus", typeof(LoginBonusController));
         Scene("B01HomeScene", typeof(HomeController));
         SceneTable.Inactive("B01HomeScene", "Canvas/A06ForceInformation");
+        Named("B01HomeScene", "Canvas/BottomButtons/PuzzleButton", "Canvas/BottomButtons/StroyButton", "Canvas/MinigameRect/MinigameButton", "Canvas/Header/Menu");
         Scene("B04PresentBox", typeof(PresentController));
         Scene("B06Friend", typeof(FriendController));
         Add("B06Friend", "Canvas/Mypage/Tab", typeof(TabController));
         Scene("B08FriendTalk", typeof(FriendMessageController));
         Scene("B09Mission", typeof(MissionController));
         Scene("CAvatar", typeof(AvatarSelectController));
+        Named("CAvatar", "Canvas/C01/Button_Coordinate", "Canvas/C03/Card_C03ab", "Canvas/C03/Button_Save_C03ab", "Canvas/C03/Button_Back");
         Add("CAvatar", "Canvas/TouchBlockMask");
         Scene("DPuzzle", typeof(PuzzlePreparationController));
         Add("D03PuzzleGameScene", "PuzzleGameController", typeof(PuzzleGameController), typeof(FriendController));
@@ -64,6 +82,7 @@ public static class Program
         Add("D03PuzzleGameScene", "ResultCanvas", typeof(Canvas));
         Add("D03PuzzleGameScene", "ResultCanvas/Result", typeof(PuzzleResultCanvasController));
         SceneTable.Inactive("D03PuzzleGameScene", "ResultCanvas/Result");
+        Named("D03PuzzleGameScene", "ResultCanvas/Result/rectTransform_Result2/Modal/Button_Next_Result2");
         SceneTable.Count("D03PuzzleGameScene", "PuzzleResultCanvasController.rankImages", 3);
         SceneTable.Count("D03PuzzleGameScene", "AnimationImage.sprites", 1);
         SceneTable.Count("D03PuzzleGameScene", "PuzzleGameController.skillGauges", 6);
@@ -89,6 +108,7 @@ public static class Program
         Add("E02ScenarioSelect", "Canvas/Scroll View/Viewport", typeof(ScenarioSelectController));
         SceneTable.Count("E02ScenarioSelect", "ScenarioSelectController.cellobjects", 10);
         SceneTable.Count("E02ScenarioSelect", "AnimationImage.sprites", 1);
+        Named("E02ScenarioSelect", "Canvas/Button_Back");
         Scene("StoryScene");
         Add("StoryScene", "Canvas/Message", typeof(Message));
         Add("StoryScene", "Canvas/NameBox", typeof(NameBox));
@@ -97,7 +117,10 @@ public static class Program
         SceneTable.Inactive("StoryScene", "Canvas/LogView");
         Add("StoryScene", "Canvas", typeof(StoryManager), typeof(FileLoader));
         Scene("EKarteScene", typeof(ScenarioController));
+        Named("EKarteScene", "Canvas/チュートリアル");
         Scene("FGachaScene", typeof(GachaController));
+        // the gacha button prefab, whose clones the guide points at by their clone name
+        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "FGachaScene") GameObject.Find("Canvas").GetComponent<GachaController>().Prefab_GachaButton1.name = "GachaButton1"; };
         Scene("G01MiniGameReady", typeof(MiniGameReadyController));
         Add("G02MiniGameScene", "Background");
         Add("G02MiniGameScene", "Objects");
@@ -108,6 +131,13 @@ public static class Program
         Scene("HEvent", typeof(EventTopController));
         Scene("XAProfile", typeof(ProfileController));
         Scene("XBShop", typeof(ShopController));
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name != "XBShop") return;
+            ShopController shop = GameObject.Find("Canvas").GetComponent<ShopController>();
+            shop.Shikin = Legal("Shikin");
+            shop.Tokushou = Legal("Tokushou");
+        };
         Scene("XCItemBox", typeof(ItemBoxController));
         Scene("XDAvatarList", typeof(AvatrerListController));
         Scene("XEAlbum", typeof(AlbumController));
@@ -123,6 +153,14 @@ public static class Program
         Add("Common/Prefabs/Load", "LoadCanvas", typeof(Canvas));
         Add("Common/Prefabs/TutorialView", "KuroImageAnchor");
         Add("Common/Prefabs/Modal/XF01", "", typeof(OptionTopController), typeof(ProfileController));
+        // the support modals' tabs: terms, policy, rights
+        foreach (string modal in new[] { "XH01", "XH02" })
+        {
+            ContactController contact = Resources.Load<ContactController>("Common/Prefabs/Modal/" + modal);
+            contact.tos = Legal("Terms");
+            contact.policy = Legal("Policy");
+            contact.rights = Legal("Rights");
+        }
     }
 
     public static void Main()

@@ -675,6 +675,7 @@ public class HomeController : MonoBehaviour
                                 {
                                     TutorialView.Show("MissionButton", "", () =>
                                     {
+                                        TutorialManager.IsPlaying = false;
                                         SceneDirector.ShowMissionScene();
                                     });
                                 });

@@ -105,7 +105,7 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.SignUp("パズル", "DPuzzle");
-            string screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル", "wait", "call PuzzlePreparationController.OnClickClinicStart", "wait", "wait 3", "show");
+            string screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/カフェ", "wait", "call PuzzlePreparationController.OnClickClinicStart", "wait", "wait 3", "show");
             Assert.Contains("== D03PuzzleGameScene", screen);
             Assert.Matches("PuzzleGameController/board/6, 5 \\[(黒瀬|城谷|不破|夏屋|爆弾)\\] \\[button\\]", screen);
             int taps = PuzzleGameController.remainTapCount;

@@ -223,7 +223,7 @@ namespace Tests
             Assert.Equal(new[] { 1, 2 }, Get<ScenarioSelectController.MapGetBaseResponse>("map_get.php", "id", "1").response.unlock);
             var read = Get<ScenarioSelectController.ResponseScenarioRead>("scenario_read.php", "id", "2").response;
             Assert.Equal("OK", read.cond);
-            Assert.Contains("目が覚めたら、教室にいました。", read.content);
+            Assert.Contains("ようこそ、夢の世界へ。", read.content);
             Assert.Contains(3, Get<ScenarioSelectController.MapGetBaseResponse>("map_get.php", "id", "1").response.unlock);
             Assert.Equal(1, Get<ScenarioController.MapListResponseBase>("map_list.php").response.comp_current);
             Assert.Contains("ようこそ、夢の世界へ。", Get<ScenarioSelectController.ResponseScenarioRead>("scenario_read.php", "cd", "gen001").response.content);

@@ -106,7 +106,11 @@ namespace UnityEngine
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type req in new[] { rc.m_Type0, rc.m_Type1 })
                     if (req != null && Find(req) == null && !req.IsAbstract) AddComponent(req);
-            Component c = (Component)Activator.CreateInstance(type, true);
+            // a component with no parameterless constructor is made without one (as Unity does); the engine's part is still set up
+            ConstructorInfo ctor = null;
+            for (Type e = type; ctor == null; e = e.BaseType) ctor = e.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            Component c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            ctor.Invoke(c, null);
             Attach(c);
             Runtime.Added(c);
             return c;

@@ -199,8 +199,7 @@ public class DownloadManager : MonoBehaviour
             }
         }
 
-        // Not guarded by the null checks above.
-        image.DOFade(1f, 0f);
+        if (image != null) image.DOFade(1f, 0f);
 
         if (endAction != null)
         {

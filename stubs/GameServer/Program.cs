@@ -755,10 +755,9 @@ public static class Program
       var p = Pl(); var r = new JsonObject { ["cond"] = "OK" };
       if (Q.ContainsKey("cd") && !Q.ContainsKey("id"))
       {
-        r["content"] = T(S["scenario"][Str("cd")] ?? throw new Bad("シナリオが見つかりません。"));
         // the tutorial's story read by its code passes the story cell that holds it (map 1's first, cell 2)
         foreach (var cell in Cells.Where(x => T(x.Value["scenario_id"]) == Str("cd"))) p.Passed.Add(cell.Key);
-        r["me"] = Me(p);
+        r["content"] = T(S["scenario"][Str("cd")] ?? throw new Bad("シナリオが見つかりません。")); r["me"] = Me(p);
         return r;
       }
       int id = Int("id"); var c = Get(Cells, id, "マス"); int type = I(c["cell_type_id"]);

@@ -105,7 +105,7 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.SignUp("パズル", "DPuzzle");
-            GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/はじめてのパズル", "wait");
+            GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/カフェ", "wait");
             for (int i = 0; i < 4; i++) GameHarness.Run("click Canvas/StageDetailModal(Clone)/Modal/SupportItems/Child" + i);
             string screen = GameHarness.Run("call PuzzlePreparationController.OnClickClinicStart", "wait", "wait 3", "show");
             Assert.Contains("== D03PuzzleGameScene", screen);

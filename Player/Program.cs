@@ -21,11 +21,11 @@ public static class Program
     // them, made once the scene is built: a placeholder's Find makes what is missing, below its serialized fields too.
     static void Named(string scene, params string[] paths)
     {
-        SceneManager.sceneLoaded += (s, mode) =>
-        {
-            if (s.name == scene) foreach (string path in paths) GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1));
-        };
+        OnLoad(scene, () => { foreach (string path in paths) GameObject.Find(path.Split('/')[0]).transform.Find(path.Substring(path.IndexOf('/') + 1)); });
     }
+
+    // What a scene sets up that the table's paths cannot say (serialized values, wiring), once the scene is built.
+    static void OnLoad(string scene, Action loaded) { SceneManager.sceneLoaded += (s, mode) => { if (s.name == scene) loaded(); }; }
 
     // Every scene has a camera (Camera.main), an event system and the root canvas "Canvas" that the code finds by name.
     static void Scene(string scene, params Type[] onCanvas)
@@ -63,7 +63,7 @@ public static class Program
                 foreach (ModalController modal in root.GetComponentsInChildren<ModalController>(true)) modal.leaveModalWhenClose = true;
         };
         Scene("A01aTutorial", typeof(TutorialController));
-        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "A01aTutorial") GameObject.Find("Canvas").GetComponent<TutorialController>().tosText = Legal("Terms"); };
+        OnLoad("A01aTutorial", () => GameObject.Find("Canvas").GetComponent<TutorialController>().tosText = Legal("Terms"));
         foreach (string modal in new[] { "InputNameModal", "InputBirthdayModal", "CheckInputModal" }) SceneTable.Inactive("A01aTutorial", "Canvas/" + modal);
         Scene("A05LoginBonus", typeof(LoginBonusController));
         Scene("B01HomeScene", typeof(HomeController));
@@ -72,12 +72,11 @@ public static class Program
         // the minigame stage-select button, shown to a dev_flag-1 account; its Button is added on load (a Button the
         // table placed would be what every serialized Button field points at)
         Add("B01HomeScene", "Canvas/Contents/MiniGameStageSelectButton", typeof(DebugButtonController));
-        SceneManager.sceneLoaded += (scene, mode) =>
+        OnLoad("B01HomeScene", () =>
         {
-            if (scene.name != "B01HomeScene") return;
             Button stageSelect = GameObject.Find("Canvas/Contents/MiniGameStageSelectButton").AddComponent<Button>();
             stageSelect.onClick.AddListener(GameObject.Find("Canvas").GetComponent<HomeController>().OnClickMiniGameStageSelectButton);
-        };
+        });
         Named("B01HomeScene", "Canvas/BottomButtons/PuzzleButton", "Canvas/BottomButtons/StroyButton", "Canvas/MinigameRect/MinigameButton", "Canvas/Header/Menu");
         Scene("B04PresentBox", typeof(PresentController));
         Scene("B06Friend", typeof(FriendController));
@@ -86,27 +85,25 @@ public static class Program
         for (int i = 0; i < 4; i++) Add("B06Friend", "Canvas/Mypage/Tab/Content/Child" + i);
         foreach (string tab in new[] { "Friend", "Requesting", "Add", "Search" }) Add("B06Friend", "Canvas/Mypage/Tab/Tabs/" + tab);
         SceneTable.Count("B06Friend", "TabController.tabs", 0);
-        SceneManager.sceneLoaded += (scene, mode) =>
+        OnLoad("B06Friend", () =>
         {
-            if (scene.name != "B06Friend") return;
             TabController tabs = GameObject.Find("Canvas/Mypage/Tab").GetComponent<TabController>();
             tabs.tabcontents = new System.Collections.Generic.List<RectTransform> { tabs.transform.Find("Content").GetComponent<RectTransform>() };
             tabs.tabparent = tabs.transform.Find("Tabs").gameObject;
-        };
+        });
         Scene("B08FriendTalk", typeof(FriendMessageController));
         Scene("B09Mission", typeof(MissionController));
         Scene("CAvatar", typeof(AvatarSelectController));
         Named("CAvatar", "Canvas/C01/Button_Coordinate", "Canvas/C03/Card_C03ab", "Canvas/C03/Button_Save_C03ab", "Canvas/C03/Button_Back");
         Add("CAvatar", "Canvas/TouchBlockMask");
         // the five lists of C11 (by category) show their inactive icons one by one when C11 is shown
-        SceneManager.sceneLoaded += (scene, mode) =>
+        OnLoad("CAvatar", () =>
         {
-            if (scene.name != "CAvatar") return;
             Transform canvas = GameObject.Find("Canvas").transform;
             for (int i = 0; i < 5; i++) canvas.Find("C11/Tab/Content").GetChild(i).Find("Scroll View/Viewport/Content").gameObject.AddComponent<UIFadeInByOrderController>();
             // C13 (the enhance/evolve/sell confirm) is the scene's own modal too; its controller is made here, after the hook above ran
             canvas.Find("C13").GetComponent<ModalController>().leaveModalWhenClose = true;
-        };
+        });
         Scene("DPuzzle", typeof(PuzzlePreparationController));
         // the stage detail's SupportItems: the four support toggles, then one last child that is not a toggle
         for (int i = 0; i < 4; i++) Add("Common/Prefabs/Modal/StageDetailModal", "Modal/SupportItems/Child" + i, typeof(Toggle));
@@ -132,16 +129,15 @@ public static class Program
         ConsoleRunner.describe = c => c is CellController ? AvatarAPI.GetAttributeName(((CellController)c).attribute_id) + (1 < ((CellController)c).hp ? " hp " + ((CellController)c).hp : "")
             : c is PuzzleResultCanvasController && ((PuzzleResultCanvasController)c).response != null ? "rank " + ((PuzzleResultCanvasController)c).response.result.rank : null;
         // the level-up cut-in sits on its own backdrop (inactive), which the result turns off again after the cut-in
-        SceneManager.sceneLoaded += (scene, mode) =>
+        OnLoad("D03PuzzleGameScene", () =>
         {
-            if (scene.name != "D03PuzzleGameScene") return;
             GameObject backdrop = new GameObject("LevelUpBackdrop");
             backdrop.AddComponent<Image>();
             backdrop.SetActive(false);
             PuzzleResultCanvasController result = GameObject.Find("ResultCanvas").transform.Find("Result").GetComponent<PuzzleResultCanvasController>();
             backdrop.transform.SetParent(result.transform);
             result.imgLevelUpCutIn.SetParent(backdrop.transform);
-        };
+        });
         // mapContent (a child of the controller's object) must sit two levels below the ScrollRect.
         Scene("E02ScenarioSelect");
         Add("E02ScenarioSelect", "Canvas/Scroll View/Viewport", typeof(ScenarioSelectController));
@@ -160,7 +156,7 @@ public static class Program
         Named("EKarteScene", "Canvas/チュートリアル");
         Scene("FGachaScene", typeof(GachaController));
         // the gacha button prefab, whose clones the guide points at by their clone name
-        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "FGachaScene") GameObject.Find("Canvas").GetComponent<GachaController>().Prefab_GachaButton1.name = "GachaButton1"; };
+        OnLoad("FGachaScene", () => GameObject.Find("Canvas").GetComponent<GachaController>().Prefab_GachaButton1.name = "GachaButton1");
         Scene("G01MiniGameReady", typeof(MiniGameReadyController));
         Add("G02MiniGameScene", "Background");
         Add("G02MiniGameScene", "Objects");
@@ -170,22 +166,18 @@ public static class Program
         SceneTable.Inactive("G02MiniGameScene", "Canvas/MenuWindow");
         // the framing raycast looks for the characters' masks on their layer (Default); while the game's clock runs a
         // console command plays a short step, as a player's next touch comes while the game goes on
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name == "G02MiniGameScene") GameObject.Find("Canvas").GetComponent<MiniGameController>().targetLayer = 1 << LayerMask.NameToLayer("Default");
-        };
+        OnLoad("G02MiniGameScene", () => GameObject.Find("Canvas").GetComponent<MiniGameController>().targetLayer = 1 << LayerMask.NameToLayer("Default"));
         ConsoleRunner.playing = () => SceneManager.GetActiveScene().name == "G02MiniGameScene" && MiniGameController.isGameActive;
         Scene("HEvent", typeof(EventTopController));
         SceneTable.Inactive("HEvent", "Canvas/H04");
         Scene("XAProfile", typeof(ProfileController));
         Scene("XBShop", typeof(ShopController));
-        SceneManager.sceneLoaded += (scene, mode) =>
+        OnLoad("XBShop", () =>
         {
-            if (scene.name != "XBShop") return;
             ShopController shop = GameObject.Find("Canvas").GetComponent<ShopController>();
             shop.Shikin = Legal("Shikin");
             shop.Tokushou = Legal("Tokushou");
-        };
+        });
         Scene("XCItemBox", typeof(ItemBoxController));
         Scene("XDAvatarList", typeof(AvatrerListController));
         Scene("XEAlbum", typeof(AlbumController));

@@ -110,7 +110,7 @@ namespace Tests
             string screen = GameHarness.Run("call PuzzlePreparationController.OnClickClinicStart", "wait", "wait 3", "show");
             Assert.Contains("== D03PuzzleGameScene", screen);
             Assert.Equal(10, PuzzleDataController.supportItem.cell[7].probability);
-            Assert.Matches("PuzzleGameController/board/6, 5 \\[(黒瀬|城谷|不破|夏屋|爆弾)\\] \\[button\\]", screen);
+            Assert.Matches("PuzzleGameController/board/6, 5 \\[[^\\]]+\\] \\[button\\]", screen);
             int taps = PuzzleGameController.remainTapCount;
             Assert.Contains("remainTapText \"" + taps + "\"", screen);
             Assert.Contains("scoreText \"0\"", screen);

@@ -108,6 +108,13 @@ public static class Program
         // the stage detail's SupportItems: the four support toggles, then one last child that is not a toggle
         for (int i = 0; i < 4; i++) Add("Common/Prefabs/Modal/StageDetailModal", "Modal/SupportItems/Child" + i, typeof(Toggle));
         Add("Common/Prefabs/Modal/StageDetailModal", "Modal/SupportItems/Frame");
+        // its start button is the modal's accept button (Modal/Buttons holds none), and Frame holds no toggle
+        SceneTable.Built("Common/Prefabs/Modal/StageDetailModal", modal =>
+        {
+            new GameObject("Buttons").transform.SetParent(modal.transform.Find("Modal"));
+            modal.GetComponent<ModalController>().acceptButton = modal.transform.Find("Modal/Button_Start").GetComponent<Button>();
+            modal.transform.Find("Modal/SupportItems/Frame").gameObject.isPlaceholder = false;
+        });
         Add("D03PuzzleGameScene", "PuzzleGameController", typeof(PuzzleGameController), typeof(FriendController));
         Scene("D03PuzzleGameScene");
         Add("D03PuzzleGameScene", "Canvas/Main", typeof(PuzzleGameStagingController));

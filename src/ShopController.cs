@@ -134,13 +134,13 @@ public class ShopController : MonoBehaviour
     public void OnClickShikin()
     {
         ParameterCheckDialog modal = (Instantiate(Resources.Load("Common/Prefabs/Modal/Y02bcs") as GameObject)).GetComponent<ParameterCheckDialog>();
-        modal.Initialize("資金決済法に基づく表示", Shikin.text, null);
+        modal.Initialize("資金決済法に基づく表示", Shikin.text, null, null);
     }
 
     public void OnClickTokushou()
     {
         ParameterCheckDialog modal = (Instantiate(Resources.Load("Common/Prefabs/Modal/Y02bcs") as GameObject)).GetComponent<ParameterCheckDialog>();
-        modal.Initialize("特定商取引法に基づく表示", Tokushou.text, null);
+        modal.Initialize("特定商取引法に基づく表示", Tokushou.text, null, null);
     }
 
 

@@ -220,12 +220,13 @@ namespace Tests
         {
             Start();
             SignUp("ユウ");
-            Assert.Equal(new[] { 1, 2 }, Get<ScenarioSelectController.MapGetBaseResponse>("map_get.php", "id", "1").response.unlock);
-            var read = Get<ScenarioSelectController.ResponseScenarioRead>("scenario_read.php", "id", "2").response;
+            // the tutorial story's cell (2) is passed from sign-up, read or skipped
+            Assert.Equal(new[] { 1, 2, 3 }, Get<ScenarioSelectController.MapGetBaseResponse>("map_get.php", "id", "1").response.unlock);
+            var read = Get<ScenarioSelectController.ResponseScenarioRead>("scenario_read.php", "id", "3").response;
             Assert.Equal("OK", read.cond);
-            Assert.Contains("ようこそ、夢の世界へ。", read.content);
-            Assert.Contains(3, Get<ScenarioSelectController.MapGetBaseResponse>("map_get.php", "id", "1").response.unlock);
-            Assert.Equal(1, Get<ScenarioController.MapListResponseBase>("map_list.php").response.comp_current);
+            Assert.Contains("もちもちしたもの", read.content);
+            Assert.Contains(4, Get<ScenarioSelectController.MapGetBaseResponse>("map_get.php", "id", "1").response.unlock);
+            Assert.Equal(2, Get<ScenarioController.MapListResponseBase>("map_list.php").response.comp_current);
             Assert.Contains("ようこそ、夢の世界へ。", Get<ScenarioSelectController.ResponseScenarioRead>("scenario_read.php", "cd", "gen001").response.content);
         }
 

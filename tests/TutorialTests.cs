@@ -26,7 +26,6 @@ namespace Tests
                 if (screen.StartsWith("== StoryScene")) GameHarness.Run("call StoryManager.OnClickMenuSkip");
                 else if (screen.StartsWith("== FGachaScene")) GameHarness.Run("call GachaController.OnClickNaderu", "wait 3");
                 else if (screen.Contains("Y02a(Clone)")) GameHarness.Run("click Canvas/Y02a(Clone)/Modal/Buttons/Button_Accept");
-                else if (screen.Contains("StageDetailModal(Clone)")) GameHarness.Run("call PuzzlePreparationController.OnClickClinicStart");
                 else if (screen.Contains("ResultCanvas/Result [")) GameHarness.Run("call PuzzleResultCanvasController.OnClickResult" + (resultShown ? "2End" : "1End"), "wait 5");
                 else if (screen.StartsWith("== D03PuzzleGameScene") && PuzzleGameController.remainTapCount > 0)
                 {

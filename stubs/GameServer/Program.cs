@@ -109,6 +109,12 @@ public static class Program
       byte[] html = GachaHtml(path.StartsWith("/web/gacha_prob/"), path.StartsWith("/web/gacha_prob/") ? Q.GetValueOrDefault("id") : path.Substring(11));
       Write(c, html == null ? 404 : 200, "text/html; charset=utf-8", html ?? Encoding.UTF8.GetBytes("not found")); return;
     }
+    if (path.StartsWith("/web/topic/"))
+    {
+      var topic = Arr(S["topic"]).FirstOrDefault(t => T(t["id"]) == path.Substring(11));
+      byte[] html = topic == null ? null : Encoding.UTF8.GetBytes("<html><body><h2>" + T(topic["title"]) + "</h2><p>" + T(topic["date"]) + "</p>" + T(topic["page"]) + "</body></html>");
+      Write(c, html == null ? 404 : 200, "text/html; charset=utf-8", html ?? Encoding.UTF8.GetBytes("not found")); return;
+    }
     if (!path.StartsWith("/api/2/")) { Write(c, 404, "text/plain", Encoding.UTF8.GetBytes("not found")); return; }
     string name = path.Substring(7);
     if (name == "file.php")
@@ -267,6 +273,8 @@ public static class Program
     }
     foreach (var kv in (t["items"] as JsonObject) ?? new JsonObject()) p.Items[int.Parse(kv.Key)] = I(kv.Value);
     foreach (var kv in (t["best"] as JsonObject) ?? new JsonObject()) p.Best[int.Parse(kv.Key)] = I(kv.Value);
+    // the cells a new player holds as passed: the tutorial story's (map 1's cell 2), whether it was read or skipped
+    foreach (var c in Arr(t["passed"])) p.Passed.Add(I(c));
     foreach (var g in Arr(t["gifts"])) AddGift(p, I(g["item"]), I(g["quantity"]), T(g["description"]));
     Players.Add(p);
     if (!npc)
@@ -805,8 +813,6 @@ public static class Program
       var p = Pl(); var r = new JsonObject { ["cond"] = "OK" };
       if (Q.ContainsKey("cd") && !Q.ContainsKey("id"))
       {
-        // the tutorial's story read by its code passes the story cell that holds it (map 1's first, cell 2)
-        foreach (var cell in Cells.Where(x => T(x.Value["scenario_id"]) == Str("cd"))) p.Passed.Add(cell.Key);
         r["content"] = T(S["scenario"][Str("cd")] ?? throw new Bad("シナリオが見つかりません。")); r["me"] = Me(p);
         return r;
       }

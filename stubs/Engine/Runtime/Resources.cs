@@ -39,6 +39,7 @@ namespace UnityEngine
                         GameObject t = e.Key == "" ? g : g.transform.Find(e.Key).gameObject;
                         foreach (Type c in e.Value) if (t.Find(c) == null) t.AddComponent(c);
                     }
+                    SceneTable.Setup(path, g);
                     Runtime.EndBuild();
                     o = g;
                 }

@@ -11,6 +11,7 @@ namespace UnityEngine
         static readonly Dictionary<string, List<KeyValuePair<string, Type[]>>> entries = new Dictionary<string, List<KeyValuePair<string, Type[]>>>();
         static readonly Dictionary<string, int> counts = new Dictionary<string, int>();
         static readonly HashSet<string> inactive = new HashSet<string>();
+        static readonly Dictionary<string, Action<GameObject>> built = new Dictionary<string, Action<GameObject>>();
 
         public static void Add(string scene, string path, params Type[] components)
         {
@@ -20,6 +21,10 @@ namespace UnityEngine
         public static void Count(string scene, string typeAndField, int count) { counts[scene + "|" + typeAndField] = count; }
         // the scene holds the object at path inactive: built so, no Awake/OnEnable until the code activates it
         public static void Inactive(string scene, string path) { inactive.Add(scene + "|" + path); }
+
+        // what a prefab holds that its paths cannot say (serialized references, objects with no more content), set as it is built
+        public static void Built(string prefab, Action<GameObject> setup) { built[prefab] = setup; }
+        internal static void Setup(string prefab, GameObject g) { Action<GameObject> setup; if (built.TryGetValue(prefab, out setup)) setup(g); }
 
         internal static bool IsInactive(string path) { return inactive.Contains(SceneManagement.SceneManager.active.name + "|" + path); }
         internal static bool Places(Type type) { return entries.Values.Any(l => l.Any(e => Array.IndexOf(e.Value, type) >= 0)); }

@@ -32,6 +32,7 @@ namespace DG.Tweening
 
         internal virtual void Startup() { }
         internal virtual bool NoOp() { return false; }
+        internal virtual bool Orphaned() { return false; }
         internal virtual void Apply(float eased) { }
 
         // Eased position within loop number `loop` at fraction f of it (Yoyo runs the odd loops backwards).
@@ -101,6 +102,11 @@ namespace DG.Tweening
 
         internal override void Apply(float eased) { set(lerp(from, to, eased)); }
 
+        // a tween whose getter and setter belong to a destroyed object: it keeps running but nothing waits for it
+        internal override bool Orphaned() { return Destroyed(get.Target) && Destroyed(set.Target); }
+
+        static bool Destroyed(object o) { return o is UnityEngine.Object u && u == null; }
+
         // a tween that changes nothing (its value already at the end), such as one the code starts again each frame
         internal override bool NoOp() { return delay <= 0 && !relative && loops == 1 && Equals(get(), endValue) && (!started || Equals(from, to)); }
     }
@@ -112,7 +118,7 @@ namespace DG.Tweening
         static TweenManager()
         {
             EngineLoop.Tickers.Add(Update);
-            EngineLoop.PendingSources.Add(() => tweens.Exists(t => t.active && t.playing && t.loops >= 0 && !Dead(t) && !t.NoOp()));
+            EngineLoop.PendingSources.Add(() => tweens.Exists(t => t.active && t.playing && t.loops >= 0 && !Dead(t) && !t.NoOp() && !t.Orphaned()));
         }
 
         internal static void Add(Tween t) { tweens.Add(t); }

@@ -104,15 +104,13 @@ public static class Program
     string raw = c.Request.RawUrl ?? "/", path = raw.Split('?')[0];
     Q = Parse(raw.Contains('?') ? raw.Substring(raw.IndexOf('?') + 1) : "");
     if (c.Request.HasEntityBody) foreach (var kv in Parse(new StreamReader(c.Request.InputStream, Encoding.UTF8).ReadToEnd())) Q[kv.Key] = kv.Value;
-    if (path.StartsWith("/web/gacha"))
+    // the pages the client opens in a web view: the gacha pages and a news topic's page
+    if (path.StartsWith("/web/gacha") || path.StartsWith("/web/topic/"))
     {
-      byte[] html = GachaHtml(path.StartsWith("/web/gacha_prob/"), path.StartsWith("/web/gacha_prob/") ? Q.GetValueOrDefault("id") : path.Substring(11));
-      Write(c, html == null ? 404 : 200, "text/html; charset=utf-8", html ?? Encoding.UTF8.GetBytes("not found")); return;
-    }
-    if (path.StartsWith("/web/topic/"))
-    {
-      var topic = Arr(S["topic"]).FirstOrDefault(t => T(t["id"]) == path.Substring(11));
-      byte[] html = topic == null ? null : Encoding.UTF8.GetBytes("<html><body><h2>" + T(topic["title"]) + "</h2><p>" + T(topic["date"]) + "</p>" + T(topic["page"]) + "</body></html>");
+      bool prob = path.StartsWith("/web/gacha_prob/");
+      var topic = path.StartsWith("/web/topic/") ? Arr(S["topic"]).FirstOrDefault(t => T(t["id"]) == path.Substring(11)) : null;
+      byte[] html = path.StartsWith("/web/gacha") ? GachaHtml(prob, prob ? Q.GetValueOrDefault("id") : path.Substring(11))
+        : topic == null ? null : Encoding.UTF8.GetBytes("<html><body><h2>" + T(topic["title"]) + "</h2><p>" + T(topic["date"]) + "</p>" + T(topic["page"]) + "</body></html>");
       Write(c, html == null ? 404 : 200, "text/html; charset=utf-8", html ?? Encoding.UTF8.GetBytes("not found")); return;
     }
     if (!path.StartsWith("/api/2/")) { Write(c, 404, "text/plain", Encoding.UTF8.GetBytes("not found")); return; }

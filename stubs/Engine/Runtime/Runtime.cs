@@ -65,7 +65,11 @@ namespace UnityEngine
                 byte[] il = m.GetMethodBody()?.GetILAsByteArray();
                 for (int i = 0; il != null && i + 5 < il.Length; i++)
                     if ((il[i] == 0x28 || il[i] == 0x6F) && il[i + 4] == 0x2B)
-                        try { MethodBase g = c.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)); if (g.Name == "AddComponent" || g.Name == "GetComponent" && il[i + 5] == 0x14) (g.Name == "AddComponent" ? added : tested).Add(g.GetGenericArguments()[0]); }
+                        try
+                        {
+                            MethodBase g = c.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1));
+                            if (g.Name == "AddComponent" || g.Name == "GetComponent" && il[i + 5] == 0x14) (g.Name == "AddComponent" ? added : tested).Add(g.GetGenericArguments()[0]);
+                        }
                         catch (Exception) { }
             }
             added.IntersectWith(tested);

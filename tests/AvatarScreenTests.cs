@@ -8,9 +8,11 @@ namespace Tests
     [Collection("Engine")]
     public class AvatarScreenTests
     {
-        static string FirstOff(string screen, string under)
+        // the first row under `under` that is off, passing over a card named `skip`
+        static string FirstOff(string screen, string under, string skip = null)
         {
-            return Regex.Match(screen, "^(" + Regex.Escape(under) + "[^\\n]+) \\[toggle off\\]$", RegexOptions.Multiline).Groups[1].Value;
+            return Regex.Matches(screen, "^(" + Regex.Escape(under) + "[^\\n]+) \\[toggle off\\]$", RegexOptions.Multiline).Select(m => m.Groups[1].Value)
+                .FirstOrDefault(row => skip == null || !row.Contains(skip)) ?? "";
         }
 
         // A drawn card goes into set 1 and is saved; then the first top is enhanced with a drawn card to the level and hearts the preview showed.
@@ -30,7 +32,8 @@ namespace Tests
 
             GameHarness.Load("CAvatar");
             string c12 = GameHarness.Run("call AvatarSelectController.OnClickC01Enhance", "wait", "click Canvas/C11/Tab/Content/Child0/Scroll View/Viewport/Content/ゆめのパジャマ上", "wait", "show");
-            string preview = GameHarness.Run("click " + FirstOff(c12, "Canvas/prefab_C12(Clone)/Modal/Tab/Content/"), "wait", "show");
+            // the drawn SSR card (星空スニーカー) as material would cost more hearts (310) than a new player holds (300)
+            string preview = GameHarness.Run("click " + FirstOff(c12, "Canvas/prefab_C12(Clone)/Modal/Tab/Content/", "星空スニーカー"), "wait", "show");
             string level = Regex.Match(preview, "Level/New \"\\s*(\\d+) /").Groups[1].Value, heart = Regex.Match(preview, "▶ (\\d+)").Groups[1].Value;
             Assert.NotEqual("1", level);
             string result = GameHarness.Run("click Canvas/prefab_C12(Clone)/Modal/Buttons/Button_Accept", "wait", "click Canvas/C13/Modal/Buttons/Button_Accept", "wait", "show");

@@ -92,13 +92,19 @@ namespace Modal
         {
             // Waits for the list request to finish; result_ItemList is static, so it holds
             // whatever the last request in any instance left there.
-            yield return StartCoroutine(IItemListAPI());
+            // A retry from the error dialog runs this initializer again, so the list it fetches is
+            // shown; a cancel there hides the modal.
+            yield return StartCoroutine(IItemListAPI(()=>{StartCoroutine(IInitialize(modaltext, accepttext, accept));}, ()=>{HideModal();}));
 
             // A null result covers both no response and a parse failure; a non-zero status is a
-            // server-side refusal.
+            // server-side refusal. A system error (status 1) leaves the modal to its error dialog's
+            // retry or cancel.
             if(result_ItemList == null || result_ItemList.status != 0)
             {
-                HideModal();
+                if(result_ItemList == null || result_ItemList.status != 1)
+                {
+                    HideModal();
+                }
                 yield break;
             }
 
@@ -227,15 +233,15 @@ namespace Modal
 			StartCoroutine(IItemListAPI());
 		}
 
-		public IEnumerator IItemListAPI()
+		public IEnumerator IItemListAPI(UnityAction retryAction = null, UnityAction cancelAction = null)
 		{
 			string path = "item_list.php";
 			WWWForm www = new WWWForm();
 			Dictionary<string,string> param = new Dictionary<string, string>();
 			param.Add("d",APIManager.GetDeviceID());
-			// Passes a callback that restarts the whole request, which the API manager can call to
-			// retry.
-			IEnumerator col = APIManager.GetAPIManager().GetData(path, param, null, ()=>{ItemListAPI();}, null);
+			// Passes a callback that restarts the whole request (or the caller's own retry), which
+			// the API manager can call to retry.
+			IEnumerator col = APIManager.GetAPIManager().GetData(path, param, null, retryAction ?? (()=>{ItemListAPI();}), cancelAction);
 			yield return StartCoroutine(col);
 			if(col.Current != null)
             {

@@ -68,6 +68,12 @@ namespace Modal
             //リスト取得
             yield return StartCoroutine(IGetHelpList());
 
+            // A failed or refused request builds nothing; a retry from its error dialog runs this again.
+            if (result_helplist == null || result_helplist.status != (int)APIManager.ErrorCodes.ERROR_NONE)
+            {
+                yield break;
+            }
+
             //マニュアル記事へのボタンを作成
             for (int i = 0; i < result_helplist.response.help.Length; i++)
             {
@@ -180,8 +186,8 @@ namespace Modal
         }
         private void GetHelpList()
         {
-            // Passed to GetData as a callback; each call starts a new fetch coroutine.
-            StartCoroutine(IGetHelpList());
+            // Passed to GetData as a callback; each call fetches the list again and builds it.
+            StartCoroutine(IInitialize());
         }
 
         private IEnumerator IGetHelpList()

@@ -20,13 +20,11 @@ namespace Modal
             illustImage = transform.Find("Modal/Illust/Image").GetComponent<Image>();
         }
 
-        /// <summary>
-        /// illustsprite is accepted but not applied to illustImage.
-        /// </summary>
         public void Initialize(string titletext, Sprite illustsprite, string modaltext, string accepttext, UnityAction accept)
         {
             base.Initialize(modaltext, accepttext, null, accept, null);
             titleText.text = titletext;
+            illustImage.sprite = illustsprite;
         }
 
     }

@@ -38,7 +38,7 @@ public class SelectSupportItemModal : ModalController
 
             GameObject cloneObj = GameObject.Instantiate(isFriend ? friendTemplate : guestTemplate);
             cloneObj.transform.SetParent(content);
-            content.transform.localScale = new Vector3(1, 1, 1);
+            cloneObj.transform.localScale = new Vector3(1, 1, 1);
             cloneObj.transform.Find("FriendName").GetComponent<Text>().text = friendName;
             cloneObj.transform.Find("Title").GetComponent<Text>().text = name + "　Lv" + level.ToString();
             cloneObj.transform.Find("Introduction").GetComponent<Text>().text = info;

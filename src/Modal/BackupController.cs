@@ -59,9 +59,6 @@ namespace Modal
                         .Initialize("引き継ぎコードを再発行しました。", null, null);
                     HideModal();
                 }, null);
-            // This runs when the confirm dialog opens, not on "yes", and overwrites the clipboard
-            // with a fixed string.
-            GUIUtility.systemCopyBuffer = "val";
         }
 
         /// <summary>
@@ -73,9 +70,9 @@ namespace Modal
             string subject = "テンカウント for App react データ引き継ぎコード";
             string body = "アプリのデータ引き継ぎに使用するコードです。\n" + GetDataText();
 
-            // Subject and body go into the mailto link unescaped, so characters such as "&" or
-            // line breaks in them reach the mail app as typed.
-            Application.OpenURL("mailto:" + address + "?subject=" + subject + "&body=" + body);
+            // Subject and body are escaped, so spaces, line breaks and Japanese text reach the mail
+            // app whole.
+            Application.OpenURL("mailto:" + address + "?subject=" + System.Uri.EscapeDataString(subject) + "&body=" + System.Uri.EscapeDataString(body));
         }
 
         /// <summary>

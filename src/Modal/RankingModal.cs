@@ -109,9 +109,13 @@ namespace Modal
             // The offset is snapped to a page boundary, e.g. 45 becomes (45 / 20) * 20 = 40.
             offset = (offset / limitcount) * limitcount;
 
-            // On failure the retry action reloads the same page. If result_ranking comes back
-            // null, the code below throws.
+            // On failure the retry action reloads the same page; a failed or refused request
+            // leaves the list as it was.
             yield return StartCoroutine(IGetRanking(offset, type, () => UpdateElement(type, offset)));
+            if (result_ranking == null || result_ranking.status != (int)APIManager.ErrorCodes.ERROR_NONE)
+            {
+                yield break;
+            }
 
             //順位順にソートしてるのはロジックのチェンジによる暫定対応。
             var rankings = result_ranking.response.ranking;
@@ -200,12 +204,13 @@ namespace Modal
 
         private IEnumerator GoToMyRank(RankingType type)
         {
-            // This jumps to the page holding myrank, e.g. myrank 45 gives offset 40.
-            yield return IUpdateElement(type, (myrank / limitcount) * limitcount);
+            // This jumps to the page holding myrank (ranks start at 1), e.g. myrank 45 gives offset
+            // 40 and myrank 20 offset 0.
+            yield return IUpdateElement(type, ((myrank - 1) / limitcount) * limitcount);
 
-            // The position is the fraction down the page, e.g. 45 % 20 = 5 gives 1 - 5/20 = 0.75.
+            // The position is the fraction down the page, e.g. (45 - 1) % 20 = 4 gives 1 - 4/20 = 0.8.
             // It treats rows as evenly spaced, with 1 at the top.
-            float verticalposition = 1 - ((float)(myrank % limitcount) / limitcount);
+            float verticalposition = 1 - ((float)((myrank - 1) % limitcount) / limitcount);
 
             transform.Find("Modal/Scroll View").GetComponent<ScrollRect>().verticalNormalizedPosition = verticalposition;
         }

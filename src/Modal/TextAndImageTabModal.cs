@@ -52,7 +52,7 @@ namespace Modal
                 pageText.transform.localScale = Vector3.one;
 
                 pageText.rectTransform.offsetMin = new Vector2(40, 40);
-                pageText.rectTransform.offsetMax = new Vector2(40, 40);
+                pageText.rectTransform.offsetMax = new Vector2(-40, -40);
             }
 
             // Tabs are set up only after every page exists, then the modal is shown.

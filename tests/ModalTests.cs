@@ -64,6 +64,11 @@ namespace Tests
             Assert.Contains("再試行", Show());
             Assert.Contains("APPrototype(Clone)/Title \"AP回復ドリンク\"", Run(Retry, "wait", "show"));
 
+            var shop = Prefab<ItemShopModal>("ItemShop");
+            shop.ItemCategoryId = 1;
+            Answering(q => SystemError, () => { shop.Initialize(); Settle(); });
+            Assert.Contains("ItemShop(Clone)/Modal/Scroll View/Viewport/Content/Child0(Clone)/Text \"AP回復(ダイヤ)\"", Run(Retry, "wait", "show"));
+
             var help = Prefab<HelpController>("XG01");
             Answering(q => SystemError, () => { help.Initialize(); Settle(); });
             Assert.Contains("Content/prefab_MainCategory(Clone)/Text \"遊び方\"", Run(Retry, "wait", "show"));

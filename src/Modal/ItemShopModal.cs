@@ -45,11 +45,15 @@ namespace Modal
         private IEnumerator IInitialize(string modaltext, string accepttext, UnityAction accept)
         {
             // The list is fetched before the dialog is set up; on failure or a non-zero status the
-            // dialog closes.
-            yield return StartCoroutine(this.IItemShopAPI());
+            // dialog closes, but on a system error (status 1) it waits for the error dialog: its
+            // retry runs this initializer again, its cancel closes the dialog.
+            yield return StartCoroutine(this.IItemShopAPI(() => this.StartCoroutine(this.IInitialize(modaltext, accepttext, accept)), () => HideModal()));
             if (result_ItemShop == null || result_ItemShop.status != 0)
             {
-                HideModal();
+                if (result_ItemShop == null || result_ItemShop.status != 1)
+                {
+                    HideModal();
+                }
                 yield break;
             }
 
@@ -123,7 +127,7 @@ namespace Modal
         public static ItemShop result_ItemShop;
 
         //アイテム一覧情報を受け取る
-        public IEnumerator IItemShopAPI()
+        public IEnumerator IItemShopAPI(UnityAction retryAction = null, UnityAction cancelAction = null)
         {
             string url = "item_shop.php";
             WWWForm form = new WWWForm();
@@ -136,8 +140,8 @@ namespace Modal
                 url,
                 queries,
                 null,
-                () => this.ItemShopAPI(),
-                null
+                retryAction ?? (() => this.ItemShopAPI()),
+                cancelAction
             );
             yield return StartCoroutine(col);
 

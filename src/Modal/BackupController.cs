@@ -58,6 +58,7 @@ namespace Modal
                         .GetComponent<ModalController>()
                         .Initialize("引き継ぎコードを再発行しました。", null, null);
                     HideModal();
+                    GUIUtility.systemCopyBuffer = "val";
                 }, null);
         }
 

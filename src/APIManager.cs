@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using DG.Tweening;
 using Modal;
@@ -94,7 +95,7 @@ public class APIManager : MonoBehaviour
     }
     else
     {
-      www = new WWW(fullurl, form);
+      www = new WWW(fullurl);
     }
 
     Debug.Log("<b><color=red>APIManager.GetData(Start)</color></b>: " + www.url + "\n\nfullURL: " + fullurl + ((form != null) ? "</b>\n\nForm: " + Encoding.UTF8.GetString(form.data) : ""));
@@ -515,9 +516,11 @@ public class AvatarImageCreator : MonoBehaviour
       }
 
       List<AvatarElement> oldAvatars = new List<AvatarElement>();
-      foreach (Transform t in root)
+      // The children are listed before the loop: texture callbacks of earlier categories destroy
+      // and reorder them while it waits a frame per child.
+      foreach (Transform t in root.Cast<Transform>().ToList())
       {
-        AvatarElement element = t.GetComponent<AvatarElement>();
+        AvatarElement element = t != null ? t.GetComponent<AvatarElement>() : null;
         if (element != null && element.avatar.avatar_category_id == categoryID)
         {
           oldAvatars.Add(element);

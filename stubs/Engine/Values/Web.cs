@@ -109,11 +109,17 @@ namespace UnityEngine
         readonly WebCall call;
         public string url { get; private set; }
 
-        // The form constructor posts, with an empty body when the form is null.
+        // The url constructor gets; the form constructor posts and, as Unity's, reads the form at once (a null form throws).
+        public WWW(string url)
+        {
+            this.url = url;
+            call = new WebCall(url, null, null);
+        }
+
         public WWW(string url, WWWForm form)
         {
             this.url = url;
-            call = new WebCall(url, form != null ? form.data : new byte[0], null);
+            call = new WebCall(url, form.data, null);
         }
 
         public bool isDone { get { return call.IsDone; } }

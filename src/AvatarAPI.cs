@@ -153,8 +153,9 @@ public class AvatarAPI : MonoBehaviour
 
 		public int GetRareRank0To3()
 		{
-			int num = avatar_rank_id / 2;
-			// Any result outside 0..3 is clamped to 0. For example, rank id 5 gives 2.
+			int num = (avatar_rank_id - 1) / 2;
+			// Each rank pair is one tier: 1-2 gives 0, 3-4 gives 1, 5-6 gives 2, 7-8 gives 3. Any
+			// result outside 0..3 is clamped to 0.
 			if (0 > num || 4 <= num)
 			{
 				num = 0;

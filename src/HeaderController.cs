@@ -54,15 +54,15 @@ public class HeaderController : MonoBehaviour
         // Regeneration is based on elapsed wall-clock UTC time since the last UpdateValues, not on
         // frame deltas. Pausing the app therefore still counts toward refill.
         dSecond = (float)(DateTime.UtcNow - BaseTime).TotalSeconds;
-        // Regeneration stops only after the value has passed the max. A value that is exactly at
-        // the max still gets one more increment.
+        // Regeneration fills up to the max and no further; a value already above the max (from
+        // the server) is left as it is.
         if (me.ap <= me.ap_max)
         {
-            me.ap = baseap + (dSecond * me.ap_speed);
+            me.ap = Mathf.Min(baseap + (dSecond * me.ap_speed), me.ap_max);
         }
         if (me.bp <= me.bp_max)
         {
-            me.bp = basebp + (dSecond * me.bp_speed);
+            me.bp = Mathf.Min(basebp + (dSecond * me.bp_speed), me.bp_max);
         }
 
         float apFill = (float)me.ap / me.ap_max;

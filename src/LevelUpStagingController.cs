@@ -5,12 +5,13 @@ using DG.Tweening;
 public class LevelUpStagingController : MonoBehaviour
 {
     /// <summary>
-    /// Places the banner one width to the left, then fades the mask in and out over 1 s. It then
-    /// slides the banner to one width right over 2 s and deactivates the object.
+    /// Shows the object and places the banner one width to the left, then fades the mask in and
+    /// out over 1 s. It then slides the banner to one width right over 2 s and deactivates the
+    /// object.
     /// </summary>
     public void Initialize (string text)
     {
-        gameObject.SetActive(false);
+        gameObject.SetActive(true);
 
         Image mask = transform.Find("Mask").GetComponent<Image>();
         Image banner = transform.Find("Banner").GetComponent<Image>();

@@ -25,6 +25,7 @@ public class NumberController : MonoBehaviour
     private Vector2 maxSize;
     private bool initialized = false;
     public float speed = 0;
+    private Tween rollTween;
 
     private void Start()
     {
@@ -141,9 +142,9 @@ public class NumberController : MonoBehaviour
         
 
 
-        // Starting from no children, this leaves nine digit objects, and characters past the ninth
-        // are not drawn.
-        for (var i = 0; i < 10; i++)
+        // Starting from no children, this leaves at least nine digit objects, and one for each
+        // character of the target.
+        for (var i = 0; i < Mathf.Max(10, digit + 1); i++)
         {
             if (transform.childCount < i)
             {
@@ -153,8 +154,10 @@ public class NumberController : MonoBehaviour
 
         SEController.GetController();
 
-        // SetUpdate(true) keeps the roll going while Time.timeScale is 0.
-        DOTween.To(() => value, x => value = x, this.target, animationtime)
+        // SetUpdate(true) keeps the roll going while Time.timeScale is 0. A roll still running from
+        // an earlier call is stopped, so the newest target is the one left on display.
+        rollTween.Kill();
+        rollTween = DOTween.To(() => value, x => value = x, this.target, animationtime)
             .SetEase(Ease.Linear)
             .SetUpdate(true)
             .OnUpdate(() => {

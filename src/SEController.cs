@@ -345,6 +345,10 @@ public class SEController : MonoBehaviour
                 return PuzzleExamLaunch;
             case SEType.PuzzleBomb:
                 return PuzzleBomb;
+            case SEType.PuzzleChangeStart:
+                return PuzzleChangeStart;
+            case SEType.PuzzleChangeEnd:
+                return PuzzleChangeEnd;
             case SEType.StoryTel:
                 return StoryTel;
             case SEType.StorySilent:

@@ -36,15 +36,15 @@ public class SafeAreaController : MonoBehaviour
 
         // 下
         if(rectTransform.anchorMin.y == 0 && rectTransform.anchorMax.y == 0) {
-            // This applies the top inset to a bottom-anchored element and the bottom inset to a
-            // top-anchored one, as the code stands; a repeat call would add the offset twice.
-            rectTransform.anchoredPosition += new Vector2(0,screentop);
+            // A bottom-anchored element moves up by the bottom inset, a top-anchored one down by
+            // the top inset; a repeat call would add the offset twice.
+            rectTransform.anchoredPosition += new Vector2(0,screenbottom);
         } else if(rectTransform.anchorMin.y == 1 && rectTransform.anchorMax.y == 1){
             // 上
-            rectTransform.anchoredPosition += new Vector2(0,-screenbottom);
+            rectTransform.anchoredPosition += new Vector2(0,-screentop);
         } else if(rectTransform.anchorMin.y == 0 && rectTransform.anchorMax.y == 1){
-            rectTransform.offsetMin += new Vector2(screenleft,screentop);
-            rectTransform.offsetMax += new Vector2(-screenright,-screenbottom);       
+            rectTransform.offsetMin += new Vector2(screenleft,screenbottom);
+            rectTransform.offsetMax += new Vector2(-screenright,-screentop);       
         }
 
     }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Application, Screen, SystemInfo, QualitySettings, GUIUtility (clipboard),
-// ScreenCapture and the platform enums. Device calls print one line to stdout.
+// ScreenCapture and the platform enums (and the graphics API enum). Device calls print one line to stdout.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -40,7 +40,8 @@ namespace UnityEngine
     {
         public static int width { get { return 1080; } }
         public static int height { get { return 1920; } }
-        public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
+        // the device's safe area: the whole screen unless a test gives one with insets
+        public static Rect safeArea { get; set; } = new Rect(0f, 0f, 1080, 1920);
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     }
 
@@ -50,6 +51,7 @@ namespace UnityEngine
             processorType = RuntimeInformation.ProcessArchitecture.ToString(), graphicsDeviceName = "Null Device", graphicsDeviceVendor = "Unity Technologies",
             graphicsDeviceVersion = "NULL 1.0 [1.0]";
         public static readonly DeviceType deviceType = DeviceType.Desktop;
+        public static readonly Rendering.GraphicsDeviceType graphicsDeviceType = Rendering.GraphicsDeviceType.Null;
         public static readonly int processorCount = Environment.ProcessorCount, processorFrequency = 0, systemMemorySize = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20),
             graphicsDeviceID = 0, graphicsDeviceVendorID = 0, graphicsMemorySize = 0, graphicsShaderLevel = 0, maxTextureSize = 16384, supportedRenderTargetCount = 8;
         public static readonly bool graphicsMultiThreaded = false, supports2DArrayTextures = false, supports3DTextures = false, supportsAccelerometer = false,
@@ -86,4 +88,9 @@ namespace UnityEngine
             Console.WriteLine("[Screenshot] " + path);
         }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Vulkan = 21 }
 }

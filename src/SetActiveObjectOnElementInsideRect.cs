@@ -11,8 +11,8 @@ public class SetActiveObjectOnElementInsideRect : MonoBehaviour
     }
 
     /// <summary>
-    /// Every frame, each direct child's Image turns red when its anchored position falls inside
-    /// rectTransform and green otherwise.
+    /// Every frame, each direct child's Image turns red when its position on the screen falls
+    /// inside rectTransform and green otherwise.
     /// </summary>
     void Update()
     {
@@ -26,7 +26,7 @@ public class SetActiveObjectOnElementInsideRect : MonoBehaviour
             }
 
             //範囲内なら赤、範囲外なら緑
-            if (RectTransformUtility.RectangleContainsScreenPoint(rectTransform, child.GetComponent<RectTransform>().anchoredPosition))
+            if (RectTransformUtility.RectangleContainsScreenPoint(rectTransform, child.position))
             {
                 image.color = Color.red;
             }

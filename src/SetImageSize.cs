@@ -70,8 +70,9 @@ public class SetImageSize : MonoBehaviour
             }
         }
 
-        // Anchors are centered before sizing, so sizeDelta becomes the absolute size.
-        if (isSet)
+        // Anchors are centered before sizing, so sizeDelta becomes the absolute size. An Image
+        // without a sprite or a RawImage without a texture has no size to keep and is left as it is.
+        if (isSet && reSize.x > 0 && reSize.y > 0)
         {
             size.sizeDelta = parents.sizeDelta;
             size.anchorMax = new Vector2(0.5f, 0.5f);
@@ -87,8 +88,8 @@ public class SetImageSize : MonoBehaviour
     /// </summary>
     public Vector2 GetSize(Vector2 parentsize, Vector2 childsize)
     {
-        // A zero-sized child, such as a missing sprite, gives a GCD of 0, and the result becomes
-        // NaN or infinity.
+        // A zero-sized child gives a GCD of 0, and the result becomes NaN or infinity; ISetSize
+        // passes no such child.
         var gcd = new Vector2(childsize.x, childsize.y) / (float)getGCD((int)childsize.x, (int)childsize.y);
         var size = new Vector2();
         size.y = parentsize.y;

@@ -171,7 +171,9 @@ public class TabController : MonoBehaviour
 	public void InitializeTab()
 	{
 		//前と同じオブジェクトが渡されていなかった場合は削除させ、再設定させる
-		if (tabparent != null && tabcontents.Count == 1 && tabparent.transform.childCount != tabcontents[0].transform.childCount)
+		// (only while the tab parent holds fewer children than there are pages; another child under
+		// it that is no tab does not count as a change)
+		if (tabparent != null && tabcontents.Count == 1 && tabparent.transform.childCount < tabcontents[0].transform.childCount)
 			isTabInitialize = false;
 
 		if (isTabInitialize)
@@ -192,9 +194,9 @@ public class TabController : MonoBehaviour
 		//tabs代入（Inspectorで指定されているのを優先）
 		if (tabs.Count == 0)
 			tabs = new List<Button>();
-		// Buttons are taken from "Tabs" only when it has at least one child per page, and only as
-		// many as there are pages.
-		if (transform.Find("Tabs") != null && tabcontents[0].childCount <= transform.Find("Tabs").childCount)
+		// Buttons are taken from "Tabs" only when none were assigned, when it has at least one child
+		// per page, and only as many as there are pages.
+		if (tabs.Count == 0 && transform.Find("Tabs") != null && tabcontents[0].childCount <= transform.Find("Tabs").childCount)
 		{
 			//tabsが見つかればAdd
 			for (int i = 0; i < tabcontents[0].transform.childCount; i++)
@@ -489,7 +491,8 @@ public class TabController : MonoBehaviour
 		canvaswidth = GameObject.Find("Canvas").GetComponent<RectTransform>().rect.width;
 		if (!isManualInitialize)
 		{
-			// Returns at once after the first setup unless the page count has changed.
+			// Returns at once after the first setup unless the tab parent holds fewer children than
+			// there are pages.
 			InitializeTab();
 		}
 		//背景色の変更
@@ -523,8 +526,11 @@ public class TabController : MonoBehaviour
 			content.GetChild(index).gameObject.SetActive(true);
 			for (int i = 0; i < content.childCount; i++)
 			{
-				// The loop index is copied so each completion callback turns off its own page.
+				// The loop index is copied so each completion callback turns off its own page. A
+				// slide still running from an earlier click is stopped first, so its late completion
+				// cannot turn pages on or off.
 				int tmpi = i;
+				DOTween.Kill(content.GetChild(i).GetComponent<RectTransform>());
 				content.GetChild(i).GetComponent<RectTransform>().
 					//ページが遠い程早く目的ページに飛ぶように
 					DOAnchorPosX(i * canvaswidth - index * canvaswidth, Mathf.Abs(index - currentTabIndex) * speed).
@@ -546,8 +552,8 @@ public class TabController : MonoBehaviour
 					}
 				}
 			}
-			currentTabIndex = index;
 		}
+		currentTabIndex = index;
 		float speedtmp = 0.3f;
 		//最初と最後の時にIndicatorが消えるように
 		if (indicatorL != null && indicatorR != null)

@@ -16,7 +16,7 @@ public class UIFadeInListController : MonoBehaviour
     private float fadetime = 0.2f;
 
 
-    void OnStart(){
+    void Start(){
         DoAnimation();
     }
 

@@ -140,8 +140,8 @@ public class AddAPI : APIManager
             info.Add("device_name", SystemInfo.deviceName);
             info.Add("device_type", SystemInfo.deviceType.ToString());
             info.Add("graphics_device_id", SystemInfo.graphicsDeviceID.ToString());
-            info.Add("graphics_device_name", SystemInfo.deviceName ?? "");
-            info.Add("graphics_device_type", SystemInfo.deviceType.ToString());
+            info.Add("graphics_device_name", SystemInfo.graphicsDeviceName ?? "");
+            info.Add("graphics_device_type", SystemInfo.graphicsDeviceType.ToString());
             // String properties fall back to "" so no form value is null.
             info.Add("graphics_device_vendor", SystemInfo.graphicsDeviceVendor ?? "");
             info.Add("graphics_device_vendor_id", SystemInfo.graphicsDeviceVendorID.ToString());

@@ -445,7 +445,6 @@ public class SceneDirector : MonoBehaviour
             return;
         }
 
-        GameObject modal = GameObject.Instantiate(Resources.Load("Common/Prefabs/Modal/Y01a")) as GameObject;
         string message = "ノゾキミをプレイしますか？";
 
         // 開発用にIDSelect(A01のチュートリアルで遊んでいるアバターのIDを手動で選び、そのデータで遊ぶ機能)用コード
@@ -455,6 +454,8 @@ public class SceneDirector : MonoBehaviour
             LoadSceneByName("minigame");
             return;
         }
+
+        GameObject modal = GameObject.Instantiate(Resources.Load("Common/Prefabs/Modal/Y01a")) as GameObject;
 
         // Playing on BP is offered only when bp has reached bp_max.
         if (HeaderController.me.bp_max <= HeaderController.me.bp)

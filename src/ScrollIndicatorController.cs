@@ -57,13 +57,13 @@ public class ScrollIndicatorController : MonoBehaviour
         if(scrollRect.vertical){
             if(transform.Find("IndicatorU") != null){
                 indicatorU = transform.Find("IndicatorU").GetComponent<Image>();
-                indicatorU.rectTransform.DOAnchorPosY(-25,1).SetRelative().SetLoops(-1,LoopType.Yoyo).SetEase(Ease.InOutSine);
+                indicatorU.rectTransform.DOAnchorPosY(25,1).SetRelative().SetLoops(-1,LoopType.Yoyo).SetEase(Ease.InOutSine);
                 indicatorU.raycastTarget = false;
             }
 
             if(transform.Find("IndicatorD") != null){
                 indicatorD = transform.Find("IndicatorD").GetComponent<Image>();
-                indicatorD.rectTransform.DOAnchorPosY(25,1).SetRelative().SetLoops(-1,LoopType.Yoyo).SetEase(Ease.InOutSine);
+                indicatorD.rectTransform.DOAnchorPosY(-25,1).SetRelative().SetLoops(-1,LoopType.Yoyo).SetEase(Ease.InOutSine);
                 indicatorD.raycastTarget = false;
             }
 

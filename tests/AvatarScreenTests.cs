@@ -44,6 +44,14 @@ namespace Tests
             Assert.Equal(heart, deck.me.heart + "");
         }
 
+        // Each pair of rank ids is one rarity tier (N, R, SR, SSR), as the gacha picks its card and icon effects.
+        [Fact]
+        public void EachPairOfRankIdsIsOneRarityTier()
+        {
+            int[] tiers = Enumerable.Range(1, 8).Select(rank => new AvatarAPI.Avatar { avatar_rank_id = rank }.GetRareRank0To3()).ToArray();
+            Assert.Equal(new[] { 0, 0, 1, 1, 2, 2, 3, 3 }, tiers);
+        }
+
         // Request values are escaped: a set name with & and = is stored whole.
         [Fact]
         public void ASetNameWithAmpersandIsStoredWhole()

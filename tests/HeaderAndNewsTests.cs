@@ -21,6 +21,19 @@ namespace Tests
             Assert.Contains("Canvas/Header/Diamond/Value \"20\"", screen);
         }
 
+        // AP just below its max, regenerating for long enough (here: fast), fills to the max and no further.
+        [Fact]
+        public void APRegeneratesToItsMaxAndNoFurther()
+        {
+            Start();
+            SignUp("ミナ", "B01HomeScene");
+            APIManager.Me me = HeaderController.me;
+            me.ap = me.ap_max - 0.5f;
+            me.ap_speed = 1000000f;
+            HeaderController.UpdateValues(me);
+            Assert.Contains("Canvas/Header/Text_APValue \"" + me.ap_max + "/" + me.ap_max + "\"", Run("wait 1", "show"));
+        }
+
         // The side menu's news lists each topic once under "all"; a topic opens its body, back returns, close closes.
         [Fact]
         public void ANewsTopicOpensItsBodyAndTheModalGoesBackAndCloses()

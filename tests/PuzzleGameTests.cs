@@ -33,6 +33,23 @@ namespace Tests
             return gc;
         }
 
+        // An emitter set to the board change's start or end kind plays that clip.
+        [Fact]
+        public void TheBoardChangeSoundKindsPlayTheirClips()
+        {
+            Play(20, 2, "");
+            var output = new System.IO.StringWriter();
+            System.IO.TextWriter prev = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                SEController.GetController().PlaySE(SEController.SEType.PuzzleChangeStart);
+                SEController.GetController().PlaySE(SEController.SEType.PuzzleChangeEnd);
+            }
+            finally { Console.SetOut(prev); }
+            Assert.Equal("[Audio] PlayOneShot PuzzleChangeStart\n[Audio] PlayOneShot PuzzleChangeEnd\n", output.ToString().Replace("\r", ""));
+        }
+
         [Fact]
         public void TapRemovesTheConnectedGroupScoresItAndRefills()
         {

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Application, Screen, SystemInfo, QualitySettings, GUIUtility (clipboard),
-// ScreenCapture and the platform enums (and the graphics API enum). Device calls print one line to stdout.
+// ScreenCapture, the platform enums and the graphics API enum. Device calls print one line to stdout.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

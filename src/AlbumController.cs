@@ -28,6 +28,12 @@ public class AlbumController : MonoBehaviour
 
     Rect canvasrect;
 
+    /// <summary>
+    /// The thumbnails are built on the first visit only: the template is destroyed once cloned.
+    /// </summary>
+    bool illustLoaded = false;
+    bool cardLoaded = false;
+
 
     // Use this for initialization
     void Start()
@@ -123,6 +129,8 @@ public class AlbumController : MonoBehaviour
     /// </summary>
     void InitializeIllustAlbum()
     {
+        if (illustLoaded) return;
+        illustLoaded = true;
         var original = XE02_MainContent.GetChild(0).gameObject;
 
         //ダミーデータの生成
@@ -225,6 +233,8 @@ public class AlbumController : MonoBehaviour
 
     void InitializeCardAlbum()
     {
+        if (cardLoaded) return;
+        cardLoaded = true;
         var original = XE07_Content1.GetChild(0).gameObject;
 
         //ダミーデータの生成
@@ -232,7 +242,7 @@ public class AlbumController : MonoBehaviour
         // Twenty random sprites, shared by all four card tabs.
         for (int i = 0; i < 20; i++)
         {
-            sprites.Add(dammysprites[Random.Range(0, dammysprites.Length - 1)]);
+            sprites.Add(dammysprites[Random.Range(0, dammysprites.Length)]);
         }
 
         CreateThumbnailContent(original, XE07_Content1, sprites, () =>

@@ -226,9 +226,11 @@ public class AvatarSelectController : MonoBehaviour {
 
         for(int i = 0; i < AvatarAPI.GetAPI().result_AvatarDeck.response.user_deck.Length; i++){
             C03.Find("Tab/Buttons/Tabs").GetChild(i).Find("Text").GetComponent<Text>().text = "セット" + (i + 1);
-            // The handler is replaced on every pass, and the last one stays. Each set's graphic is
-            // built only once, the first time its tab is shown.
+            // The handler is replaced on every pass, and the last one stays; it also updates the
+            // set name as Start's handler does. Each set's graphic is built only once, the first
+            // time its tab is shown.
             C03.Find("Tab").GetComponent<TabController>().onChange = () => {
+                OnChangeC03Tab();
                 int index = C03.Find("Tab").GetComponent<TabController>().currentTabIndex;
                 if(!avatarloaded[index]){
                     StartCoroutine(UpdateAvatarGraphic(C03.Find("Tab/AvatarsMask/Avatars").GetChild(index).transform, result.user_deck[index], result.user_avatar, result.avatar, result.avatar_layer));
@@ -829,8 +831,9 @@ public class AvatarSelectController : MonoBehaviour {
 
         float getExp = 0;
         float cost = 0f;
+        AvatarAPI.Avatar newAvatarModel = baseAvatar.avatar;
         if(isEvolution) {
-            AvatarAPI.Avatar newAvatarModel = AvatarAPI.GetAPI().GetAvatarByAvatarID(baseAvatar.avatar.avatar_id_evolution, result_AvatarDeck.response.avatar);
+            newAvatarModel = AvatarAPI.GetAPI().GetAvatarByAvatarID(baseAvatar.avatar.avatar_id_evolution, result_AvatarDeck.response.avatar);
             if(newAvatarModel != null) {
                 newLevel = 1;
                 // The evolved level is the first level of the evolved model whose next threshold
@@ -910,7 +913,7 @@ public class AvatarSelectController : MonoBehaviour {
         }
 
         List<AvatarAPI.AvatarSkill> newavatarskills = new List<AvatarAPI.AvatarSkill>();
-        newavatarskills = baseAvatar.avatar.GetSkillDatas(newLevel, deck);
+        newavatarskills = newAvatarModel.GetSkillDatas(newLevel, deck);
         for(int i = 0; i < baseavatarskills.Count; i++) {
             skillString += "<color=#60DADA>" + baseavatarskills[i].name + "</color>\n" + 
         		baseavatarskills[i].description.Replace("{value}", 

@@ -64,7 +64,7 @@ public class ContactController : ModalController
         }
         var profilectrl = GetComponent<ProfileController>();
         
-        yield return StartCoroutine(profilectrl.IGetUserProfile(() => { ICreateContactMail(); }));
+        yield return StartCoroutine(profilectrl.IGetUserProfile(() => { StartCoroutine(ICreateContactMail()); }));
 
         if (profilectrl.result_userprofile == null || profilectrl.result_userprofile.status != 0)
         {

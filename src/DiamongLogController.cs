@@ -79,9 +79,9 @@ public class DiamongLogController : MonoBehaviour
                 CreateUseLog(log);
             }
         }
-        // A single child means only the prototype, i.e. no entries.
-        transform.Find("Tab/Content/GetHistory/NoElement").gameObject.SetActive(GetContent.transform.childCount <= 1);
-        transform.Find("Tab/Content/UseHistory/NoElement").gameObject.SetActive(UseContent.transform.childCount <= 1);
+        // Old rows are destroyed only at the end of the frame, so the entries are counted from the log.
+        transform.Find("Tab/Content/GetHistory/NoElement").gameObject.SetActive(!System.Array.Exists(result_DiamongLog.response.log, log => log.param_value > 0));
+        transform.Find("Tab/Content/UseHistory/NoElement").gameObject.SetActive(!System.Array.Exists(result_DiamongLog.response.log, log => log.param_value <= 0));
         // Prototypes are hidden only after cloning; each clone is activated explicitly.
         GetPrototype.SetActive(false);
         UsePrototype.SetActive(false);

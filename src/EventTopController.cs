@@ -182,12 +182,12 @@ public class EventTopController : MonoBehaviour
         foreach (EventPage page in result_eventinfo.response.page)
         {
             // Waits for each page in turn because the content list needs the finished texture. A
-            // failed download gives a null texture and throws on the next line.
+            // failed download gives a null texture, and the page then shows no image.
             IEnumerator col = DownloadManager.GetManager().IGetTexture(null, "EventPage", page.file_id + "", "", false, null);
             yield return StartCoroutine(col);
 
             Texture2D tex2d = (Texture2D)col.Current;
-            Sprite keisen = Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
+            Sprite keisen = tex2d == null ? null : Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
             howtocontents.Add(new TextAndImageTabModal.ModalContent(keisen, page.description));
         }
 

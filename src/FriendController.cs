@@ -907,8 +907,8 @@ public class FriendController : MonoBehaviour
         yield return StartCoroutine(col);
         yield return null;
 
-        // The loading screen appears only after the API call has returned, and it is hidden only
-        // on the success path.
+        // The loading screen appears only after the API call has returned; it is hidden at the
+        // end of either path.
         LoadScreenController load = LoadScreenController.Show();// 画面出現
         yield return null;
 
@@ -957,17 +957,15 @@ public class FriendController : MonoBehaviour
                 string partsFileId = "";
                 Image image_parts;
                 // プロテクター
-                if (targetPartsAvatar != null && i == 1)
+                if (i == 1)
                 {
                     image_parts = detailWindow.transform.Find("CharaImage/Card").GetComponent<Image>();
 
                     // ファイルIDを拝借
-                    partsFileId = targetPartsAvatar.file_id_icon.ToString();
+                    if (targetPartsAvatar != null) partsFileId = targetPartsAvatar.file_id_icon.ToString();
                 }
                 else
                 {
-                    // When part 1 has no avatar it falls into this branch with i - 2 = -1, so the
-                    // slot for part 1 must always resolve.
                     image_parts = detailWindow.transform.Find("AvatarParts").GetChild(i - 2).GetComponent<Image>();
 
                     if (targetPartsAvatar != null)
@@ -1000,6 +998,10 @@ public class FriendController : MonoBehaviour
 
             // ロード画面消える
             load.Hide();// ロード消し
+        }
+        else
+        {
+            load.Hide();
         }
     }
 
@@ -1126,7 +1128,9 @@ public class FriendController : MonoBehaviour
 
 		public void OnClickAisatsu(User user) {
 			Modal.ModalController modalctrl = (Instantiate (Resources.Load ("Common/Prefabs/Modal/Y01a")) as GameObject).GetComponent<Modal.ModalController> ();
-			StartCoroutine (friendctrl.IFriendHello(user.id, user.nickname, user));
+			modalctrl.Initialize (user.nickname + "さんに挨拶を送ります。よろしいですか？", "はい", "いいえ", delegate() {
+				StartCoroutine (friendctrl.IFriendHello(user.id, user.nickname, user));
+			});
 		}
 
 		public void OnClickFriendRequestCancel(User user) {

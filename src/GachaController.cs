@@ -290,6 +290,8 @@ public class GachaController : MonoBehaviour
         // The list is fetched again so that the history text is current; the dialog reads
         // result_gachaList after the fetch.
         yield return col;
+        // A failed fetch leaves the history to the retry, which starts its own flow.
+        if (result_gachaList == null || result_gachaList.status != (int)APIResponseStatus.Success) yield break;
         
         Modal.ParameterCheckDialog dialog = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y02bcs")).GetComponent<Modal.ParameterCheckDialog>();
         dialog.Initialize("ガチャ履歴", result_gachaList.response.log_gacha_text, null, null);
@@ -609,7 +611,7 @@ public class GachaController : MonoBehaviour
             result_gachaExecute = null;
         }
 
-        if(col.Current != null)
+        if(result_gachaExecute != null)
         {
             if (result_gachaExecute.status == (int)APIResponseStatus.Success)
         {

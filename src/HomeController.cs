@@ -442,7 +442,6 @@ public class HomeController : MonoBehaviour
         FooterBannerRect.DOAnchorPosY(-canvasRect.sizeDelta.y, 0, false).SetRelative(true);
 
         examtarget = ExamRect.GetComponent<RectTransform>().anchoredPosition;
-        // The exam panel is pushed off screen here but DoAnimation never brings it back.
         ExamRect.GetComponent<RectTransform>().DOAnchorPosX(-canvasRect.sizeDelta.x, 0, false).SetRelative(true); ;
 
         // The speech bubble starts flat and opens in DoAnimation.
@@ -460,6 +459,7 @@ public class HomeController : MonoBehaviour
         HukidashiRect.DOScaleY(1, animtime);
         HukidashiRect.DOAnchorPosY(hukidashitarget.y + footertarget, animtime, false);
         BannersRect.DOAnchorPosX(bannertarget.x, animtime, false);
+        ExamRect.DOAnchorPosX(examtarget.x, animtime, false);
 
         if (showFooterBanner)
         {

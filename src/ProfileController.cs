@@ -111,15 +111,15 @@ public class ProfileController : MonoBehaviour {
 
 		this.ExpFill.fillAmount = 0.000f;
 		// The fill uses HeaderController.me, which the fetch just updated, so it matches the text.
-		// When exp_next equals exp_base the division gives NaN or infinity.
-		float expRatio = (float)(HeaderController.me.exp - HeaderController.me.exp_base) / (float)(HeaderController.me.exp_next - HeaderController.me.exp_base);
+		// When exp_next equals exp_base (for example at the maximum level) the bar is full.
+		float expRatio = HeaderController.me.exp_next == HeaderController.me.exp_base ? 1f : (float)(HeaderController.me.exp - HeaderController.me.exp_base) / (float)(HeaderController.me.exp_next - HeaderController.me.exp_base);
 		// Tween length equals the ratio in seconds, so a 0.25 fill takes 0.25 s.
 		this.ExpFill.DOFillAmount(expRatio,expRatio*1.000f).SetEase(Ease.Linear);
 
-		string text = result_userprofile.response.profile.introduction;
+		string text = result_userprofile.response.profile.introduction ?? "";
 		float duration = 0.100f;
 		// Types the comment at 0.1 s a character, for example 40 chars in 4 s. It overwrites the
-		// text set above and throws on a null introduction.
+		// text set above; a null introduction types nothing.
 		TextComment.DOText(text,duration*text.Length,true,ScrambleMode.None,null).SetEase(Ease.Linear);
 
 		// The avatar is drawn only when there is at least one deck, and always from the first one.

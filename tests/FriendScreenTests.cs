@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -24,6 +25,44 @@ namespace Tests
             try { GameHarness.Run("call FriendElement.OnClickReport", "click Canvas/Y03d(Clone)/Modal/Content/Cause/Toggle(Clone)#2", "click Canvas/Y03d(Clone)/Modal/Buttons/Button_Accept"); }
             finally { Console.SetError(prev); }
             Assert.Contains("通報処理: category=通報カテゴリ3", err.ToString());
+        }
+
+        // A friend's detail opens when their set has no top, and a failed detail request leaves no load screen behind.
+        [Fact]
+        public void ADetailWithoutATopOpensAndAFailedOneHidesTheLoadScreen()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("Noa");
+            AvatarAPI api = AvatarAPI.GetAPI();
+            AvatarAPI.UserDeck[] decks = ((AvatarAPI.AvatarDeckAPI)GameHarness.Call(api, api.IGetAvatarDeck())).response.user_deck;
+            decks[0].user_avatar_id_1 = "0";
+            GameHarness.Call(api, api.IGetAvatarDeckSave(decks, null));
+            string code = GameHarness.Get<ProfileController.UserProfile>("user_profile.php").response.profile.friend_code;
+
+            GameHarness.Start();
+            GameHarness.SignUp("Friend", "B06Friend");
+            FriendController.User noa = GameHarness.Get<FriendController.ResponseFriendSearch>("friend_search.php", "friend_code", code).response.user[0];
+            FriendController.FriendElement row = GameObject.Find("Canvas/Mypage/Tab/Content/Child0/Scroll View/Viewport/Content/friendElement(Clone)").GetComponent<FriendController.FriendElement>();
+            row.OnClickShowFriendDetail(noa, false);
+            GameHarness.Settle();
+            Assert.Contains("FriendDetail(Clone)/Window/Content/Name \"Noa\"", GameHarness.Show());
+            Assert.Null(GameObject.Find("Load"));
+
+            GameHarness.Call(row.friendctrl, row.friendctrl.IGetFriendView(new FriendController.User { id = 99999 }));
+            Assert.Null(GameObject.Find("Load"));
+        }
+
+        // The greet button on a friend's row asks first; the greeting is sent on yes.
+        [Fact]
+        public void AGreetingFromARowIsConfirmedFirst()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("Friend", "B06Friend");
+            const string Row = "Canvas/Mypage/Tab/Content/Child0/Scroll View/Viewport/Content/friendElement(Clone)/Button";
+            string screen = GameHarness.Run("click " + Row, "wait", "show");
+            Assert.Contains("Canvas/Y01a(Clone)/Modal/Text \"もちもちさんに挨拶を送ります。よろしいですか？\"", screen);
+            Assert.Contains(Row + " [button]", screen);
+            Assert.Contains(Row + " [button disabled]", GameHarness.Run("click Canvas/Y01a(Clone)/Modal/Buttons/Button_Accept", "wait", "show"));
         }
     }
 }

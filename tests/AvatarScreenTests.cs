@@ -56,5 +56,19 @@ namespace Tests
             GameHarness.Call(api, api.IGetAvatarDeckSave(decks, null));
             Assert.Equal("春&夏=1", ((AvatarAPI.AvatarDeckAPI)GameHarness.Call(api, api.IGetAvatarDeck())).response.user_deck[1].name);
         }
+
+        // The coordinate page's set name follows the tab; the evolution preview shows the evolved card's skill value
+        // (ゆめのパジャマ上＋: tap-up 3 at level 1, where the base card has 1).
+        [Fact]
+        public void TheSetNameFollowsTheTabAndTheEvolutionPreviewShowsTheEvolvedSkill()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("Hanako", "CAvatar");
+            string c03 = GameHarness.Run("call AvatarSelectController.OnClickC01Coodinate", "wait", "call Canvas/C03/Tab/TabController.OnClickTab 1", "wait", "show");
+            Assert.Contains("Canvas/C03/Tab/AvatarsMask/SetName/Text \"セット2\"", c03);
+            string c12 = GameHarness.Run("call AvatarSelectController.OnClickC03Back", "wait", "call AvatarSelectController.OnClickC01Evolution", "wait",
+                "click Canvas/C11/Tab/Content/Child0/Scroll View/Viewport/Content/ゆめのパジャマ上", "wait", "show");
+            Assert.Contains("Content/Value \"タップアップ\\nタップ回数が1 → 3増える\"", c12);
+        }
     }
 }

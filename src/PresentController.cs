@@ -173,11 +173,16 @@ public class PresentController : MonoBehaviour
 	/// </summary>
 	/// <returns></returns>
 	IEnumerator ILoadGiftLog (){
+		// The log's tabs are the gift list's categories, so the list is fetched first when the
+		// screen opens on the log.
+		if (!this.isLoadB04a) {
+			yield return StartCoroutine (IGetGift ());
+		}
 		var col = IGetGiftLog ();
 		yield return StartCoroutine (col);
 
 		// パラメータの生成
-		if (result_GiftLog != null && 0 == result_GiftLog.status) {
+		if (result_GiftLog != null && 0 == result_GiftLog.status && result_Gift != null) {
 			// 中身を生成
 			col_ICreateGiftLogObject =  StartCoroutine (ICreateGiftLogObject ());
 
@@ -191,8 +196,7 @@ public class PresentController : MonoBehaviour
 		HeaderController.UpdateValues (result_GiftLog.response.me);
 
 		var presents = result_GiftLog.response.gift;
-		// Category tabs come from result_Gift, so this throws if the gift list has never loaded,
-		// such as when the screen opens on the log with subcode "a".
+		// Category tabs come from result_Gift, which ILoadGiftLog has loaded.
 		PresentCategory[] categories = result_Gift.response.gift_category;
 
 		var loadImages = new List<string> ();

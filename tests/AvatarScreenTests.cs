@@ -66,7 +66,8 @@ namespace Tests
             GameHarness.SignUp("Hanako", "CAvatar");
             string c03 = GameHarness.Run("call AvatarSelectController.OnClickC01Coodinate", "wait", "call Canvas/C03/Tab/TabController.OnClickTab 1", "wait", "show");
             Assert.Contains("Canvas/C03/Tab/AvatarsMask/SetName/Text \"セット2\"", c03);
-            string c12 = GameHarness.Run("call AvatarSelectController.OnClickC03Back", "wait", "call AvatarSelectController.OnClickC01Evolution", "wait",
+            GameHarness.Load("CAvatar");
+            string c12 = GameHarness.Run("call AvatarSelectController.OnClickC01Evolution", "wait",
                 "click Canvas/C11/Tab/Content/Child0/Scroll View/Viewport/Content/ゆめのパジャマ上", "wait", "show");
             Assert.Contains("Content/Value \"タップアップ\\nタップ回数が1 → 3増える\"", c12);
         }

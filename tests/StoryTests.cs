@@ -72,6 +72,36 @@ namespace Tests
             Assert.Same(sm.FileLoader.GetAudio("bgm_b.mp3"), sm.AudioSources[0].clip);
         }
 
+        // A layer moved at once (time 0, no alpha) shows again; text after a tap-flushed line types on after it; the name stays shown.
+        [Fact]
+        public void LayersMovedAtOnceStayShownAndFlushedTextIsKept()
+        {
+            string log;
+            StoryManager sm = Play("[layer id=0 storage=\"bg_a\" x=100]\n[layer id=2 storage=\"bg_a\" y=50]\n[name text=\"Mika\"]\n"
+                + "Good morning, this is the first line.\n[wait]\nSecond line.\n[wait]\n", out log);
+            Assert.Equal(1f, sm.Layers[0].color.a);
+            Assert.Equal(1f, sm.Layers[2].color.a);
+            GameHarness.Run("wait 0.3", "call StoryManager.OnClick", "wait 1", "call StoryManager.OnClick");
+            string next = GameHarness.Run("wait 0.1", "show");
+            Assert.Contains("Canvas/MessageBox/NameBox/NameText \"Mika\"", next);
+            Assert.Contains("MessageText \"Good morning, this is the first line.", next);
+        }
+
+        // Files asked for while no load screen exists still load, and the loader is ready after them.
+        [Fact]
+        public void FilesAskedForWithNoLoadScreenStillLoad()
+        {
+            string log;
+            StoryManager sm = Play("Hi\n[wait]\n", out log);
+            StoryManager.loadScreen = null;
+            sm.FileLoader.RequireImage("bg_late");
+            sm.FileLoader.RequireAudio("late.mp3");
+            GameHarness.Run("wait");
+            Assert.True(sm.FileLoader.IsReady());
+            Assert.NotNull(sm.FileLoader.GetTexture("bg_late"));
+            Assert.NotNull(sm.FileLoader.GetAudio("late.mp3"));
+        }
+
         [Fact]
         public void UnknownCommandStopsWithItsLine()
         {

@@ -70,7 +70,8 @@ namespace TenCount.Story
             // dequeue leaves 4 queued, so the total becomes 5. Max never lowers it, so the
             // progress bar total does not shrink as items finish.
             maxRequireCount = Mathf.Max(maxRequireCount, _requireTextures.Count + _requireAudios.Count + 1);
-            StoryManager.loadScreen.SetMaxProgress(maxRequireCount);
+            if (StoryManager.loadScreen != null)
+                StoryManager.loadScreen.SetMaxProgress(maxRequireCount);
 
             string url = BaseURL + "?name=" + WWW.EscapeURL(name);
             using (var uwr = UnityWebRequestTexture.GetTexture(url, true))
@@ -106,7 +107,8 @@ namespace TenCount.Story
             _isLoading = true;
 
             maxRequireCount = Mathf.Max(maxRequireCount, _requireTextures.Count + _requireAudios.Count + 1);
-            StoryManager.loadScreen.SetMaxProgress(maxRequireCount);
+            if (StoryManager.loadScreen != null)
+                StoryManager.loadScreen.SetMaxProgress(maxRequireCount);
 
             string url = BaseURL + "?name=" + WWW.EscapeURL(name);
             AudioClip clip = null;

@@ -64,9 +64,9 @@ namespace TenCount.Story
                 if (len >= _displayText.Length)
                 {
                     len = _displayText.Length;
-                    // Clamped to the exact end, so text added later by Output starts typing from
-                    // its first character.
-                    _displayTime = len / speed;
+                    // Clamped to the exact end at the normal speed, so text added later by Output
+                    // starts typing from its first character even after a flush.
+                    _displayTime = len / _displaySpeed;
                     _state = State.Complete;
                 }
                 // _displayText begins with the tag added by SetTextColor in Clear, whose leading

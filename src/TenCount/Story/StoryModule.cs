@@ -110,8 +110,8 @@ namespace TenCount.Story
                 // neither hides nor moves the layer.
                 if (Mathf.Abs(layer.rectTransform.anchoredPosition.x - x) >= 1.0f)
                 {
-                    // The layer is hidden at once before it moves. The tweened move shows it again
-                    // at alpha (default 1) when it arrives.
+                    // The layer is hidden at once before it moves. It shows again at alpha
+                    // (default 1) when it arrives, at once for a direct set.
                     layer.DOFade(0, 0);
                     // Anything at or under 0.01 seconds is set directly instead of tweened.
                     if (time <= 0.01f)
@@ -119,6 +119,7 @@ namespace TenCount.Story
                         var pos = layer.rectTransform.anchoredPosition;
                         pos.x = x;
                         layer.rectTransform.anchoredPosition = pos;
+                        layer.DOFade(alpha, 0);
                     }
                     else
                     {
@@ -139,6 +140,7 @@ namespace TenCount.Story
                         var pos = layer.rectTransform.anchoredPosition;
                         pos.y = y;
                         layer.rectTransform.anchoredPosition = pos;
+                        layer.DOFade(alpha, 0);
                     }
                     else
                     {

@@ -10,14 +10,19 @@ namespace TenCount.Story
         [SerializeField]
         UnityEngine.UI.Text NameText;
 
+        bool _shown;
+
         // Start is called before the first frame update
         void Start()
         {
-            Hide();
+            // A Show made before Start (which it runs when the box was hidden) is kept.
+            if (!_shown)
+                Hide();
         }
 
         public void Show(string name)
         {
+            _shown = true;
             gameObject.SetActive(true);
             NameText.text = name;
         }

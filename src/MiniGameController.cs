@@ -217,7 +217,7 @@ public class MiniGameController : MonoBehaviour
         {
             for (int i = 1; i <= 4; i++)
             {
-                var span = DownloadManager.GetManager().IGetSprite("MinigameCharacter", chara.file_id_emotion_1, "", null, false);
+                var span = DownloadManager.GetManager().IGetSprite("MinigameCharacter", new[] { chara.file_id_emotion_1, chara.file_id_emotion_2, chara.file_id_emotion_3, chara.file_id_emotion_4 }[i - 1], "", null, false);
                 yield return StartCoroutine(span);
                 Sprite sp = (Sprite)span.Current;
                 chara.spriteEmotions[i] = sp;
@@ -997,13 +997,13 @@ public class MiniGameController : MonoBehaviour
         ZoomWarningTween.Kill();
         zoomImage.DOFade(0f, 0.5f);
 
-        // The callback passed in and the failure branch below both call GameEnd again, which
-        // starts another request.
+        // The callback passed in is the error dialog's retry, which calls GameEnd again; a failed
+        // request ends here and leaves the retry to that dialog.
         yield return StartCoroutine(MiniGameDataController.GetController().IPeepEndAPI(getFPCount, getBoxCount, () => { GameEnd(); }));
 
         if (MiniGameDataController.result_PeepEnd == null || MiniGameDataController.result_PeepEnd.status != 0)
         {
-            GameEnd();
+            yield break;
         }
 
         // 結果表示------------------

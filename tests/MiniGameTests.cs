@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -8,8 +12,9 @@ namespace Tests
     [Collection("Engine")]
     public class MiniGameTests
     {
-        // What the screen shows just after the first round's judge, for the drags made before it.
-        static string FirstRound(params string[] drags)
+        // What the screen shows just after the first round's judge, for the drags made before it; beforeEnd runs before the
+        // game is played to its end.
+        static string FirstRound(Action beforeEnd, params string[] drags)
         {
             GameHarness.Start();
             GameHarness.SignUp("Peep", "B01HomeScene");
@@ -21,6 +26,7 @@ namespace Tests
             GameHarness.Run(drags);
             for (int i = 0; i < 900 && gc.gameState != 3; i++) EngineLoop.Frame();
             string shown = GameHarness.Run("wait 0.5", "show");
+            if (beforeEnd != null) beforeEnd();
             // played to its end, as time up stops the view's drift (the menu's quit leaves it running)
             GameHarness.Run("wait");
             return shown;
@@ -29,7 +35,7 @@ namespace Tests
         [Fact]
         public void DraggingTheViewOntoTheCharactersPassesTheRound()
         {
-            string shown = FirstRound("drag 1000 960 0 960", "drag 1000 960 0 960", "drag 1000 960 800 960");
+            string shown = FirstRound(null, "drag 1000 960 0 960", "drag 1000 960 0 960", "drag 1000 960 800 960");
             Assert.Contains("Canvas/Game/Fukidashi/Text", shown);
             Assert.Matches("Canvas/PrefabScoreEffect\\(Clone\\)/Value \"\\+ [12]\"", shown);
         }
@@ -37,9 +43,26 @@ namespace Tests
         [Fact]
         public void ARoundWithoutTheCharactersInViewFails()
         {
-            string shown = FirstRound();
+            string shown = FirstRound(null);
             Assert.Contains("Canvas/Game/Fukidashi/Text", shown);
             Assert.DoesNotContain("PrefabScoreEffect", shown);
+            // each of a character's four faces is its own emotion file
+            foreach (MiniGameDataController.Chara c in MiniGameDataController.peep.chara)
+                Assert.Equal(new[] { c.file_id_emotion_1, c.file_id_emotion_2, c.file_id_emotion_3, c.file_id_emotion_4 }.Select(id => "MinigameCharacter/" + id + "_"),
+                    c.spriteEmotions.Skip(1).Select(sp => sp.name));
+        }
+
+        // An end request that fails (a session the server no longer knows) is sent once, its dialog's retry being the only
+        // further try.
+        [Fact]
+        public void AFailedEndRequestIsSentOnce()
+        {
+            var err = new StringWriter();
+            TextWriter prev = Console.Error;
+            Console.SetError(err);
+            try { FirstRound(() => MiniGameDataController.result_PeepStart.response.session = "gone"); }
+            finally { Console.SetError(prev); }
+            Assert.Single(Regex.Matches(err.ToString(), "GetData\\(Start\\).*peep_end\\.php"));
         }
     }
 }

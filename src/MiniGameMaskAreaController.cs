@@ -39,7 +39,7 @@ public class MiniGameMaskAreaController : MonoBehaviour
 
         // Takes the larger of the two fits so the sprite covers the whole view; e.g. view 17.8x10
         // and sprite 2x2 gives 8.9, not 5.
-        if (thisCameraWeite / sizeX > thisCameraHight / sizeY)
+        if (thisCameraWeite / sizeX < thisCameraHight / sizeY)
         {
             magnification = (float)thisCameraHight / sizeY;
         }

@@ -371,9 +371,13 @@ public class PuzzlePreparationController : MonoBehaviour
         yield return null;
         var col_prepare = IPuzzlePrepareAPI();
         yield return StartCoroutine(col_prepare);
-        // Current holds the last value yielded by IPuzzlePrepareAPI, which may be null when the
-        // request or parsing failed.
+        // Current holds the last value yielded by IPuzzlePrepareAPI, which is null when the
+        // request or parsing failed; its error dialog is already shown then.
         result_PuzzlePrepare = (PuzzlePrepare)col_prepare.Current;
+        if (result_PuzzlePrepare == null)
+        {
+            yield break;
+        }
 
         yield return null;
         LoadScreenController load = LoadScreenController.Show(5 + result_PuzzlePrepare.response.friend.Length);

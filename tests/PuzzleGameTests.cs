@@ -99,6 +99,28 @@ namespace Tests
             }
         }
 
+        // A stage whose prepare request fails (the server out of reach) shows the network error and no stage detail, with no fault.
+        [Fact]
+        public void AStageWhosePrepareFailsShowsTheNetworkError()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("パズル", "DPuzzle");
+            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS"), screen;
+            var err = new System.IO.StringWriter();
+            System.IO.TextWriter prev = Console.Error;
+            Console.SetError(err);
+            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
+            try { screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/カフェ", "wait", "show"); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
+                Console.SetError(prev);
+            }
+            Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ネットワークエラー", screen);
+            Assert.DoesNotContain("StageDetailModal", screen);
+            Assert.DoesNotMatch("(?m)^Exception: ", err.ToString());
+        }
+
         // A new player through the console: a stage's start on DPuzzle, the board, a tap that clears a group, the taps run out, the server's result.
         [Fact]
         public void AStageFromDPuzzleToTheResultThroughTheConsole()

@@ -46,9 +46,9 @@ public class PuzzleSelectModal : Modal.ModalController
 		// The list API must finish before the buttons are built; a non-zero status closes the
 		// modal without creating any buttons.
 		yield return StartCoroutine( IPuzzleListAPI() );
-		// result_PuzzleList is set to null when the request fails or the JSON cannot be parsed, so
-		// it is dereferenced here in that case.
-		if(result_PuzzleList.status!=0){
+		// result_PuzzleList is set to null when the request fails or the JSON cannot be parsed;
+		// the modal closes then too.
+		if(result_PuzzleList == null || result_PuzzleList.status!=0){
 			HideModal();
 			yield break;
 		}

@@ -284,9 +284,9 @@ public class ScenarioSelectController : MonoBehaviour
     IEnumerator IInitializeMap(MapGetBaseResponse ret)
     {
         // Runs only after ILoadMap has finished; a failed download or failed JSON parse hands over
-        // a null ret, so ret itself is dereferenced before this check and the fallback scene is
-        // only reached when a parsed response lacks response or cell.
-        if (ret.response == null || ret.response.cell == null)
+        // a null ret, which goes to the fallback scene as a parsed response without response or
+        // cell does.
+        if (ret == null || ret.response == null || ret.response.cell == null)
         {
             SceneDirector.ShowAvatarScenario();
             yield break;
@@ -544,6 +544,7 @@ public class ScenarioSelectController : MonoBehaviour
                             if (cell.cell_type_id == 2 || cell.cell_type_id == 3 || cell.cell_type_id == 4 || cell.cell_type_id == 9)
                             {
                                 string msg;
+                                showUnlockStaging = false;
                                 if (cell.isPassed)
                                 {
                                     msg = "「" + cell.scenario_name + "」をもう一度読みますか？";
@@ -554,9 +555,8 @@ public class ScenarioSelectController : MonoBehaviour
                                 }
                                 else
                                 {
-                                    // The key animation is chosen only on a paid first read. The
-                                    // flag is a field kept across clicks, so rereads and free
-                                    // reads leave the value from an earlier click in place.
+                                    // The key animation is chosen only on a paid first read; the
+                                    // flag is cleared above for rereads and free reads.
                                     msg = "以下を使用して「" + cell.scenario_name + "」を読みます。よろしいですか？\n\n" + string.Join("\n", costDescriptions.ToArray());
                                     if (0 < cell.cond_kp)
                                     {

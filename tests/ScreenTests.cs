@@ -30,5 +30,18 @@ namespace Tests
             Assert.StartsWith("== " + scene + "\n", shown.Replace("\r", ""));
             Assert.DoesNotMatch("(?m)^(Exception|Error): ", err.ToString());
         }
+
+        // A scenario map whose download fails (the server out of reach) goes on to the scenario list, as a map without cells does.
+        [Fact]
+        public void AScenarioMapThatFailsToLoadFallsBackToTheList()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("Screen");
+            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
+            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
+            try { GameHarness.Load("E02ScenarioSelect"); }
+            finally { Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts); }
+            Assert.StartsWith("== EKarteScene", GameHarness.Show());
+        }
     }
 }

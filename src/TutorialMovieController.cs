@@ -36,15 +36,16 @@ public class TutorialMovieController : MonoBehaviour
     {
         if (Input.GetMouseButtonDown(0))
         {
-            // Any tap skips the video; the same handler also runs on natural end.
+            // The first tap skips the video; the same handler also runs on natural end.
             EndVideo(videoPlayer);
         }
     }
 
     private void EndVideo(VideoPlayer v)
     {
-        
-        
+        // Runs once: later taps and the natural end after a skip do nothing.
+        videoPlayer.loopPointReached -= EndVideo;
+        enabled = false;
         // Fades the video's audio over 1 s instead of cutting it, and needs an AudioSource on the
         // player object.
         videoPlayer.GetComponent<AudioSource>().DOFade(0, 1);

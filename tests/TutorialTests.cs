@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -43,6 +47,33 @@ namespace Tests
             Assert.DoesNotContain("TutorialView", gacha);
             Assert.Contains("Canvas/Header/Diamond/Value \"500\"", gacha);
             Assert.Contains("Y01b(Clone)/Modal/Text \"ダイヤ300個を使用しガチャを行います。よろしいですか？\"", gacha);
+        }
+
+        // Taps on the intro video skip it once: one story request, and the story opens.
+        [Fact]
+        public void TapsOnTheIntroVideoAskForItsStoryOnce()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("Movie");
+            var err = new StringWriter();
+            TextWriter prev = Console.Error;
+            Console.SetError(err);
+            try
+            {
+                SceneManager.LoadScene("TutorialMovie");
+                EngineLoop.Frame();
+                for (int i = 0; i < 2; i++)
+                {
+                    Input.SetPointer(new Vector2(500, 500), TouchPhase.Began);
+                    EngineLoop.Frame();
+                    Input.ClearPointer();
+                    EngineLoop.Frame();
+                }
+                GameHarness.Settle();
+            }
+            finally { Console.SetError(prev); }
+            Assert.Single(Regex.Matches(err.ToString(), "GetData\\(Start\\).*scenario_read\\.php"));
+            Assert.StartsWith("== StoryScene", GameHarness.Show());
         }
     }
 }

@@ -484,7 +484,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
             // Setting the offsets one screen width over places the panel just off the right edge,
             // which is where the slide begins.
             to.offsetMin = new Vector2(r.sizeDelta.x, 0f);
-            to.offsetMax = new Vector2(r.sizeDelta.x * 2, 0f);
+            to.offsetMax = new Vector2(r.sizeDelta.x, 0f);
             to.DOAnchorPosX(0f, time).OnComplete(() =>
             {
                 if (endAction != null)

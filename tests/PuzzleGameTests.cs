@@ -156,6 +156,12 @@ namespace Tests
             var result = PuzzleDataController.GetController().result_PuzzleEnd.response.result;
             Assert.Contains("ResultCanvas/Result [rank " + result.rank + "]", screen);
             Assert.Contains("ResultCanvas/Result/scoreText \"" + result.score.ToString("#,0") + "\"", screen);
+            // the panels slid in fill the screen, one screen wide
+            foreach (string panel in new[] { "rectTransform_Rank", "rectTransform_Result1" })
+            {
+                RectTransform rt = GameObject.Find("ResultCanvas/Result/" + panel).GetComponent<RectTransform>();
+                Assert.Equal(new[] { Vector2.zero, Vector2.zero }, new[] { rt.offsetMin, rt.offsetMax });
+            }
             Assert.Contains("== B01HomeScene", GameHarness.Run("click ResultCanvas/Result/rectTransform_Result3/Modal/Button_Back_Result3", "wait", "show"));
         }
     }

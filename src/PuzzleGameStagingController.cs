@@ -143,6 +143,7 @@ public class PuzzleGameStagingController : MonoBehaviour
     public Script_SpriteStudio6_Root skillanim;
     bool showingMessage = false;
     Tween tween;
+    Tween tween_Auto;
     [SerializeField] AnimationCurve curve;
 
     UnityAction endAction;
@@ -424,6 +425,8 @@ public class PuzzleGameStagingController : MonoBehaviour
             }
         }
         var img = bigMessage.GetComponent<Image>();
+        // A later banner ends the Auto banner's pulse, or the step still waiting to start it.
+        tween_Auto.Kill();
 
         showingMessage = true;
         switch (text)
@@ -476,14 +479,14 @@ public class PuzzleGameStagingController : MonoBehaviour
             bigMessage.GetComponent<Image>().DOFade(0.5f, 0.3f);
             bigMessage.GetComponent<RectTransform>().localScale = new Vector2(1, 1f);
             bigMessage.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 125f);
-            tween = bigMessage.GetComponent<RectTransform>().DOAnchorPosY(0f, 0.3f).OnComplete(() =>
+            tween_Auto = tween = bigMessage.GetComponent<RectTransform>().DOAnchorPosY(0f, 0.3f).OnComplete(() =>
             {
-                DOVirtual.DelayedCall(0.5f, () =>
+                tween_Auto = DOVirtual.DelayedCall(0.5f, () =>
                 {
-                    // The Auto banner pulses forever. An infinite yoyo loop never completes, so
-                    // this OnComplete does not fire, and showingMessage was already reset when the
-                    // case was chosen.
-                    bigMessage.GetComponent<Image>().DOFade(1f, 2f).SetLoops(-1, LoopType.Yoyo).OnComplete(() =>
+                    // The Auto banner pulses until a later banner kills it. An infinite yoyo loop
+                    // never completes, so this OnComplete does not fire, and showingMessage was
+                    // already reset when the case was chosen.
+                    tween_Auto = bigMessage.GetComponent<Image>().DOFade(1f, 2f).SetLoops(-1, LoopType.Yoyo).OnComplete(() =>
                     {
                         showingMessage = false;
                     });
@@ -744,16 +747,9 @@ public class PuzzleGameStagingController : MonoBehaviour
         fademask.DOFade(0f, slideouttime).SetEase(Ease.Linear).OnComplete(
             () =>
             {
-                // The flag is cleared before endAction runs, so the callback may start another
-                // skill without being taken for a skip.
+                // The flag is cleared and this skill torn down before endAction runs, so the
+                // callback may start another skill without being taken for a skip or torn down.
                 isSkillStaging = false;
-                if (endAction != null)
-                {
-
-                    endAction();
-
-                }
-
                 skillWindow.SetActive(false);
                 if (skillanim != null)
                 {
@@ -761,6 +757,13 @@ public class PuzzleGameStagingController : MonoBehaviour
                     Destroy(skillanim.gameObject);
                 }
                 Destroy(fademask.gameObject);
+
+                if (endAction != null)
+                {
+
+                    endAction();
+
+                }
 
             }
         );

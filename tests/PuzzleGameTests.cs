@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -97,6 +98,33 @@ namespace Tests
                 server.Stop();
                 Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
             }
+        }
+
+        // A skill started from another's end keeps its cut-in up and ends in turn; a later banner ends the Auto banner's pulse.
+        [Fact]
+        public void ASkillStartedAsAnotherEndsRunsAndBannersEndTheAutoPulse()
+        {
+            PuzzleGameController gc = Play(20, 0, "");
+            PuzzleGameStagingController st = gc.stagingctrl;
+            var effect = new PuzzleDataController.AvatarEffect { avatar_rank_id = 1, avatar_attribute_id = 1, active = new PuzzleDataController.ActiveSkill { name = "S" } };
+            int ends = 0;
+            bool second = false;
+            st.ShowSkillAnimation(true, effect, () => { second = true; st.ShowSkillAnimation(true, effect, () => ends++); });
+            for (int i = 0; i < 3000 && !second; i++) EngineLoop.Frame();
+            EngineLoop.Frame();
+            Assert.True(st.skillanim != null);
+            for (int i = 0; i < 3000 && ends == 0; i++) EngineLoop.Frame();
+            Assert.Equal(1, ends);
+            Assert.False(PuzzleGameStagingController.isSkillStaging);
+
+            st.ShowBigMessage("Auto", null);
+            for (int i = 0; i < 2f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            st.ShowBigMessage("End", null);
+            Image banner = st.bigMessage.GetComponent<Image>();
+            for (int i = 0; i < 2.5f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            Assert.Equal(0f, banner.color.a);
+            for (int i = 0; i < 1f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            Assert.Equal(0f, banner.color.a);
         }
 
         // A stage whose prepare request fails (the server out of reach) shows the network error and no stage detail, with no fault.

@@ -97,7 +97,7 @@ public class SkillChange : PuzzleGameSkill.PuzzleSkill
 	{
 		int typecount = PuzzleDataController.GetCellVariety();
 		// The int overload of Random.Range excludes the max, so with a variety of 6 this returns 1
-		// to 5 and the value equal to the variety is never picked.
-		return Random.Range(1, typecount);
+		// to 6.
+		return Random.Range(1, typecount + 1);
 	}
 }

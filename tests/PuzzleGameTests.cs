@@ -127,6 +127,24 @@ namespace Tests
             Assert.Equal(0f, banner.color.a);
         }
 
+        // A random change skill can turn cells into the highest kind the stage has (here 2 of 2).
+        [Fact]
+        public void ARandomChangeSkillReachesTheHighestCellKind()
+        {
+            PuzzleGameController gc = Play(20, 0, "");
+            PuzzleDataController.GetController().result_PuzzleStart.response.puzzle.cell_variety = 2;
+            var skill = new SkillChange();
+            skill.Initialize(new PuzzleDataController.AvatarEffect(), new PuzzleDataController.ActiveSkill { code = "on_changerand", value = 1, description = "" });
+            for (int n = 0; n < 30; n++)
+            {
+                skill.StartSkill();
+                for (int i = 0; i < 0.6f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            }
+            int twos = 0;
+            for (int r = 0; r < gc.maxrow; r++) for (int c = 0; c < gc.maxcol; c++) if (gc.GetCell(r, c).attribute_id == 2) twos++;
+            Assert.NotEqual(0, twos);
+        }
+
         // A stage whose prepare request fails (the server out of reach) shows the network error and no stage detail, with no fault.
         [Fact]
         public void AStageWhosePrepareFailsShowsTheNetworkError()

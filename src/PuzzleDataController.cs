@@ -526,7 +526,7 @@ public class PuzzleDataController : MonoBehaviour
 
         foreach (AvatarEffect x in GetAllAvatarEffects()){
             // Category 0 entries add no cell weights here.
-            if (x == null || x.avatar_category_id != 0) {
+            if (x != null && x.avatar_category_id != 0) {
                 text += $"Avatar({x.avatar_category_id}):  " + string.Join(", ", ret) + "\n";
                 for (int i = 1; i <= celltypecount; i++)
                 {

@@ -88,7 +88,7 @@ namespace PuzzleGameSkill
         {
             // This counts down for every type, but only count skills end on it.
             remainEffectTapCount--;
-            UpdateSkill();
+            CheckEnd();
         }
         public void UpdateSkill()
         {

@@ -52,6 +52,17 @@ namespace Tests
                     c.spriteEmotions.Skip(1).Select(sp => sp.name));
         }
 
+        // The mask area is scaled to cover the whole view (here a portrait view and a square sprite).
+        [Fact]
+        public void TheMaskAreaCoversTheWholeView()
+        {
+            var go = new GameObject("MaskArea");
+            go.AddComponent<SpriteMask>().sprite = Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+            Vector3 scale = go.AddComponent<MiniGameMaskAreaController>().GetScale(1f);
+            float height = Camera.main.orthographicSize * 2;
+            Assert.True(scale.x >= height * Screen.width / Screen.height && scale.y >= height, scale.ToString());
+        }
+
         // An end request that fails (a session the server no longer knows) is sent once, its dialog's retry being the only
         // further try.
         [Fact]

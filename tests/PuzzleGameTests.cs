@@ -167,6 +167,25 @@ namespace Tests
             Assert.DoesNotMatch("(?m)^Exception: ", err.ToString());
         }
 
+        // The puzzle list modal whose list request fails (the server out of reach) closes.
+        [Fact]
+        public void APuzzleListModalWhoseListFailsCloses()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("パズル", "DPuzzle");
+            var modal = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Common/Prefabs/Modal/PuzzleSelectModal"))).AddComponent<PuzzleSelectModal>();
+            GameHarness.Settle();
+            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
+            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
+            try
+            {
+                modal.Initialize();
+                GameHarness.Settle();
+            }
+            finally { Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts); }
+            Assert.True(modal == null);
+        }
+
         // A new player through the console: a stage's start on DPuzzle, the board, a tap that clears a group, the taps run out, the server's result.
         [Fact]
         public void AStageFromDPuzzleToTheResultThroughTheConsole()

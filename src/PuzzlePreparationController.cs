@@ -188,7 +188,12 @@ public class PuzzlePreparationController : MonoBehaviour
         yield return StartCoroutine(col_list);
         yield return col_list;
         // The puzzle-list coroutine's last yielded value is the parsed response; reading Current
-        // after it finishes relies on that object being its final yield.
+        // after it finishes relies on that object being its final yield. It is null when the
+        // request or parsing failed; its error dialog is already shown then.
+        if (col_list.Current == null)
+        {
+            yield break;
+        }
         result_PuzzleList = ((PuzzleSelectModal.PuzzleList)col_list.Current).response;
 
         foreach (var list in result_PuzzleList.map) {

@@ -145,7 +145,8 @@ namespace Tests
             Assert.NotEqual(0, twos);
         }
 
-        // A stage whose prepare request fails (the server out of reach) shows the network error and no stage detail, with no fault.
+        // A stage whose prepare request fails (the server out of reach) shows the network error and no stage detail, with no fault;
+        // so does the puzzle screen whose stage list fails.
         [Fact]
         public void AStageWhosePrepareFailsShowsTheNetworkError()
         {
@@ -156,7 +157,12 @@ namespace Tests
             System.IO.TextWriter prev = Console.Error;
             Console.SetError(err);
             Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
-            try { screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/カフェ", "wait", "show"); }
+            try
+            {
+                screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/カフェ", "wait", "show");
+                // the same for the puzzle screen whose stage list fails
+                GameHarness.Load("DPuzzle");
+            }
             finally
             {
                 Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
@@ -165,6 +171,7 @@ namespace Tests
             Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ネットワークエラー", screen);
             Assert.DoesNotContain("StageDetailModal", screen);
             Assert.DoesNotMatch("(?m)^Exception: ", err.ToString());
+            Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ネットワークエラー", GameHarness.Show());
         }
 
         // The puzzle list modal whose list request fails (the server out of reach) closes.

@@ -72,13 +72,14 @@ namespace Tests
             Assert.Same(sm.FileLoader.GetAudio("bgm_b.mp3"), sm.AudioSources[0].clip);
         }
 
-        // A layer moved at once (time 0, no alpha) shows again; text after a tap-flushed line types on after it; the name stays shown.
+        // A layer moved at once (time 0, no alpha) shows again; text after a tap-flushed line (and a colour change) types on after
+        // it; the name stays shown.
         [Fact]
         public void LayersMovedAtOnceStayShownAndFlushedTextIsKept()
         {
             string log;
             StoryManager sm = Play("[layer id=0 storage=\"bg_a\" x=100]\n[layer id=2 storage=\"bg_a\" y=50]\n[name text=\"Mika\"]\n"
-                + "Good morning, this is the first line.\n[wait]\nSecond line.\n[wait]\n", out log);
+                + "Good morning, this is the first line.\n[text color=\"#000000\"]\n[wait]\nSecond line.\n[wait]\n", out log);
             Assert.Equal(1f, sm.Layers[0].color.a);
             Assert.Equal(1f, sm.Layers[2].color.a);
             GameHarness.Run("wait 0.3", "call StoryManager.OnClick", "wait 1", "call StoryManager.OnClick");

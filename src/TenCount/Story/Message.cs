@@ -137,9 +137,9 @@ namespace TenCount.Story
             _textColor = color;
             string resetColor = "</color><color=" + _textColor + ">";
             _displayText += resetColor;
-            // Jumps the clock to the end of the text, so the tag markup appears at once. This also
-            // reveals any text not yet typed.
-            _displayTime = _displayText.Length / speed;
+            // Jumps the clock to the end of the text at the normal speed, so the tag markup appears
+            // at once. This also reveals any text not yet typed.
+            _displayTime = _displayText.Length / _displaySpeed;
         }
     }
 }

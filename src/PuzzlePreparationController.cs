@@ -188,7 +188,12 @@ public class PuzzlePreparationController : MonoBehaviour
         yield return StartCoroutine(col_list);
         yield return col_list;
         // The puzzle-list coroutine's last yielded value is the parsed response; reading Current
-        // after it finishes relies on that object being its final yield.
+        // after it finishes relies on that object being its final yield. It is null when the
+        // request or parsing failed; its error dialog is already shown then.
+        if (col_list.Current == null)
+        {
+            yield break;
+        }
         result_PuzzleList = ((PuzzleSelectModal.PuzzleList)col_list.Current).response;
 
         foreach (var list in result_PuzzleList.map) {
@@ -371,9 +376,13 @@ public class PuzzlePreparationController : MonoBehaviour
         yield return null;
         var col_prepare = IPuzzlePrepareAPI();
         yield return StartCoroutine(col_prepare);
-        // Current holds the last value yielded by IPuzzlePrepareAPI, which may be null when the
-        // request or parsing failed.
+        // Current holds the last value yielded by IPuzzlePrepareAPI, which is null when the
+        // request or parsing failed; its error dialog is already shown then.
         result_PuzzlePrepare = (PuzzlePrepare)col_prepare.Current;
+        if (result_PuzzlePrepare == null)
+        {
+            yield break;
+        }
 
         yield return null;
         LoadScreenController load = LoadScreenController.Show(5 + result_PuzzlePrepare.response.friend.Length);

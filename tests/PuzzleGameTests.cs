@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -116,6 +117,99 @@ namespace Tests
             }
         }
 
+        // A skill started from another's end keeps its cut-in up and ends in turn; a later banner ends the Auto banner's pulse.
+        [Fact]
+        public void ASkillStartedAsAnotherEndsRunsAndBannersEndTheAutoPulse()
+        {
+            PuzzleGameController gc = Play(20, 0, "");
+            PuzzleGameStagingController st = gc.stagingctrl;
+            var effect = new PuzzleDataController.AvatarEffect { avatar_rank_id = 1, avatar_attribute_id = 1, active = new PuzzleDataController.ActiveSkill { name = "S" } };
+            int ends = 0;
+            bool second = false;
+            st.ShowSkillAnimation(true, effect, () => { second = true; st.ShowSkillAnimation(true, effect, () => ends++); });
+            for (int i = 0; i < 3000 && !second; i++) EngineLoop.Frame();
+            EngineLoop.Frame();
+            Assert.True(st.skillanim != null);
+            for (int i = 0; i < 3000 && ends == 0; i++) EngineLoop.Frame();
+            Assert.Equal(1, ends);
+            Assert.False(PuzzleGameStagingController.isSkillStaging);
+
+            st.ShowBigMessage("Auto", null);
+            for (int i = 0; i < 2f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            st.ShowBigMessage("End", null);
+            Image banner = st.bigMessage.GetComponent<Image>();
+            for (int i = 0; i < 2.5f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            Assert.Equal(0f, banner.color.a);
+            for (int i = 0; i < 1f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            Assert.Equal(0f, banner.color.a);
+        }
+
+        // A random change skill can turn cells into the highest kind the stage has (here 2 of 2).
+        [Fact]
+        public void ARandomChangeSkillReachesTheHighestCellKind()
+        {
+            PuzzleGameController gc = Play(20, 0, "");
+            PuzzleDataController.GetController().result_PuzzleStart.response.puzzle.cell_variety = 2;
+            var skill = new SkillChange();
+            skill.Initialize(new PuzzleDataController.AvatarEffect(), new PuzzleDataController.ActiveSkill { code = "on_changerand", value = 1, description = "" });
+            for (int n = 0; n < 30; n++)
+            {
+                skill.StartSkill();
+                for (int i = 0; i < 0.6f / EngineLoop.frameTime; i++) EngineLoop.Frame();
+            }
+            int twos = 0;
+            for (int r = 0; r < gc.maxrow; r++) for (int c = 0; c < gc.maxcol; c++) if (gc.GetCell(r, c).attribute_id == 2) twos++;
+            Assert.NotEqual(0, twos);
+        }
+
+        // A stage whose prepare request fails (the server out of reach) shows the network error and no stage detail, with no fault;
+        // so does the puzzle screen whose stage list fails.
+        [Fact]
+        public void AStageWhosePrepareFailsShowsTheNetworkError()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("パズル", "DPuzzle");
+            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS"), screen;
+            var err = new System.IO.StringWriter();
+            System.IO.TextWriter prev = Console.Error;
+            Console.SetError(err);
+            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
+            try
+            {
+                screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/カフェ", "wait", "show");
+                // the same for the puzzle screen whose stage list fails
+                GameHarness.Load("DPuzzle");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
+                Console.SetError(prev);
+            }
+            Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ネットワークエラー", screen);
+            Assert.DoesNotContain("StageDetailModal", screen);
+            Assert.DoesNotMatch("(?m)^Exception: ", err.ToString());
+            Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ネットワークエラー", GameHarness.Show());
+        }
+
+        // The puzzle list modal whose list request fails (the server out of reach) closes.
+        [Fact]
+        public void APuzzleListModalWhoseListFailsCloses()
+        {
+            GameHarness.Start();
+            GameHarness.SignUp("パズル", "DPuzzle");
+            var modal = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Common/Prefabs/Modal/PuzzleSelectModal"))).AddComponent<PuzzleSelectModal>();
+            GameHarness.Settle();
+            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
+            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
+            try
+            {
+                modal.Initialize();
+                GameHarness.Settle();
+            }
+            finally { Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts); }
+            Assert.True(modal == null);
+        }
+
         // A new player through the console: a stage's start on DPuzzle, the board, a tap that clears a group, the taps run out, the server's result.
         [Fact]
         public void AStageFromDPuzzleToTheResultThroughTheConsole()
@@ -151,6 +245,12 @@ namespace Tests
             var result = PuzzleDataController.GetController().result_PuzzleEnd.response.result;
             Assert.Contains("ResultCanvas/Result [rank " + result.rank + "]", screen);
             Assert.Contains("ResultCanvas/Result/scoreText \"" + result.score.ToString("#,0") + "\"", screen);
+            // the panels slid in fill the screen, one screen wide
+            foreach (string panel in new[] { "rectTransform_Rank", "rectTransform_Result1" })
+            {
+                RectTransform rt = GameObject.Find("ResultCanvas/Result/" + panel).GetComponent<RectTransform>();
+                Assert.Equal(new[] { Vector2.zero, Vector2.zero }, new[] { rt.offsetMin, rt.offsetMax });
+            }
             Assert.Contains("== B01HomeScene", GameHarness.Run("click ResultCanvas/Result/rectTransform_Result3/Modal/Button_Back_Result3", "wait", "show"));
         }
     }

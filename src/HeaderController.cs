@@ -130,8 +130,8 @@ public class HeaderController : MonoBehaviour
 
             Text_Level.text = me.level.ToString();
             // Progress within the current level. For example, exp 150, base 100 and next 200 give
-            // 0.5. It divides by zero if next equals base.
-            Image_LevelFill.fillAmount = (float)(me.exp - me.exp_base) / (float)(me.exp_next - me.exp_base);
+            // 0.5. When next equals base (for example at the maximum level) the bar is full.
+            Image_LevelFill.fillAmount = me.exp_next == me.exp_base ? 1f : (float)(me.exp - me.exp_base) / (float)(me.exp_next - me.exp_base);
             Text_Heart.text = me.heart.ToString();
             Text_Diamond.text = me.diamond.ToString();
 

@@ -21,7 +21,8 @@ namespace Tests
             Assert.Contains("Canvas/Header/Diamond/Value \"20\"", screen);
         }
 
-        // AP just below its max, regenerating for long enough (here: fast), fills to the max and no further.
+        // AP just below its max, regenerating for long enough (here: fast), fills to the max and no further; at the top
+        // level (next EXP equal to the base) the level bar is full.
         [Fact]
         public void APRegeneratesToItsMaxAndNoFurther()
         {
@@ -32,6 +33,10 @@ namespace Tests
             me.ap_speed = 1000000f;
             HeaderController.UpdateValues(me);
             Assert.Contains("Canvas/Header/Text_APValue \"" + me.ap_max + "/" + me.ap_max + "\"", Run("wait 1", "show"));
+
+            me.exp_base = me.exp_next = me.exp;
+            HeaderController.UpdateValues(me);
+            Assert.Equal(1f, UnityEngine.GameObject.Find("Canvas/Header/Level/Slider/Background/Fill").GetComponent<UnityEngine.UI.Image>().fillAmount);
         }
 
         // The side menu's news lists each topic once under "all"; a topic opens its body, back returns, close closes.

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,12 +19,8 @@ namespace Tests
             Assert.Contains("Content/Child3/", screen);
             Assert.DoesNotContain("Content/Child0/", screen);
 
-            var err = new StringWriter();
-            TextWriter prev = Console.Error;
-            Console.SetError(err);
-            try { GameHarness.Run("call FriendElement.OnClickReport", "click Canvas/Y03d(Clone)/Modal/Content/Cause/Toggle(Clone)#2", "click Canvas/Y03d(Clone)/Modal/Buttons/Button_Accept"); }
-            finally { Console.SetError(prev); }
-            Assert.Contains("通報処理: category=通報カテゴリ3", err.ToString());
+            string log = GameHarness.Errors(() => GameHarness.Run("call FriendElement.OnClickReport", "click Canvas/Y03d(Clone)/Modal/Content/Cause/Toggle(Clone)#2", "click Canvas/Y03d(Clone)/Modal/Buttons/Button_Accept"));
+            Assert.Contains("通報処理: category=通報カテゴリ3", log);
         }
 
         // A child under the tab parent that is no tab sets nothing up again; a near tab clicked before a far tab's
@@ -38,18 +32,14 @@ namespace Tests
             GameHarness.SignUp("Friend", "B06Friend");
             TabController tab = GameObject.Find("Canvas/Mypage/Tab").GetComponent<TabController>();
             new GameObject("Frame").transform.SetParent(tab.tabparent.transform);
-            var err = new StringWriter();
-            TextWriter prev = Console.Error;
-            Console.SetError(err);
-            try
+            string log = GameHarness.Errors(() =>
             {
                 tab.OnClickTab(3);
                 for (int i = 0; i < 3; i++) EngineLoop.Frame();
                 tab.OnClickTab(1);
                 GameHarness.Run("wait 1");
-            }
-            finally { Console.SetError(prev); }
-            Assert.DoesNotContain("InitializeTab", err.ToString());
+            });
+            Assert.DoesNotContain("InitializeTab", log);
             Transform content = tab.transform.Find("Content");
             Assert.True(content.GetChild(1).gameObject.activeSelf);
             Assert.False(content.GetChild(3).gameObject.activeSelf);

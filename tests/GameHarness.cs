@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -22,10 +23,7 @@ namespace Tests
         {
             if (server == null)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                int port = FreePort();
                 server = GameServer.Program.Start(port);
                 Environment.SetEnvironmentVariable("GAME_API_HOSTS",
                     "app.game-api.example=http://127.0.0.1:" + port + ",app-beta.game-api.example=http://127.0.0.1:" + port
@@ -85,5 +83,64 @@ namespace Tests
         public static void Settle() { for (int i = 0, idle = 0; idle < 3 && i < 3000; i++) if (EngineLoop.RunUntilIdle(1) == 0) { idle++; EngineLoop.Frame(); } else idle = 0; }
 
         public static string Show() { return Run("show"); }
+
+        // A port on this machine that nothing listens on yet.
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        // A server address that nothing answers: every request to it fails at once.
+        public const string Unreachable = "http://127.0.0.1:9";
+
+        // Runs `run` with the game's API host mapped to `url`, then back to the server stand-in.
+        public static void WithApiHost(string url, Action run)
+        {
+            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
+            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=" + url);
+            try { run(); }
+            finally { Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts); }
+        }
+
+        // Runs `run` with the game's API host answered by `answer` (the request's path and query in, the body out).
+        public static void Answering(Func<string, string> answer, Action run)
+        {
+            int port = FreePort();
+            var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            AsyncCallback serve = null;
+            serve = ar =>
+            {
+                HttpListenerContext c;
+                try { c = server.EndGetContext(ar); } catch { return; }
+                byte[] body = Encoding.UTF8.GetBytes(answer(c.Request.Url.AbsolutePath + c.Request.Url.Query));
+                c.Response.OutputStream.Write(body, 0, body.Length);
+                c.Response.Close();
+                server.BeginGetContext(serve, null);
+            };
+            server.BeginGetContext(serve, null);
+            try { WithApiHost("http://127.0.0.1:" + port, run); }
+            finally { server.Stop(); }
+        }
+
+        // Runs `run` and returns what it wrote to stderr (Debug.Log, the engine's warnings and errors).
+        public static string Errors(Action run) { return Captured(run, Console.Error, Console.SetError); }
+
+        // Runs `run` and returns what it wrote to stdout (the devices' lines: sound, URLs opened, ...).
+        public static string Output(Action run) { return Captured(run, Console.Out, Console.SetOut); }
+
+        static string Captured(Action run, TextWriter prev, Action<TextWriter> set)
+        {
+            var text = new StringWriter();
+            set(text);
+            try { run(); }
+            finally { set(prev); }
+            return text.ToString();
+        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -68,12 +67,8 @@ namespace Tests
         [Fact]
         public void AFailedEndRequestIsSentOnce()
         {
-            var err = new StringWriter();
-            TextWriter prev = Console.Error;
-            Console.SetError(err);
-            try { FirstRound(() => MiniGameDataController.result_PeepStart.response.session = "gone"); }
-            finally { Console.SetError(prev); }
-            Assert.Single(Regex.Matches(err.ToString(), "GetData\\(Start\\).*peep_end\\.php"));
+            string log = GameHarness.Errors(() => FirstRound(() => MiniGameDataController.result_PeepStart.response.session = "gone"));
+            Assert.Single(Regex.Matches(log, "GetData\\(Start\\).*peep_end\\.php"));
         }
     }
 }

@@ -1,9 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Modal;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,37 +15,6 @@ namespace Tests
         const string Retry = "click Canvas/Y01a(Clone)/Modal/Buttons/Button_Accept";
 
         static T Prefab<T>(string modal) { return ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Common/Prefabs/Modal/" + modal))).GetComponent<T>(); }
-
-        // Runs `run` with the game's API host answered by `answer` (the request's path and query in, the body out).
-        static void Answering(Func<string, string> answer, Action run)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
-            var server = new HttpListener();
-            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            server.Start();
-            AsyncCallback serve = null;
-            serve = ar =>
-            {
-                HttpListenerContext c;
-                try { c = server.EndGetContext(ar); } catch { return; }
-                byte[] body = Encoding.UTF8.GetBytes(answer(c.Request.Url.AbsolutePath + c.Request.Url.Query));
-                c.Response.OutputStream.Write(body, 0, body.Length);
-                c.Response.Close();
-                server.BeginGetContext(serve, null);
-            };
-            server.BeginGetContext(serve, null);
-            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:" + port);
-            try { run(); }
-            finally
-            {
-                server.Stop();
-                Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
-            }
-        }
 
         const string SystemError = "{\"status\":1,\"message\":\"システムエラー\",\"response\":{}}";
 
@@ -80,20 +45,13 @@ namespace Tests
         {
             Start();
             SignUp("ヘルプ");
-            var err = new StringWriter();
-            TextWriter prev = Console.Error;
-            Console.SetError(err);
-            try
+            string log = Errors(() => Answering(q => "{", () =>
             {
-                Answering(q => "{", () =>
-                {
-                    Prefab<HelpController>("XG01").Initialize();
-                    Prefab<RankingModal>("D02").Initialize(RankingModal.RankingType.puzzleranking, "1", 0);
-                    Settle();
-                });
-            }
-            finally { Console.SetError(prev); }
-            Assert.DoesNotContain("NullReferenceException", err.ToString());
+                Prefab<HelpController>("XG01").Initialize();
+                Prefab<RankingModal>("D02").Initialize(RankingModal.RankingType.puzzleranking, "1", 0);
+                Settle();
+            }));
+            Assert.DoesNotContain("NullReferenceException", log);
             Assert.DoesNotContain("prefab_MainCategory", Show());
         }
 
@@ -132,12 +90,7 @@ namespace Tests
             Run("click Canvas/Y01a(Clone)/Modal/Buttons/Button_Cancel", "wait");
             Assert.Equal("メモ", GUIUtility.systemCopyBuffer);
 
-            var output = new StringWriter();
-            TextWriter prev = Console.Out;
-            Console.SetOut(output);
-            try { backup.OnClickSendMail(); }
-            finally { Console.SetOut(prev); }
-            string url = output.ToString().Split('\n')[0].Trim().Substring("[OpenURL] ".Length);
+            string url = Output(backup.OnClickSendMail).Split('\n')[0].Trim().Substring("[OpenURL] ".Length);
             Assert.DoesNotContain(" ", url);
             Assert.Equal("アプリのデータ引き継ぎに使用するコードです。\nユーザーID：Hanako\n引き継ぎコード：69398651",
                 Uri.UnescapeDataString(url.Substring(url.IndexOf("&body=") + 6)));

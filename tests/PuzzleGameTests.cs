@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -39,16 +37,12 @@ namespace Tests
         public void TheBoardChangeSoundKindsPlayTheirClips()
         {
             Play(20, 2, "");
-            var output = new System.IO.StringWriter();
-            System.IO.TextWriter prev = Console.Out;
-            Console.SetOut(output);
-            try
+            string output = GameHarness.Output(() =>
             {
                 SEController.GetController().PlaySE(SEController.SEType.PuzzleChangeStart);
                 SEController.GetController().PlaySE(SEController.SEType.PuzzleChangeEnd);
-            }
-            finally { Console.SetOut(prev); }
-            Assert.Equal("[Audio] PlayOneShot PuzzleChangeStart\n[Audio] PlayOneShot PuzzleChangeEnd\n", output.ToString().Replace("\r", ""));
+            });
+            Assert.Equal("[Audio] PlayOneShot PuzzleChangeStart\n[Audio] PlayOneShot PuzzleChangeEnd\n", output.Replace("\r", ""));
         }
 
         [Fact]
@@ -86,20 +80,8 @@ namespace Tests
         [Fact]
         public void SpentTapsEndTheGameAndSendPuzzleEndWithTheCounts()
         {
-            string query = null, hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
-            HttpListener server = new HttpListener();
-            server.Prefixes.Add("http://127.0.0.1:18731/");
-            server.Start();
-            server.BeginGetContext(ar =>
-            {
-                HttpListenerContext c = server.EndGetContext(ar);
-                query = c.Request.Url.AbsolutePath + c.Request.Url.Query;
-                byte[] body = Encoding.UTF8.GetBytes("{\"status\":5,\"message\":\"\",\"response\":{}}");
-                c.Response.OutputStream.Write(body, 0, body.Length);
-                c.Response.Close();
-            }, null);
-            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:18731");
-            try
+            string query = null;
+            GameHarness.Answering(q => { query = q; return "{\"status\":5,\"message\":\"\",\"response\":{}}"; }, () =>
             {
                 PuzzleGameController gc = Play(1, 0, "");
                 gc.OnClickCell(gc.GetCell(0, 0));
@@ -109,12 +91,7 @@ namespace Tests
                 Assert.Equal(420, gc.score);
                 Assert.StartsWith("/api/2/puzzle_end.php?", query);
                 foreach (string kv in new[] { "session=s1", "score=420", "treasure=0", "chain=1", "cell=42", "cell_1=42", "cell_2=0", "skill_pt_5=0" }) Assert.Contains("&" + kv + "&", query + "&");
-            }
-            finally
-            {
-                server.Stop();
-                Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
-            }
+            });
         }
 
         // A skill started from another's end keeps its cut-in up and ends in turn; a later banner ends the Auto banner's pulse.
@@ -169,25 +146,16 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.SignUp("パズル", "DPuzzle");
-            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS"), screen;
-            var err = new System.IO.StringWriter();
-            System.IO.TextWriter prev = Console.Error;
-            Console.SetError(err);
-            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
-            try
+            string screen = null;
+            string log = GameHarness.Errors(() => GameHarness.WithApiHost(GameHarness.Unreachable, () =>
             {
                 screen = GameHarness.Run("click Canvas/D01b/Map/Contents/ゆめの教室/Background/カフェ", "wait", "show");
                 // the same for the puzzle screen whose stage list fails
                 GameHarness.Load("DPuzzle");
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts);
-                Console.SetError(prev);
-            }
+            }));
             Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ネットワークエラー", screen);
             Assert.DoesNotContain("StageDetailModal", screen);
-            Assert.DoesNotMatch("(?m)^Exception: ", err.ToString());
+            Assert.DoesNotMatch("(?m)^Exception: ", log);
             Assert.Contains("Canvas/Y02a(Clone)/Modal/Text \"ネットワークエラー", GameHarness.Show());
         }
 
@@ -199,14 +167,11 @@ namespace Tests
             GameHarness.SignUp("パズル", "DPuzzle");
             var modal = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Common/Prefabs/Modal/PuzzleSelectModal"))).AddComponent<PuzzleSelectModal>();
             GameHarness.Settle();
-            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
-            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
-            try
+            GameHarness.WithApiHost(GameHarness.Unreachable, () =>
             {
                 modal.Initialize();
                 GameHarness.Settle();
-            }
-            finally { Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts); }
+            });
             Assert.True(modal == null);
         }
 

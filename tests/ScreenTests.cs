@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Xunit;
 
 namespace Tests
@@ -14,21 +12,17 @@ namespace Tests
         [InlineData("XBShop")] [InlineData("XCItemBox")] [InlineData("XDAvatarList")] [InlineData("XEAlbum")] [InlineData("XIMyPageBackground")]
         public void ScreenLoadsAndShowsWithoutError(string scene)
         {
-            var err = new StringWriter();
-            TextWriter prev = Console.Error;
-            Console.SetError(err);
-            string shown;
-            try
+            string shown = null;
+            string log = GameHarness.Errors(() =>
             {
                 GameHarness.Start();
                 // The minigame is entered through its ready scene, after SceneDirector has stored how the play is paid.
                 if (scene == "G02MiniGameScene") MiniGameDataController.consume = "peep_ticket";
                 GameHarness.SignUp("Screen", scene == "G02MiniGameScene" ? "G01MiniGameReady" : scene);
                 shown = GameHarness.Show();
-            }
-            finally { Console.SetError(prev); }
+            });
             Assert.StartsWith("== " + scene + "\n", shown.Replace("\r", ""));
-            Assert.DoesNotMatch("(?m)^(Exception|Error): ", err.ToString());
+            Assert.DoesNotMatch("(?m)^(Exception|Error): ", log);
         }
 
         // A scenario map whose download fails (the server out of reach) goes on to the scenario list, as a map without cells does.
@@ -37,10 +31,7 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.SignUp("Screen");
-            string hosts = Environment.GetEnvironmentVariable("GAME_API_HOSTS");
-            Environment.SetEnvironmentVariable("GAME_API_HOSTS", "app.game-api.example=http://127.0.0.1:9");
-            try { GameHarness.Load("E02ScenarioSelect"); }
-            finally { Environment.SetEnvironmentVariable("GAME_API_HOSTS", hosts); }
+            GameHarness.WithApiHost(GameHarness.Unreachable, () => GameHarness.Load("E02ScenarioSelect"));
             Assert.StartsWith("== EKarteScene", GameHarness.Show());
         }
     }

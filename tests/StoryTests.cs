@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using TenCount.Story;
 using UnityEngine;
@@ -18,12 +16,7 @@ namespace Tests
             ends = 0;
             StoryManager._endAction = () => ends++;
             StoryManager._scenarioText = scenario;
-            var err = new StringWriter();
-            TextWriter prev = Console.Error;
-            Console.SetError(err);
-            try { GameHarness.Start("StoryScene"); }
-            finally { Console.SetError(prev); }
-            log = err.ToString();
+            log = GameHarness.Errors(() => GameHarness.Start("StoryScene"));
             return GameObject.Find("Canvas").GetComponent<StoryManager>();
         }
 

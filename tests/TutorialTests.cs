@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -55,10 +53,7 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.SignUp("Movie");
-            var err = new StringWriter();
-            TextWriter prev = Console.Error;
-            Console.SetError(err);
-            try
+            string log = GameHarness.Errors(() =>
             {
                 SceneManager.LoadScene("TutorialMovie");
                 EngineLoop.Frame();
@@ -70,9 +65,8 @@ namespace Tests
                     EngineLoop.Frame();
                 }
                 GameHarness.Settle();
-            }
-            finally { Console.SetError(prev); }
-            Assert.Single(Regex.Matches(err.ToString(), "GetData\\(Start\\).*scenario_read\\.php"));
+            });
+            Assert.Single(Regex.Matches(log, "GetData\\(Start\\).*scenario_read\\.php"));
             Assert.StartsWith("== StoryScene", GameHarness.Show());
         }
     }

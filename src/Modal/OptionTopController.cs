@@ -62,7 +62,7 @@ namespace Modal
             // col.Current holds the last value the profile coroutine yielded, read as its result.
             ProfileController.UserProfile profile = (ProfileController.UserProfile)col.Current;
             // The dialog opens only on status 0; other statuses show nothing here.
-            if(profile.status == 0)
+            if(profile.status == (int)APIResponseStatus.Success)
             {
                 (GameObject.Instantiate(Resources.Load("Common/Prefabs/Modal/XF03")) as GameObject)
                    .GetComponent<BackupController>()
@@ -97,7 +97,7 @@ namespace Modal
                 yield return StartCoroutine(col);
                 if(AddAPI.GetAPI().result != null)
                 {
-                    if(AddAPI.GetAPI().result.status == 0)
+                    if(AddAPI.GetAPI().result.status == (int)APIResponseStatus.Success)
                     {
                         d = AddAPI.GetAPI().result.response.d;
                         AddAPI.SetDeviceID(d);
@@ -111,7 +111,6 @@ namespace Modal
                 yield break;
             }
 
-            WWWForm form = new WWWForm();
             Dictionary<string, string> data = new Dictionary<string, string>();
             data.Add("d", d);
             data.Add("pin", pin);
@@ -139,7 +138,7 @@ namespace Modal
             {
                 usertakeover = null;
             }
-            if(usertakeover != null && usertakeover.status == 0)
+            if(usertakeover != null && usertakeover.status == (int)APIResponseStatus.Success)
             {
                 ModalController modal = (GameObject.Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a")) as GameObject).GetComponent<ModalController>();
                 modal.leaveModalWhenClose = true;
@@ -151,7 +150,7 @@ namespace Modal
                     {
                         // Tutorial state is set to step 10 and stopped before the forced reload of
                         // scene "A", so the moved data starts past the tutorial.
-                        TutorialManager.CurrentStep = 10;
+                        TutorialManager.CurrentStep = TutorialManager.Last;
                         TutorialManager.IsPlaying = false;
                         SceneDirector.LoadScene(new SceneDirector.Scene("A") { forceLoad = true });
                     });

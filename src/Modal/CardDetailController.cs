@@ -71,7 +71,7 @@ namespace Modal
             yield return StartCoroutine(col);
             APIManager.ResponseBasePlusMe result = (APIManager.ResponseBasePlusMe)col.Current;
 
-            if(result != null && result.status == 0)
+            if(result != null && result.status == (int)APIResponseStatus.Success)
             {
                 // The local flag changes only on success. On failure the toggle keeps its new
                 // state while userAvatar.lock_flag keeps the old value.
@@ -124,7 +124,7 @@ namespace Modal
                 exptext = "次のレベルまで " + (maxEXP - EXP);
                 // Example: base 100, next 300, EXP 150 gives fill 50/200 = 0.25 and text "300 -
                 // 150 = 150". If base equals next, this divides by zero.
-                modalRect.transform.Find("Status/Status/EXP/Gauge/Background/Fill").GetComponent<Image>().fillAmount= (float)((float)(EXP - baseEXP) / (float)(maxEXP - baseEXP));
+                modalRect.transform.Find("Status/Status/EXP/Gauge/Background/Fill").GetComponent<Image>().fillAmount= (float)(EXP - baseEXP) / (maxEXP - baseEXP);
 
             }else
             {

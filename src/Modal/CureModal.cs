@@ -99,7 +99,7 @@ namespace Modal
             // A null result covers both no response and a parse failure; a non-zero status is a
             // server-side refusal. A system error (status 1) leaves the modal to its error dialog's
             // retry or cancel.
-            if(result_ItemList == null || result_ItemList.status != 0)
+            if(result_ItemList == null || result_ItemList.status != (int)APIResponseStatus.Success)
             {
                 if(result_ItemList == null || result_ItemList.status != 1)
                 {
@@ -236,7 +236,6 @@ namespace Modal
 		public IEnumerator IItemListAPI(UnityAction retryAction = null, UnityAction cancelAction = null)
 		{
 			string path = "item_list.php";
-			WWWForm www = new WWWForm();
 			Dictionary<string,string> param = new Dictionary<string, string>();
 			param.Add("d",APIManager.GetDeviceID());
 			// Passes a callback that restarts the whole request (or the caller's own retry), which
@@ -268,7 +267,6 @@ namespace Modal
 		public IEnumerator IItemUseAPI(ResponseItem item)
 		{
 			string path = "item_use.php";
-			WWWForm www = new WWWForm();
 			Dictionary<string,string> param = new Dictionary<string, string>();
 			param.Add("d",APIManager.GetDeviceID());
 			param.Add("id", item.id+"");
@@ -281,7 +279,7 @@ namespace Modal
 				    result_ItemUse = JsonUtility.FromJson<ItemUse> ((string)col.Current);
 				    // Quantity and the row change only on status 0, so a refused use leaves the
 				    // display as it was.
-				    if(result_ItemUse.status == 0)
+				    if(result_ItemUse.status == (int)APIResponseStatus.Success)
                     {
                         HeaderController.UpdateValues(result_ItemUse.response.me);
                         ShowUseSuccess(item);

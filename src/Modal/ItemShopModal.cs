@@ -48,7 +48,7 @@ namespace Modal
             // dialog closes, but on a system error (status 1) it waits for the error dialog: its
             // retry runs this initializer again, its cancel closes the dialog.
             yield return StartCoroutine(this.IItemShopAPI(() => this.StartCoroutine(this.IInitialize(modaltext, accepttext, accept)), () => HideModal()));
-            if (result_ItemShop == null || result_ItemShop.status != 0)
+            if (result_ItemShop == null || result_ItemShop.status != (int)APIResponseStatus.Success)
             {
                 if (result_ItemShop == null || result_ItemShop.status != 1)
                 {
@@ -68,9 +68,9 @@ namespace Modal
             // after the rows are made.
             originalObj = content.GetChild(0).gameObject;
 
-            foreach (var key in result_ItemShop.response.item)
+            foreach (var item in result_ItemShop.response.item)
             {
-                CreateListButton(key);
+                CreateListButton(item);
             }
 
             originalObj.SetActive(false);
@@ -130,7 +130,6 @@ namespace Modal
         public IEnumerator IItemShopAPI(UnityAction retryAction = null, UnityAction cancelAction = null)
         {
             string url = "item_shop.php";
-            WWWForm form = new WWWForm();
             Dictionary<string, string> queries = new Dictionary<string, string>();
             queries.Add("d", APIManager.GetDeviceID());
             queries.Add("id", this.ItemCategoryId.ToString());

@@ -57,13 +57,13 @@ namespace Modal
                     case "connectionError":
                         // Both error paths show the Y02a prefab with a message.
                         GameObject connectionErrorModalPrefab = Resources.Load("Common/Prefabs/Modal/Y02a") as GameObject;
-                        GameObject connectionErrorModal = Instantiate(connectionErrorModalPrefab) as GameObject;
+                        GameObject connectionErrorModal = Instantiate(connectionErrorModalPrefab);
                         connectionErrorModal.GetComponent<ModalController>().Initialize(
                             "接続エラーが発生しました。ネットワーク状況を確認してもう一度接続を試みてください。", null);
                         break;
                     case "apierror":
                         GameObject apiErrorModalPrefab = Resources.Load("Common/Prefabs/Modal/Y02a") as GameObject;
-                        GameObject apiErrorModal = Instantiate(apiErrorModalPrefab) as GameObject;
+                        GameObject apiErrorModal = Instantiate(apiErrorModalPrefab);
                         apiErrorModal.GetComponent<ModalController>().Initialize(
                             "エラーが発生しました。", null);
                         break;

@@ -113,16 +113,16 @@ namespace Modal
                     var element = Y07bCategory.elements[i];
                     element.index = i;
                     element.category = Y07bCategory;
-                    var Y07aCurrent = GameObject.Instantiate<GameObject>(Y07bOriginalButton);
-                    Y07aCurrent.transform.SetParent(ButtonsTransform);
+                    var Y07bButton = GameObject.Instantiate<GameObject>(Y07bOriginalButton);
+                    Y07bButton.transform.SetParent(ButtonsTransform);
                     // The size is copied from the template because the clone does not keep the
                     // template's layout-driven size once reparented.
-                    Y07aCurrent.GetComponent<RectTransform>().sizeDelta = Y07bOriginalButton.GetComponent<RectTransform>().sizeDelta;
-                    Y07aCurrent.transform.localScale = new Vector3(1f, 1f, 1f);
-                    Y07aCurrent.transform.Find("Text").GetComponent<Text>().text = element.elementname;
+                    Y07bButton.GetComponent<RectTransform>().sizeDelta = Y07bOriginalButton.GetComponent<RectTransform>().sizeDelta;
+                    Y07bButton.transform.localScale = new Vector3(1f, 1f, 1f);
+                    Y07bButton.transform.Find("Text").GetComponent<Text>().text = element.elementname;
                     var thiselement = element;
-                    Y07aCurrent.GetComponent<Button>().onClick.AddListener(() => OnClickY07bButton(thiselement));
-                    element.button = Y07aCurrent.GetComponent<Button>();
+                    Y07bButton.GetComponent<Button>().onClick.AddListener(() => OnClickY07bButton(thiselement));
+                    element.button = Y07bButton.GetComponent<Button>();
                 }
             }
 

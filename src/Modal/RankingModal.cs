@@ -137,34 +137,34 @@ namespace Modal
 
             // Destroy is deferred to the end of the frame, so enumerating the children while
             // destroying them is fine.
-            foreach (Transform content in contenttrans)
+            foreach (Transform child in contenttrans)
             {
-                Destroy(content.gameObject);
+                Destroy(child.gameObject);
             }
 
             foreach (Ranking ranking in result_ranking.response.ranking)
             {
-                GameObject obj = Instantiate(prefab_RankingElemObject);
+                GameObject row = Instantiate(prefab_RankingElemObject);
 
-                obj.transform.SetParent(contenttrans);
-                obj.transform.localScale = new Vector3(1f, 1f, 1f);
+                row.transform.SetParent(contenttrans);
+                row.transform.localScale = new Vector3(1f, 1f, 1f);
 
-                obj.transform.Find("UserInfo/UserName").GetComponent<Text>().text = ranking.nickname ?? "";
-                obj.transform.Find("UserInfo/Introduction").GetComponent<Text>().text = ranking.introduction;
-                obj.transform.Find("UserInfo/Level").GetComponent<Text>().text = "";
+                row.transform.Find("UserInfo/UserName").GetComponent<Text>().text = ranking.nickname ?? "";
+                row.transform.Find("UserInfo/Introduction").GetComponent<Text>().text = ranking.introduction;
+                row.transform.Find("UserInfo/Level").GetComponent<Text>().text = "";
 
                 // Ranks 1 to 3 use rankImages[rank - 1], which needs at least 3 sprites. A rank of
                 // 0 or below would index out of range.
                 if (ranking.rank <= 3)
                 {
-                    obj.transform.Find("Rank").GetComponent<Image>().sprite = rankImages[ranking.rank - 1];
-                    obj.transform.Find("Rank/Value").gameObject.SetActive(false);
+                    row.transform.Find("Rank").GetComponent<Image>().sprite = rankImages[ranking.rank - 1];
+                    row.transform.Find("Rank/Value").gameObject.SetActive(false);
 
                 }
                 else
                 {
-                    obj.transform.Find("Rank").GetComponent<Image>().enabled = false;
-                    obj.transform.Find("Rank/Value").GetComponent<NumberController>().value = ranking.rank;
+                    row.transform.Find("Rank").GetComponent<Image>().enabled = false;
+                    row.transform.Find("Rank/Value").GetComponent<NumberController>().value = ranking.rank;
                 }
 
 
@@ -177,7 +177,7 @@ namespace Modal
                 {
                     score = ranking.ep.ToString("N0");
                 }
-                obj.transform.Find("Score").GetComponent<Text>().text = score;
+                row.transform.Find("Score").GetComponent<Text>().text = score;
             }
 
             // Prev is enabled only when a full page exists before this one. Next is enabled while

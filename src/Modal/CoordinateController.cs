@@ -72,14 +72,14 @@ namespace Modal
                 if (avatar.avatar_category_id != categoryID)
                     continue;
 
-                GameObject obj = Instantiate(this.prefab_ToggleElement);
-                SEController.AttachSEEmitter(obj.transform);
-                obj.transform.Find("Level").GetComponent<Text>().text = AvatarAPI.GetAvatarLevelText(useravatar.level, avatar.max_level);
-                obj.transform.Find("Lock").gameObject.SetActive(useravatar.lock_flag == 1);
-                obj.SetActive(true);
-                obj.transform.SetParent(this.content);
-                obj.transform.localScale = new Vector3(1f, 1f, 1f);
-                Toggle toggle = obj.GetComponent<Toggle>();
+                GameObject element = Instantiate(this.prefab_ToggleElement);
+                SEController.AttachSEEmitter(element.transform);
+                element.transform.Find("Level").GetComponent<Text>().text = AvatarAPI.GetAvatarLevelText(useravatar.level, avatar.max_level);
+                element.transform.Find("Lock").gameObject.SetActive(useravatar.lock_flag == 1);
+                element.SetActive(true);
+                element.transform.SetParent(this.content);
+                element.transform.localScale = new Vector3(1f, 1f, 1f);
+                Toggle toggle = element.GetComponent<Toggle>();
                 toggle.group = group;
                 // Copied into a local so each listener captures its own avatar rather than the
                 // loop variable.
@@ -91,12 +91,12 @@ namespace Modal
                     if (val == true)
                         this.OnClickAvatarButton(tmpAvatar, response);
                 });
-                obj.name = avatar.name;
+                element.name = avatar.name;
                 //Toggleが持つオリジナルの情報をobjに追加
-                AvatarButton avatarButton = obj.AddComponent<AvatarButton>();
+                AvatarButton avatarButton = element.AddComponent<AvatarButton>();
                 avatarButton.userAvatar = useravatar;
                 //imageコンポーネントを取得しダウンロード
-                Image image = obj.GetComponent<Image>();
+                Image image = element.GetComponent<Image>();
                 DownloadManager.GetManager().GetTexture(image, "AvatarIcon", "" + avatar.file_id_icon, null);
                 // Deck slots store avatar ids as strings, so the id is turned into a string before
                 // comparing.
@@ -157,17 +157,17 @@ namespace Modal
                         skilltext += "<color=#60dada>" + skills[i].name + "</color>\n" + skills[i].description.Replace("{value}", skills[i].value.ToString(skills[i].format)) + "\n\n";
                     if (string.IsNullOrEmpty(skilltext))
                         skilltext = "スキルなし";
-                    string avatarname = avatar.name + "\n属性: " + AvatarAPI.GetAttributeName(avatar.avatar_attribute_id) + "\n\n" + skilltext;
+                    string infotext = avatar.name + "\n属性: " + AvatarAPI.GetAttributeName(avatar.avatar_attribute_id) + "\n\n" + skilltext;
                     // Trim drops the blank lines left after the last skill.
-                    text.text = avatarname.Trim();
+                    text.text = infotext.Trim();
                 }
             }
         }
 
         public void OnClickSortButton()
         {
-            GameObject prefab = Instantiate(Resources.Load("Common/Prefabs/Modal/Y07ab")as GameObject);
-            SortModalController sortmodalctrl = prefab.GetComponent<SortModalController>();
+            GameObject modalObject = Instantiate(Resources.Load("Common/Prefabs/Modal/Y07ab")as GameObject);
+            SortModalController sortmodalctrl = modalObject.GetComponent<SortModalController>();
             List<SortModalController.CategoryElement> elements = new List<SortModalController.CategoryElement>();
             elements.Add(new SortModalController.CategoryElement("ソート項目1", false));
             elements.Add(new SortModalController.CategoryElement("ソート項目2", false));

@@ -22,8 +22,8 @@ namespace Modal
         public void OnClickOK()
         {
             // Finishing opens a notice whose OK also closes this dialog.
-            GameObject prefab = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02bc")as GameObject);
-            ParameterCheckDialog dialog = prefab.GetComponent<ParameterCheckDialog>();
+            GameObject modalObject = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02bc")as GameObject);
+            ParameterCheckDialog dialog = modalObject.GetComponent<ParameterCheckDialog>();
             dialog.Initialize("クローゼット拡張完了", "paramtext", "OK", () => this.HideModal());
             
         }
@@ -32,8 +32,8 @@ namespace Modal
         public void OnClickShop()
         {
             // The shop opens over this dialog, which stays open.
-            GameObject prefab = Instantiate(Resources.Load("Common/Prefabs/Modal/Y05")as GameObject);
-            ListModal listmodal = prefab.GetComponent<ListModal>();
+            GameObject modalObject = Instantiate(Resources.Load("Common/Prefabs/Modal/Y05")as GameObject);
+            ListModal listmodal = modalObject.GetComponent<ListModal>();
             listmodal.InitializeJewel("魔法石を購入", "閉じる", null);
         }
 

@@ -51,13 +51,13 @@ namespace Modal
 
             for(int i = 0; i < categories.Count; i++)
             {
-                GameObject obj = Instantiate(togglePrefab);
+                GameObject row = Instantiate(togglePrefab);
 
-                obj.transform.SetParent(togglestrans);
-                toggles.Add(obj.transform);
-                obj.transform.localScale = new Vector3(1f, 1f, 1f);
+                row.transform.SetParent(togglestrans);
+                toggles.Add(row.transform);
+                row.transform.localScale = new Vector3(1f, 1f, 1f);
 
-                Button button = obj.transform.GetComponent<Button>();
+                Button button = row.transform.GetComponent<Button>();
                 int index = i;
                 button.onClick.AddListener(() => OnClickToggle(index));
 

@@ -32,7 +32,7 @@ public class SelectSupportItemModal : ModalController
         {
             bool isFriend = i % 2 == 0;
             string friendName = "フレンド " + i;
-            string name = "スキル名";
+            string skillName = "スキル名";
             int level = 999;
             string info = "スキルの効果がここに記載されます。";
 
@@ -40,7 +40,7 @@ public class SelectSupportItemModal : ModalController
             cloneObj.transform.SetParent(content);
             cloneObj.transform.localScale = new Vector3(1, 1, 1);
             cloneObj.transform.Find("FriendName").GetComponent<Text>().text = friendName;
-            cloneObj.transform.Find("Title").GetComponent<Text>().text = name + "　Lv" + level.ToString();
+            cloneObj.transform.Find("Title").GetComponent<Text>().text = skillName + "　Lv" + level.ToString();
             cloneObj.transform.Find("Introduction").GetComponent<Text>().text = info;
 
             Button clonebutton = cloneObj.GetComponent<Button>();

@@ -18,8 +18,8 @@ namespace Modal
         /// </summary>
         public override void HideModal()
         {
-            Toggle t = transform.Find("Modal/Toggle").GetComponent<Toggle>();
-            Debug.Log("toggle: " + t.isOn.ToString());
+            Toggle toggle = transform.Find("Modal/Toggle").GetComponent<Toggle>();
+            Debug.Log("toggle: " + toggle.isOn.ToString());
             base.HideModal();
         }
     }

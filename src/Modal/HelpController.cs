@@ -90,8 +90,8 @@ namespace Modal
                 HelpController.HelpCategory helpCtgry = result_helplist.response.help[i];
 
                 //Listener をセット
-                int j = button_category.transform.GetSiblingIndex();
-                button_category.onClick.AddListener(() => OpenCategory(j));
+                int siblingIndex = button_category.transform.GetSiblingIndex();
+                button_category.onClick.AddListener(() => OpenCategory(siblingIndex));
 
                 button_category.transform.Find("Text").GetComponent<Text>().text = helpCtgry.category_name;
                 SEController.AttachSEEmitter(button_category.transform);

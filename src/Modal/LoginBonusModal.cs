@@ -94,11 +94,11 @@ namespace Modal
 
         private HomeController.Reward GetLoginBonusReward(HomeController.LoginBonus bonus, int step)
         {
-            foreach(HomeController.Reward w in bonus.rewards)
+            foreach(HomeController.Reward reward in bonus.rewards)
             {
-                if(w.step == step)
+                if(reward.step == step)
                 {
-                    return w;
+                    return reward;
                 }
             }
 

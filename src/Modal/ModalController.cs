@@ -248,10 +248,10 @@ namespace Modal
             transform.SetParent(SceneDirector.GetTopCanvas().transform);
             transform.localScale = new Vector3(1f, 1f, 1f);
 
-            RectTransform tmp_rect = GetComponent<RectTransform>();
+            RectTransform rect = GetComponent<RectTransform>();
             //marginを0にして親と同じサイズにする
-            tmp_rect.offsetMin = Vector2.zero;
-            tmp_rect.offsetMax = Vector2.zero;
+            rect.offsetMin = Vector2.zero;
+            rect.offsetMax = Vector2.zero;
         }
 
 

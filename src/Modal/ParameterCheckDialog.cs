@@ -44,11 +44,11 @@ namespace Modal
         /// </summary>
         void SetPosition()
         {
-            Vector3 vector3 = transform.localPosition;
+            Vector3 position = transform.localPosition;
 
-            vector3.z = 1f;
+            position.z = 1f;
 
-            transform.localPosition = vector3;
+            transform.localPosition = position;
         }
     }
 }

@@ -51,11 +51,11 @@ namespace Modal
                 webView.LoadHTMLString(description, null);
             }
 
-            webView.OnPageStarted += (webview, d) =>
+            webView.OnPageStarted += (webview, url) =>
             {
                 // The view becomes visible when a page starts loading.
                 webView.Show(true, UniWebViewTransitionEdge.None, 0.4f);
-                Debug.Log("OnPageStarted\n" + d);
+                Debug.Log("OnPageStarted\n" + url);
             };
         }
     }

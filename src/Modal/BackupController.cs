@@ -82,9 +82,8 @@ namespace Modal
         /// </summary>
         public string GetDataText()
         {
-            string ret = "ユーザーID：" + idText.text + "\n" +
+            return "ユーザーID：" + idText.text + "\n" +
                "引き継ぎコード：" + pinText.text;
-            return ret;
         }
     }
 }

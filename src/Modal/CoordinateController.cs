@@ -83,13 +83,13 @@ namespace Modal
                 toggle.group = group;
                 // Copied into a local so each listener captures its own avatar rather than the
                 // loop variable.
-                AvatarAPI.UserAvatar tmpAvatar = useravatar;
+                AvatarAPI.UserAvatar toggleAvatar = useravatar;
                 // Only the switch to on reacts; the off event from the previously selected toggle
                 // is ignored.
                 toggle.onValueChanged.AddListener((val) =>
                 {
                     if (val == true)
-                        this.OnClickAvatarButton(tmpAvatar, response);
+                        this.OnClickAvatarButton(toggleAvatar, response);
                 });
                 element.name = avatar.name;
                 //Toggleが持つオリジナルの情報をobjに追加

@@ -1411,7 +1411,7 @@ public class AvatarSelectController : MonoBehaviour {
             TutorialView.Show("", "忘れずに保存、ですね！", () => {
                 TutorialView.Show("Button_Back", canvasname: "Canvas", onNext: () => {
                     // Ending the tutorial here hands over to step 8 on the home scene.
-                    TutorialManager.CurrentStep = 8;
+                    TutorialManager.CurrentStep = TutorialManager.PuzzleStart;
                     SceneDirector.ShowHomeScene();
                 });
             }, positionX: 0f, canvasname: "Canvas");

@@ -41,7 +41,7 @@ public class GachaController : MonoBehaviour
         StartCoroutine(IStart());
 
         // Tutorial Start
-        TutorialManager.CurrentStep = 4;
+        TutorialManager.CurrentStep = TutorialManager.Gacha;
     }
  
     private IEnumerator IStart()
@@ -1267,7 +1267,7 @@ public class GachaController : MonoBehaviour
             // Tutorial draw: the tap always runs the first gacha of the first page. The step is
             // then set to 9, so the DoNextTutorial call in GachaStagingEnd shows the dialogue
             // chain.
-            case 4: // チュートリアル2回ガチャ中
+            case TutorialManager.Gacha: // チュートリアル2回ガチャ中
                 TutorialView.Show("GachaButton1(Clone)", "",
                     () =>
                     {
@@ -1276,11 +1276,11 @@ public class GachaController : MonoBehaviour
                         StartCoroutine(IGetGachaExecute(info2));
 
                         // チュートリアル2回ガチャ完了・チュートリアルスキル画面待ち
-                        TutorialManager.CurrentStep = 9;
+                        TutorialManager.CurrentStep = TutorialManager.Skill;
 
                     },0, 0, 0, 0, TutorialView.TutorialTextType.NoText);
                 break;
-            case 9:
+            case TutorialManager.Skill:
                 // Each dialogue opens the next one from its callback; only the last one moves to
                 // the avatar scene.
                 TutorialView.Show("", "すごいです！\nいっぱい手に入っちゃいました",

@@ -613,7 +613,7 @@ public class HomeController : MonoBehaviour
     {
         switch (TutorialManager.CurrentStep)
         {
-            case 4:
+            case TutorialManager.Gacha:
                 TutorialView.Show("", "ここは夢の中、でしょうか？\nあのもちみたいなものは一体…", () =>
                 {
                     TutorialView.Show("", "俺にいろいろ教えてくれるんですか？", () =>
@@ -632,14 +632,14 @@ public class HomeController : MonoBehaviour
                     });
                 });
                 break;
-            case 9:
+            case TutorialManager.Skill:
                 TutorialView.Show("Button_Avater", "スキルに行けばいいんですか？", () =>
                 {
                     SceneDirector.ShowAvatarSelectScene();
                 });
 
                 break; 
-            case 8:
+            case TutorialManager.PuzzleStart:
                 TutorialView.Show("", "これで準備万端！\n出かけられますね", () =>
                 {
                     TutorialView.Show("", "もしかしてこの夢の中、\nどこかに出かけることも\nできるんですか？", () =>
@@ -651,9 +651,9 @@ public class HomeController : MonoBehaviour
                     });
                 });
                 break;
-            case 5:
+            case TutorialManager.Scenario002:
             // Steps 5 and 6 show the same guidance.
-            case 6:
+            case TutorialManager.Scenario003:
                 TutorialView.Show("", "ストーリーポイントを使って、次のお話を読むことができるんですね", () =>
                 {
                     TutorialView.Show("StroyButton", "", () =>
@@ -662,7 +662,7 @@ public class HomeController : MonoBehaviour
                     });
                 });
                 break;
-            case 10:
+            case TutorialManager.Last:
                 TutorialView.Show("", "ここにあるLPを使って、パズルにチャレンジしていけばいいんですね", () =>
                 {
                     TutorialView.Show("", "黒瀬くんと一緒なら、俺、頑張れそうです", () =>

@@ -88,7 +88,7 @@ public class TitleController : MonoBehaviour
             }
             if (Input.GetKeyDown(KeyCode.T))
             {
-                TutorialManager.CurrentStep = 0;
+                TutorialManager.CurrentStep = TutorialManager.SetupBegin;
                 TutorialManager.IsPlaying = false;
             }
         }
@@ -115,7 +115,7 @@ public class TitleController : MonoBehaviour
             if (string.IsNullOrEmpty(APIManager.GetDeviceID()))
             {
                 TutorialManager.IsPlaying = false;
-                TutorialManager.CurrentStep = 0;
+                TutorialManager.CurrentStep = TutorialManager.SetupBegin;
                 
                 SceneDirector.ShowTutorialScene();
                 return;
@@ -129,7 +129,7 @@ public class TitleController : MonoBehaviour
             if(string.IsNullOrEmpty(APIManager.GetDeviceID()) || TutorialManager.CurrentStep == TutorialManager.SetupBegin)
             {
                 TutorialManager.IsPlaying = true;
-                TutorialManager.CurrentStep = 0;
+                TutorialManager.CurrentStep = TutorialManager.SetupBegin;
                 OnStartTutorial();
             }
             else

@@ -1067,7 +1067,7 @@ public class AvatarSelectController : MonoBehaviour {
         });
         yield return StartCoroutine(col);
 
-        if (AvatarAPI.result_avatargrow != null && AvatarAPI.result_avatargrow.status == 0) {
+        if (AvatarAPI.result_avatargrow != null && AvatarAPI.result_avatargrow.status == (int)APIResponseStatus.Success) {
             AvatarAPI.ResponseAvatarGrow giveResults = AvatarAPI.result_avatargrow.response;
             //新しいアバターを取得して置き換える
             AvatarAPI.UserAvatar newAvatar = baseAvatar;
@@ -1148,7 +1148,7 @@ public class AvatarSelectController : MonoBehaviour {
         yield return StartCoroutine(col);
         result = (AvatarAPI.AvatarEvolution)col.Current;
 
-        if (result != null && result.status == 0) {
+        if (result != null && result.status == (int)APIResponseStatus.Success) {
             C12.GetComponent<Modal.ModalController>().HideModal();
             C13.GetComponent<Modal.ModalController>().HideModal();
             // Touches stay blocked during the evolution effect and are released in EvoStaging_End.
@@ -1271,7 +1271,7 @@ public class AvatarSelectController : MonoBehaviour {
             SellAvatar(userAvatars);
         });
         yield return StartCoroutine(col);
-        if (AvatarAPI.result_avatarsell != null && AvatarAPI.result_avatarsell.status == 0) {
+        if (AvatarAPI.result_avatarsell != null && AvatarAPI.result_avatarsell.status == (int)APIResponseStatus.Success) {
             C13.GetComponent<Modal.ModalController>().HideModal();
             AvatarAPI.ResponseAvatarSell result = AvatarAPI.result_avatarsell.response;
             Modal.ParameterCheckDialog modal = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02bc") as GameObject).GetComponent<Modal.ParameterCheckDialog>();

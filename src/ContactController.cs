@@ -66,7 +66,7 @@ public class ContactController : ModalController
         
         yield return StartCoroutine(profilectrl.IGetUserProfile(() => { StartCoroutine(ICreateContactMail()); }));
 
-        if (profilectrl.result_userprofile == null || profilectrl.result_userprofile.status != 0)
+        if (profilectrl.result_userprofile == null || profilectrl.result_userprofile.status != (int)APIResponseStatus.Success)
         {
             yield break;
         }

@@ -119,7 +119,7 @@ public class EventTopController : MonoBehaviour
             SceneDirector.ShowHomeScene();
         }));
 
-        if (result_eventinfo == null || result_eventinfo.status != 0)
+        if (result_eventinfo == null || result_eventinfo.status != (int)APIResponseStatus.Success)
         {
             yield break;
         }
@@ -382,7 +382,7 @@ public class EventTopController : MonoBehaviour
             result_eventinfo = null;
         }
 
-		if (result_eventinfo != null && result_eventinfo.status == 0) {
+		if (result_eventinfo != null && result_eventinfo.status == (int)APIResponseStatus.Success) {
 			HeaderController.UpdateValues(result_eventinfo.response.me);
 		}
     }

@@ -288,7 +288,7 @@ public class FriendController : MonoBehaviour
 		tabctrl.transform.Find ("Content").GetChild (3).Find ("NoElement").gameObject.SetActive (GetContent (FriendElement.ElementContentType.search).transform.childCount == 0);
 		// The search page text depends on the last search: a successful search with zero users
 		// shows "not found", anything else shows the recommendation message.
-		if (result_search != null && result_search.status == 0 && result_search.response.user.Length == 0) {
+		if (result_search != null && result_search.status == (int)APIResponseStatus.Success && result_search.response.user.Length == 0) {
 			tabctrl.transform.Find ("Content").GetChild (3).Find ("NoElement/Text").GetComponent<Text> ().text = "検索結果が見つかりませんでした。";
 		} else {
 			tabctrl.transform.Find ("Content").GetChild (3).Find ("NoElement/Text").GetComponent<Text> ().text = "おすすめユーザが見つかりませんでした";
@@ -365,7 +365,7 @@ public class FriendController : MonoBehaviour
             result_friend = null;
         }
 
-        if (result_friend != null && result_friend.status == 0)
+        if (result_friend != null && result_friend.status == (int)APIResponseStatus.Success)
         {
             // ヘッダーの更新
             HeaderController.UpdateValues(result_friend.response.me);
@@ -421,7 +421,7 @@ public class FriendController : MonoBehaviour
             res = null;
         }
 
-        if (res != null && res.status == 0)
+        if (res != null && res.status == (int)APIResponseStatus.Success)
         {
             // Only affected == 1 counts as a successful greeting; 0 or any other value shows the
             // failure modal.
@@ -499,7 +499,7 @@ public class FriendController : MonoBehaviour
             res = null;
         }
 
-        if (res != null && res.status == 0)
+        if (res != null && res.status == (int)APIResponseStatus.Success)
         {
             // Any nonzero affected count is treated as success for greet-all, unlike the single
             // greet, which requires exactly 1.
@@ -562,7 +562,7 @@ public class FriendController : MonoBehaviour
             result_friend_request = null;
         }
 
-        if (result_friend_request != null && result_friend_request.status == 0)
+        if (result_friend_request != null && result_friend_request.status == (int)APIResponseStatus.Success)
         {
             // ヘッダーの更新
             HeaderController.UpdateValues(result_friend_request.response.me);
@@ -622,7 +622,7 @@ public class FriendController : MonoBehaviour
             res = null;
         }
 
-        if (res != null && res.status == 0)
+        if (res != null && res.status == (int)APIResponseStatus.Success)
         {
             Modal.ModalController message = ((GameObject)Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a"))).GetComponent<Modal.ModalController>();
             // 成功
@@ -684,7 +684,7 @@ public class FriendController : MonoBehaviour
             response_friendrequestadd = null;
         }
 
-        if (response_friendrequestadd != null && response_friendrequestadd.status == 0)
+        if (response_friendrequestadd != null && response_friendrequestadd.status == (int)APIResponseStatus.Success)
         {
             Modal.ModalController message = ((GameObject)Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a"))).GetComponent<Modal.ModalController>();
             // ユーザがnullではないなら実行
@@ -753,7 +753,7 @@ public class FriendController : MonoBehaviour
             result_requestallow = null;
         }
 
-        if (result_requestallow != null && result_requestallow.status == 0)
+        if (result_requestallow != null && result_requestallow.status == (int)APIResponseStatus.Success)
         {
             // リクエストが存在する場合
             if (result_requestallow.response.affected)
@@ -818,7 +818,7 @@ public class FriendController : MonoBehaviour
             res = null;
         }
 
-        if (res != null && res.status == 0)
+        if (res != null && res.status == (int)APIResponseStatus.Success)
         {
             Modal.ModalController message = ((GameObject)Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a"))).GetComponent<Modal.ModalController>();
 
@@ -871,7 +871,7 @@ public class FriendController : MonoBehaviour
             result_search = null;
         }
 
-        if (result_search != null && result_search.status == 0)
+        if (result_search != null && result_search.status == (int)APIResponseStatus.Success)
         {
             FriendSearchHeaderText.text = "検索結果";
             // 今のものを消す
@@ -929,7 +929,7 @@ public class FriendController : MonoBehaviour
             result_friendview = null;
         }
 
-        if (result_friendview != null && result_friendview.status == 0)
+        if (result_friendview != null && result_friendview.status == (int)APIResponseStatus.Success)
         {
             // フレンド詳細ウインドウに反映する
             Transform detailWindow = friendDetail.transform.Find("Window").transform;
@@ -1040,7 +1040,7 @@ public class FriendController : MonoBehaviour
             result_recommend = null;
         }
 
-        if (result_recommend != null && result_recommend.status == 0)
+        if (result_recommend != null && result_recommend.status == (int)APIResponseStatus.Success)
         {
             // 今のものを消す
             foreach (Transform t in GetContent(FriendElement.ElementContentType.search))

@@ -146,7 +146,7 @@ public class MenuController : MonoBehaviour
         NewsAPI newsapi = NewsAPI.GetAPI();
         // The callback passed to GetData restarts the whole news request.
         yield return newsapi.GetData(() => OnClickNewsButton());
-        if (newsapi.result != null && newsapi.result.status == 0)
+        if (newsapi.result != null && newsapi.result.status == (int)APIResponseStatus.Success)
         {
             Instantiate((GameObject)Resources.Load("Common/Prefabs/Modal/B02")).GetComponent<InformationController>().Initialize(newsapi.result);
         }

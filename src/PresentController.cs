@@ -106,7 +106,7 @@ public class PresentController : MonoBehaviour
 		yield return StartCoroutine (col);
 
 		// パラメータの生成
-		if (result_Gift != null && 0 == result_Gift.status) {
+		if (result_Gift != null && (int)APIResponseStatus.Success == result_Gift.status) {
 			// 中身を生成
 			col_ICreateGiftObject = StartCoroutine (ICreateGiftObject (result_Gift.response.gift));
 
@@ -182,7 +182,7 @@ public class PresentController : MonoBehaviour
 		yield return StartCoroutine (col);
 
 		// パラメータの生成
-		if (result_GiftLog != null && 0 == result_GiftLog.status && result_Gift != null) {
+		if (result_GiftLog != null && (int)APIResponseStatus.Success == result_GiftLog.status && result_Gift != null) {
 			// 中身を生成
 			col_ICreateGiftLogObject =  StartCoroutine (ICreateGiftLogObject ());
 
@@ -316,7 +316,7 @@ public class PresentController : MonoBehaviour
 		{
 			try {
 				var result = JsonUtility.FromJson<APIManager.ResponseBase> ((string)col.Current);
-				if(0 == result.status){
+				if((int)APIResponseStatus.Success == result.status){
 					var modal = ((GameObject)Instantiate (Resources.Load ("Common/Prefabs/Modal/Y02bc"))).GetComponent<ParameterCheckDialog>();
 					var exp = "プレゼントを受け取りました。";
 					var bonus = present.name;
@@ -358,7 +358,7 @@ public class PresentController : MonoBehaviour
 		{
 			try {
 				var result = JsonUtility.FromJson<GiftReceiveAll> ((string)col.Current);
-				if(0 == result.status){
+				if((int)APIResponseStatus.Success == result.status){
 					HeaderController.UpdateValues (result.response.me);
 
 					var modal = ((GameObject)Instantiate (Resources.Load ("Common/Prefabs/Modal/Y02bcs"))).GetComponent<ParameterCheckDialog>();

@@ -230,7 +230,7 @@ public class ProfileController : MonoBehaviour {
 		}
 
 		// パラメータの生成とロードマスクを解除
-		if (result_userprofile != null && result_userprofile.status == 0) {
+		if (result_userprofile != null && result_userprofile.status == (int)APIResponseStatus.Success) {
 			var LoadScreen = LoadScreenController.Show();
 			// As a modal, only the data is fetched; the fields are not filled.
 			if (transform.GetComponent<ModalController> () == null) {

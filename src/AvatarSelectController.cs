@@ -407,13 +407,13 @@ public class AvatarSelectController : MonoBehaviour {
 
 		AvatarAPI.ResponseAvatarDeckAPI deck = AvatarAPI.GetAPI().result_AvatarDeck.response;
 
-        bool skilllistmode = type == SelectType.cardlist;
-		C11.Find("Tab/Tabs").gameObject.SetActive(!skilllistmode);
-		C11.Find("Tab/Inner").gameObject.SetActive(!skilllistmode);
+        bool cardlistmode = type == SelectType.cardlist;
+		C11.Find("Tab/Tabs").gameObject.SetActive(!cardlistmode);
+		C11.Find("Tab/Inner").gameObject.SetActive(!cardlistmode);
 		GridLayoutGroup grid = C11.Find("Tab/Content").GetChild(0).Find("Scroll View/Viewport/Content").GetComponent<GridLayoutGroup>();
 		// The card list uses three larger columns; the other modes use four.
-		grid.cellSize = skilllistmode ? new Vector2(380, 380) : new Vector2(276.56f, 276.56f);
-		grid.constraintCount = skilllistmode ? 3 : 4;
+		grid.cellSize = cardlistmode ? new Vector2(380, 380) : new Vector2(276.56f, 276.56f);
+		grid.constraintCount = cardlistmode ? 3 : 4;
 
 		C11.Find("Tab/Inner/Count/Value/Text").GetComponent<Text>().text = GetAvatarCount(deck.user_avatar) + "/" + AvatarAPI.GetAPI().result_AvatarDeck.response.me.avatar_capacity;
         Debug.Log("<color=orange>ReproTracked:カード獲得数</color>");
@@ -481,7 +481,7 @@ public class AvatarSelectController : MonoBehaviour {
                         Toggle toggle = element.transform.GetComponent<Toggle>();
                         toggle.onValueChanged.RemoveAllListeners();
                         toggle.interactable = useravatar.lock_flag == 0 && useravatar.equip_flag == 0;
-                        toggle.GetComponent<Toggle>().onValueChanged.AddListener((bool val) => {
+                        toggle.GetComponent<Toggle>().onValueChanged.AddListener((bool isOn) => {
                             UpdateSellUI();
                         });
 
@@ -761,7 +761,7 @@ public class AvatarSelectController : MonoBehaviour {
 
         Transform content = C12.transform.Find("Modal/Scroll View/Viewport/Content");
         // Every rule below is ANDed into this flag, and the flag alone enables the Accept button.
-        bool exceed_max = true;
+        bool canAccept = true;
 
         string newcost = "";
         if(isEvolution){
@@ -820,7 +820,7 @@ public class AvatarSelectController : MonoBehaviour {
             } else {
                 evoavatar_ok = false;
             }
-            exceed_max &= evoavatar_ok;
+            canAccept &= evoavatar_ok;
         }
 
 		int newLevel = 1;
@@ -855,7 +855,7 @@ public class AvatarSelectController : MonoBehaviour {
             int baseexp = baseAvatar.exp;
             if(selectedAvatars != null){
                 // Enhancing needs at least one selected material.
-                exceed_max &= 1 <= selectedAvatars.Count;
+                canAccept &= 1 <= selectedAvatars.Count;
                 foreach(AvatarAPI.UserAvatar ur in selectedAvatars){
                     float getForAvatar = AvatarAPI.GetEXPOnEnhance(baseAvatar, ur, deck);
                     getExp += getForAvatar;
@@ -895,14 +895,14 @@ public class AvatarSelectController : MonoBehaviour {
         int aftercount = HeaderController.me.heart - heartcost;
         // Accept stays disabled if paying would leave the heart balance negative. The negative
         // result is still shown, in red.
-        exceed_max &= 0 <= aftercount;
+        canAccept &= 0 <= aftercount;
         
         newcost = string.IsNullOrEmpty(evoText) ? "" : "進化には以下のスキルが必要です。(選択数/必要数/所持数)\n" + evoText + "\n";
         newcost += "ハートPtを消費します。\n　" + HeaderController.me.heart + " ▶ " + (0 <= aftercount ? "" + aftercount : "<color=#FF5D70>" + aftercount + "</color>") + (0 < heartcost ? " (-" + heartcost + ")" : "");
 
         //ステータスUI更新
         C12.transform.Find("Modal/Cost/Text").GetComponent<Text>().text = newcost;
-        C12.transform.Find("Modal/Buttons/Button_Accept").GetComponent<Button>().interactable = exceed_max;
+        C12.transform.Find("Modal/Buttons/Button_Accept").GetComponent<Button>().interactable = canAccept;
 
         var skillString = "";
         List<AvatarAPI.AvatarSkill> baseavatarskills = new List<AvatarAPI.AvatarSkill>();
@@ -1225,7 +1225,7 @@ public class AvatarSelectController : MonoBehaviour {
 				whitemask.DOFade(0f, 1f).OnComplete(() => {
 					// The effect prefab is picked by indexing the array with the attribute id, so
 					// the array needs an entry for every attribute id in use.
-					evoanimobj = Instantiate(prefabEvoAnimObjs[baseAvatar.avatar.avatar_attribute_id]) as GameObject;
+					evoanimobj = Instantiate(prefabEvoAnimObjs[baseAvatar.avatar.avatar_attribute_id]);
 					evoanimobj.transform.SetParent(C14.transform);
 					// EvoStaging_End runs when the SpriteStudio animation finishes.
 					evoanimobj.GetComponent<Script_SpriteStudio6_Root>().FunctionPlayEnd += EvoStaging_End;
@@ -1284,7 +1284,7 @@ public class AvatarSelectController : MonoBehaviour {
     }
 
     private void DeleteUserAvatarIcons(List<AvatarAPI.UserAvatar> deleteUserAvatars){
-        string folderToss = "";
+        string deletedIds = "";
 
         foreach(AvatarAPI.UserAvatar useravatar in deleteUserAvatars){
             // Marking as deleted makes later counts and selections skip these cards before the
@@ -1294,13 +1294,13 @@ public class AvatarSelectController : MonoBehaviour {
                 Transform root = C11.Find("Tab/Content").GetChild(i - 1).Find("Scroll View/Viewport/Content");
                 foreach(Transform child in root){
                     if (child.GetComponent<UserAvatarElement>() != null && child.GetComponent<UserAvatarElement>().userAvatar.id == useravatar.id) {
-                        folderToss += useravatar.id + ", ";
+                        deletedIds += useravatar.id + ", ";
                         Destroy(child.gameObject);
                     }
                 }
             }
         }
-        Debug.Log("DeleteUserAvatarIcons: " + folderToss);
+        Debug.Log("DeleteUserAvatarIcons: " + deletedIds);
         C11.Find("Tab/Inner/Count/Value/Text").GetComponent<Text>().text = GetAvatarCount(AvatarAPI.GetAPI().result_AvatarDeck.response.user_avatar) + "/" + AvatarAPI.GetAPI().result_AvatarDeck.response.me.avatar_capacity;
     }
 
@@ -1308,12 +1308,12 @@ public class AvatarSelectController : MonoBehaviour {
     /// Returns the first icon whose id matches, or null when no icon matches.
     /// </summary>
     private GameObject GetUserAvatarObjectById(AvatarAPI.UserAvatar userAvatar){
-        string folderToss = "";
+        string foundIds = "";
         for (int i = 1; i <= 5; i++) {
             Transform root = C11.Find("Tab/Content").GetChild(i - 1).Find("Scroll View/Viewport/Content");
             foreach (Transform child in root) {
                 if (child.GetComponent<UserAvatarElement>() != null && child.GetComponent<UserAvatarElement>().userAvatar.id == userAvatar.id) {
-                    folderToss += userAvatar.id + ", ";
+                    foundIds += userAvatar.id + ", ";
                     return child.gameObject;
                 }
             }
@@ -1325,11 +1325,11 @@ public class AvatarSelectController : MonoBehaviour {
     /// The total is the sum of each card's individual sell value.
     /// </summary>
     private int GetFPValue(List<AvatarAPI.UserAvatar> useravatars, AvatarAPI.ResponseAvatarDeckAPI result){
-        int val = 0;
+        int total = 0;
         foreach (AvatarAPI.UserAvatar ur in useravatars){
-            val += AvatarAPI.GetFPValueBySellAvatar(ur, result);
+            total += AvatarAPI.GetFPValueBySellAvatar(ur, result);
         }
-        return val;
+        return total;
     }
 
     public int GetAvatarCount(AvatarAPI.UserAvatar[] userAvatars){
@@ -1345,8 +1345,8 @@ public class AvatarSelectController : MonoBehaviour {
 
     private List<AvatarAPI.UserAvatar> GetSelectingUserElements(Transform[] contents){
         List<AvatarAPI.UserAvatar> avatars = new List<AvatarAPI.UserAvatar>();
-        foreach(Transform contents2 in contents){
-            avatars.AddRange(GetSelectingUserElements(contents2));
+        foreach(Transform content in contents){
+            avatars.AddRange(GetSelectingUserElements(content));
         }
         return avatars;
     }

@@ -145,23 +145,23 @@ public class PresentController : MonoBehaviour
 			var content = this.B04a.transform.Find ("Tab/Content").GetChild (i).Find ("Scroll View/Viewport/Content").transform;
 
 			// 生成
-			foreach (var preset in presents) {
-				var obj = GameObject.Instantiate (this.presentElement);
+			foreach (var present in presents) {
+				var element = GameObject.Instantiate (this.presentElement);
 				//SEEmitter
-				SEController.AttachSEEmitter (obj.transform);
+				SEController.AttachSEEmitter (element.transform);
 
-				preset.elemObject = obj;
-				obj.transform.SetParent (content);
-				obj.transform.localScale = new Vector3 (1.000f, 1.000f, 1.000f);
+				present.elemObject = element;
+				element.transform.SetParent (content);
+				element.transform.localScale = new Vector3 (1.000f, 1.000f, 1.000f);
 				// A quantity of 0 hides the badge, though its text is still set.
-				obj.transform.Find ("Icon/Quantity").gameObject.SetActive (preset.quantity != 0);
-				obj.transform.Find ("Icon/Quantity/Text").GetComponent<Text>().text = "x" + preset.quantity;
-				obj.transform.Find ("Title").GetComponent<Text> ().text = preset.name;
-				obj.transform.Find ("Text").GetComponent<Text> ().text = preset.date + "\n\n" + preset.description;
-				DownloadManager.GetManager ().GetTexture (obj.transform.Find ("Icon").GetComponent<Image> (), "AvatarIcon", preset.file_id_icon.ToString (), "");
+				element.transform.Find ("Icon/Quantity").gameObject.SetActive (present.quantity != 0);
+				element.transform.Find ("Icon/Quantity/Text").GetComponent<Text>().text = "x" + present.quantity;
+				element.transform.Find ("Title").GetComponent<Text> ().text = present.name;
+				element.transform.Find ("Text").GetComponent<Text> ().text = present.date + "\n\n" + present.description;
+				DownloadManager.GetManager ().GetTexture (element.transform.Find ("Icon").GetComponent<Image> (), "AvatarIcon", present.file_id_icon.ToString (), "");
 				// The closure holds this present, so each button receives only its own gift id.
-				obj.transform.Find ("Button_Recieve").GetComponent<Button> ().onClick.AddListener (() => {
-					StartCoroutine (IGetGiftRecieve (preset));
+				element.transform.Find ("Button_Recieve").GetComponent<Button> ().onClick.AddListener (() => {
+					StartCoroutine (IGetGiftRecieve (present));
 				});
 				yield return null;
 			}
@@ -219,17 +219,17 @@ public class PresentController : MonoBehaviour
 			
 			// 生成
 			foreach (var present in presents) {
-				var obj = GameObject.Instantiate (this.logElement);
+				var element = GameObject.Instantiate (this.logElement);
 				//SEEmitter
-				SEController.AttachSEEmitter (obj.transform);
-				present.elemObject = obj;
-				obj.transform.SetParent (content);
-				obj.transform.Find ("Icon/Quantity").gameObject.SetActive (present.quantity != 0);
-				obj.transform.Find ("Icon/Quantity/Text").GetComponent<Text>().text = "x" + present.quantity;
-				obj.transform.localScale = new Vector3 (1.000f, 1.000f, 1.000f);
-				obj.transform.Find ("Title").GetComponent<Text> ().text = present.name;
-				obj.transform.Find ("Text").GetComponent<Text> ().text = present.description + "\n\n" +  present.date;
-				DownloadManager.GetManager ().GetTexture (obj.transform.Find ("Icon").GetComponent<Image> (), "AvatarIcon", present.file_id_icon.ToString (), "");
+				SEController.AttachSEEmitter (element.transform);
+				present.elemObject = element;
+				element.transform.SetParent (content);
+				element.transform.Find ("Icon/Quantity").gameObject.SetActive (present.quantity != 0);
+				element.transform.Find ("Icon/Quantity/Text").GetComponent<Text>().text = "x" + present.quantity;
+				element.transform.localScale = new Vector3 (1.000f, 1.000f, 1.000f);
+				element.transform.Find ("Title").GetComponent<Text> ().text = present.name;
+				element.transform.Find ("Text").GetComponent<Text> ().text = present.description + "\n\n" +  present.date;
+				DownloadManager.GetManager ().GetTexture (element.transform.Find ("Icon").GetComponent<Image> (), "AvatarIcon", present.file_id_icon.ToString (), "");
 				yield return null;
 			}
 		}
@@ -318,9 +318,9 @@ public class PresentController : MonoBehaviour
 				var result = JsonUtility.FromJson<APIManager.ResponseBase> ((string)col.Current);
 				if((int)APIResponseStatus.Success == result.status){
 					var modal = ((GameObject)Instantiate (Resources.Load ("Common/Prefabs/Modal/Y02bc"))).GetComponent<ParameterCheckDialog>();
-					var exp = "プレゼントを受け取りました。";
+					var message = "プレゼントを受け取りました。";
 					var bonus = present.name;
-					modal.Initialize (exp, bonus, null, () => {
+					modal.Initialize (message, bonus, null, () => {
 						// The row is removed only when the confirm dialog closes, not when the
 						// server accepts.
 						Destroy(present.elemObject);
@@ -362,7 +362,7 @@ public class PresentController : MonoBehaviour
 					HeaderController.UpdateValues (result.response.me);
 
 					var modal = ((GameObject)Instantiate (Resources.Load ("Common/Prefabs/Modal/Y02bcs"))).GetComponent<ParameterCheckDialog>();
-					var exp = "以下のプレゼントを受け取りました。";
+					var message = "以下のプレゼントを受け取りました。";
 					var bonus = "";
 					foreach (Present present in result.response.received) {
 						bonus += (present.name + "\n");
@@ -382,7 +382,7 @@ public class PresentController : MonoBehaviour
 
 					// When some gifts were received, the overflow prompt comes only after this
 					// dialog is dismissed.
-					modal.Initialize (exp, bonus.Trim(), null, () => {
+					modal.Initialize (message, bonus.Trim(), null, () => {
 						if (0 < result.response.overflow) { // 所持上限超過時
 							this.ShowOverflowModal (result);
 						} 

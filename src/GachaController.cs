@@ -261,8 +261,8 @@ public class GachaController : MonoBehaviour
         // The page description field is passed to the web view as a URL.
         string url = result_gachaList.response.gacha_page[selectindex].description;
 
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/WebViewModal"));
-        obj.GetComponent<Modal.WebViewModalController>().Initialize(url);
+        GameObject webViewModal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/WebViewModal"));
+        webViewModal.GetComponent<Modal.WebViewModalController>().Initialize(url);
     }
     
     public void OnClickGachaHistory()
@@ -277,8 +277,8 @@ public class GachaController : MonoBehaviour
         // The probability page is chosen by the id of the page on the currently selected tab.
         string url = "https://app.gacha-game.example/web/gacha_prob/?id=" + selectid;
 
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/WebViewModal"));
-        obj.GetComponent<Modal.WebViewModalController>().Initialize(url);
+        GameObject webViewModal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/WebViewModal"));
+        webViewModal.GetComponent<Modal.WebViewModalController>().Initialize(url);
     }
     
     public IEnumerator IOnClickGachaHistory()
@@ -712,15 +712,15 @@ public class GachaController : MonoBehaviour
             }
 
             // ガチャのカウント数を減らす
-            foreach (GachaPage w in result_gachaList.response.gacha_page)
+            foreach (GachaPage page in result_gachaList.response.gacha_page)
             {
-                if (w.id == info.GachaPageID)
+                if (page.id == info.GachaPageID)
                 {
                     // Play count is raised locally by the number of avatars drawn, so the
                     // remaining count refreshes without fetching the list again, e.g. a 10-draw
                     // adds 10.
-                    w.play_count += avatars.Length;
-                    Debug.Log("Decrease Gacha Count: id=" + w.id + "remain=" + w.play_count);
+                    page.play_count += avatars.Length;
+                    Debug.Log("Decrease Gacha Count: id=" + page.id + "remain=" + page.play_count);
                     break;
                 }
             }
@@ -739,12 +739,12 @@ public class GachaController : MonoBehaviour
             // Show Avater List
             foreach (AvatarAPI.Avatar avatar in avatars)
             {
-                GameObject obj = new GameObject(avatar.name);
-                obj.transform.SetParent(resultContents);
-                obj.transform.localScale = new Vector3(1, 1, 1);
+                GameObject resultIcon = new GameObject(avatar.name);
+                resultIcon.transform.SetParent(resultContents);
+                resultIcon.transform.localScale = new Vector3(1, 1, 1);
 
                 // アイコン画像
-                Image resultImg = obj.AddComponent<Image>();
+                Image resultImg = resultIcon.AddComponent<Image>();
                 if (avatar.sprite != null)
                 {
                     resultImg.sprite = avatar.sprite;
@@ -760,11 +760,11 @@ public class GachaController : MonoBehaviour
                 }
 
                 // タップリスナー追加
-                Button button = obj.AddComponent<Button>();
+                Button button = resultIcon.AddComponent<Button>();
                 button.onClick.AddListener(() =>
                 {
-                    GameObject obj2 = Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab");
-                    Modal.CardDetailController mc = Instantiate(obj2).GetComponent<Modal.CardDetailController>();
+                    GameObject detailPrefab = Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab");
+                    Modal.CardDetailController mc = Instantiate(detailPrefab).GetComponent<Modal.CardDetailController>();
 
                     AvatarAPI.ResponseAvatarDeckAPI response = new AvatarAPI.ResponseAvatarDeckAPI();
                     response.avatar = result_gachaExecute.response.avatars;
@@ -790,14 +790,14 @@ public class GachaController : MonoBehaviour
             }
 
             // Clone Buttons From F01 to F02
-            foreach (Transform good in src)
+            foreach (Transform original in src)
             {
-                GameObject obj2 = Instantiate(good.gameObject);
-                obj2.transform.SetParent(dst);
-                obj2.transform.localScale = new Vector3(1, 1, 1);
+                GameObject copy = Instantiate(original.gameObject);
+                copy.transform.SetParent(dst);
+                copy.transform.localScale = new Vector3(1, 1, 1);
                 // The clone is given the original's onClick event itself, not a copy, so both
                 // buttons run the same DoGacha listener.
-                obj2.GetComponent<Button>().onClick = good.GetComponent<Button>().onClick;
+                copy.GetComponent<Button>().onClick = original.GetComponent<Button>().onClick;
             }
 
             GachaStagingNaderu(info, avatars);
@@ -899,15 +899,15 @@ public class GachaController : MonoBehaviour
     /// </summary>
     IEnumerator ICreateShineEffect(Transform iconparent, int rare)
     {
-        GameObject obj = GameObject.Instantiate(prefab_Shine);
-        obj.transform.SetParent(iconparent);
-        obj.transform.localScale = new Vector3(1, 1, 1);
+        GameObject shine = GameObject.Instantiate(prefab_Shine);
+        shine.transform.SetParent(iconparent);
+        shine.transform.localScale = new Vector3(1, 1, 1);
 
-        Image blur = obj.transform.Find("Blur").GetComponent<Image>();
-        Image solid = obj.transform.Find("Solid").GetComponent<Image>();
-        Image circle = obj.transform.Find("Circle").GetComponent<Image>();
-        Image spread = obj.transform.Find("Spread").GetComponent<Image>();
-        Image icon = obj.transform.Find("Icon").GetComponent<Image>();
+        Image blur = shine.transform.Find("Blur").GetComponent<Image>();
+        Image solid = shine.transform.Find("Solid").GetComponent<Image>();
+        Image circle = shine.transform.Find("Circle").GetComponent<Image>();
+        Image spread = shine.transform.Find("Spread").GetComponent<Image>();
+        Image icon = shine.transform.Find("Icon").GetComponent<Image>();
         Color color = iconcolor[0];
         icon.color = color;
         circle.sprite = circleimg[rare];

@@ -183,8 +183,8 @@ public class AlbumController : MonoBehaviour
             thumb.transform.localScale = new Vector3(1, 1, 1);
             var button = thumb.GetComponent<Button>();
             button.onClick.AddListener(action);
-            var mask = button.transform.Find("Mask").GetComponent<Mask>().enabled = true;
-            var mask2 = button.transform.Find("Mask").GetComponent<Image>().enabled = true;
+            button.transform.Find("Mask").GetComponent<Mask>().enabled = true;
+            button.transform.Find("Mask").GetComponent<Image>().enabled = true;
             var img = thumb.transform.Find("Mask/Image").GetComponent<Image>();
             // The mask and picture don't take raycasts, so taps land on the button's Image.
             thumb.transform.Find("Mask").GetComponent<Image>().raycastTarget = false;

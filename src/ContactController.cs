@@ -34,7 +34,7 @@ public class ContactController : ModalController
     public void OnClickHelp()
     {
         GameObject XG01 = Resources.Load("Common/Prefabs/Modal/XG01") as GameObject;
-        (Instantiate(XG01) as GameObject).GetComponent<HelpController>().Initialize();
+        Instantiate(XG01).GetComponent<HelpController>().Initialize();
     }
 
 

@@ -147,12 +147,11 @@ public class InformationController : ModalController
         button.onClick.RemoveAllListeners();
         // Every item built here gets its own sound emitter for the accept sound.
         button.gameObject.AddComponent<SEEmitter>().SEType = SEController.SEType.CommonButtonAccept1;
-        NewsTopic tmpTopic = topic;
 
 
         button.onClick.AddListener(() =>
         {
-            InitializeDetailContent(tmpTopic);
+            InitializeDetailContent(topic);
 
             ShowDetail(()=>
             {

@@ -48,7 +48,7 @@ public class SlideBannerController : MonoBehaviour
         Indicator_L.image.color = new UnityEngine.Color(1, 1, 1, 1);
         Indicator_R.image.color = new UnityEngine.Color(1, 1, 1, 1);
 
-        GameObject content = Instantiate(prefab_Content) as GameObject;
+        GameObject content = Instantiate(prefab_Content);
         content.transform.SetParent(transformContent.transform);
         content.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 
@@ -68,7 +68,7 @@ public class SlideBannerController : MonoBehaviour
 
 
         //points
-        GameObject points = Instantiate(prefab_Indicator) as GameObject;
+        GameObject points = Instantiate(prefab_Indicator);
         points.transform.SetParent(transfromIndicators);
         points.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
         points.GetComponent<Image>().SetNativeSize();

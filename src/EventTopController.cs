@@ -187,8 +187,8 @@ public class EventTopController : MonoBehaviour
             yield return StartCoroutine(col);
 
             Texture2D tex2d = (Texture2D)col.Current;
-            Sprite keisen = tex2d == null ? null : Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
-            howtocontents.Add(new TextAndImageTabModal.ModalContent(keisen, page.description));
+            Sprite pageSprite = tex2d == null ? null : Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
+            howtocontents.Add(new TextAndImageTabModal.ModalContent(pageSprite, page.description));
         }
 
         // Event card image
@@ -261,16 +261,16 @@ public class EventTopController : MonoBehaviour
     {
         this.cardtimer = 0f;
 
-        int temp = this.cardindex;
+        int previousIndex = this.cardindex;
         this.cardindex++;
 
         Transform cardcontents = H01.Find("Cards");
         // Wraps back to the first card; with exactly one card the index returns to itself and
         // nothing fades.
         if (cardcontents.childCount <= this.cardindex) { this.cardindex = 0; }
-        if (this.cardindex != temp)
+        if (this.cardindex != previousIndex)
         {
-            cardcontents.GetChild(temp).GetComponent<Image>().DOFade(0f, 1f);
+            cardcontents.GetChild(previousIndex).GetComponent<Image>().DOFade(0f, 1f);
             cardcontents.GetChild(this.cardindex).GetComponent<Image>().DOFade(1f, 1f);
         }
     }

@@ -273,10 +273,10 @@ public class FriendController : MonoBehaviour
 		// Counts rows on the received-requests page; a row passed to Destroy still counts until
 		// the end of the frame.
 		int count = GetContent (FriendElement.ElementContentType.waitrequest).childCount;
-		GameObject obj = tabctrl.transform.Find ("Tabs/Add/NotificationCount").gameObject;
+		GameObject badge = tabctrl.transform.Find ("Tabs/Add/NotificationCount").gameObject;
 		// The badge is hidden at zero and shown for any positive count.
-		obj.SetActive(0 < count);
-		obj.transform.Find ("NotifyText").GetComponent<Text> ().text = count + "";
+		badge.SetActive(0 < count);
+		badge.transform.Find ("NotifyText").GetComponent<Text> ().text = count + "";
 	}
 
 	void UpdateNoElementMessages() {

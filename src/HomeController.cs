@@ -547,10 +547,10 @@ public class HomeController : MonoBehaviour
     public void OnClickBackground()
     {
         isShowUI = !isShowUI;
-        int val = isShowUI ? 1 : 0;
-        GameObject.Find("Canvas/Contents").GetComponent<CanvasGroup>().alpha = val;
-        GameObject.Find("Canvas/Y09_GrandMenu").GetComponent<CanvasGroup>().alpha = val;
-        GameObject.Find("Canvas/Header").GetComponent<CanvasGroup>().alpha = val;
+        int alpha = isShowUI ? 1 : 0;
+        GameObject.Find("Canvas/Contents").GetComponent<CanvasGroup>().alpha = alpha;
+        GameObject.Find("Canvas/Y09_GrandMenu").GetComponent<CanvasGroup>().alpha = alpha;
+        GameObject.Find("Canvas/Header").GetComponent<CanvasGroup>().alpha = alpha;
 
         GameObject.Find("Canvas/Contents").GetComponent<CanvasGroup>().blocksRaycasts = isShowUI;
         GameObject.Find("Canvas/Y09_GrandMenu").GetComponent<CanvasGroup>().blocksRaycasts = isShowUI;

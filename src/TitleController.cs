@@ -40,11 +40,11 @@ public class TitleController : MonoBehaviour
         Transform tf = null;
         for (int i = 0; i < TitleBackgroundImages.Count; i ++)
         {
-            GameObject temp = TitleBackgroundImages[i];
-            temp.SetActive(i == index);
+            GameObject background = TitleBackgroundImages[i];
+            background.SetActive(i == index);
             if (i == index)
             {
-                tf = temp.transform;
+                tf = background.transform;
             }
         }
         // The prompt is looked up under the chosen background only, so every background prefab

@@ -343,10 +343,10 @@ public class FriendController : MonoBehaviour
     public IEnumerator IGetFriend(UnityAction retryAction) {
 
         string url = "friend.php";
-        Dictionary<string, string> postheader = new Dictionary<string, string>();
-        postheader.Add("d", APIManager.GetDeviceID());
+        Dictionary<string, string> parameters = new Dictionary<string, string>();
+        parameters.Add("d", APIManager.GetDeviceID());
 
-        IEnumerator col = APIManager.GetAPIManager().GetData(url, postheader, null, retryAction, null);
+        IEnumerator col = APIManager.GetAPIManager().GetData(url, parameters, null, retryAction, null);
         yield return StartCoroutine(col);
         if (col.Current != null)
         {

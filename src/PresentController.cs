@@ -251,13 +251,13 @@ public class PresentController : MonoBehaviour
 	{
 		var method = "gift.php";
 		var form = new WWWForm ();
-		var header = new Dictionary<string, string> {
+		var parameters = new Dictionary<string, string> {
 			{"d", APIManager.GetDeviceID()},
 			{"gift_category_id", "0"},
 		};
 		// The retry callback starts a new fetch on its own, apart from whatever coroutine is
 		// waiting on this one.
-		var col = APIManager.GetAPIManager ().GetData (method, header, null, () => {
+		var col = APIManager.GetAPIManager ().GetData (method, parameters, null, () => {
 			GetGift();
 		});
 
@@ -301,11 +301,11 @@ public class PresentController : MonoBehaviour
 	{
 		var method = "gift_receive.php";
 		var form = new WWWForm ();
-		var header = new Dictionary<string, string> {
+		var parameters = new Dictionary<string, string> {
 			{"d", APIManager.GetDeviceID()},
 			{"id", "" + present.id},
 		};
-		var col = APIManager.GetAPIManager ().GetData (method, header, null, () => {
+		var col = APIManager.GetAPIManager ().GetData (method, parameters, null, () => {
 			this.GetGiftRecieve(present);
 		});
 
@@ -343,11 +343,11 @@ public class PresentController : MonoBehaviour
 	{
 		var method = "gift_receive_all.php";
 		var form = new WWWForm ();
-		var header = new Dictionary<string, string> {
+		var parameters = new Dictionary<string, string> {
 			{"d", APIManager.GetDeviceID()},
 		};
 
-		var col = APIManager.GetAPIManager ().GetData (method, header, null, () => {
+		var col = APIManager.GetAPIManager ().GetData (method, parameters, null, () => {
 			this.GetGiftRecieveAll();
 		});
 
@@ -441,10 +441,10 @@ public class PresentController : MonoBehaviour
 	{
 		var method = "gift_log.php";
 		var form = new WWWForm ();
-		var header = new Dictionary<string, string> {
+		var parameters = new Dictionary<string, string> {
 			{"d", APIManager.GetDeviceID()},
 		};
-		var col = APIManager.GetAPIManager ().GetData (method, header, null, () => {
+		var col = APIManager.GetAPIManager ().GetData (method, parameters, null, () => {
 			this.GetGiftLog();
 		});
 

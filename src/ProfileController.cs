@@ -207,10 +207,10 @@ public class ProfileController : MonoBehaviour {
 	public IEnumerator IGetUserProfile (UnityEngine.Events.UnityAction retryAction)
 	{
 		var method = "user_profile.php";
-		var header = new Dictionary<string, string> {
+		var parameters = new Dictionary<string, string> {
 			{"d", APIManager.GetDeviceID()},
 		};
-		var col = APIManager.GetAPIManager ().GetData (method, header, null, retryAction);
+		var col = APIManager.GetAPIManager ().GetData (method, parameters, null, retryAction);
 
 		yield return StartCoroutine (col);
 			
@@ -259,12 +259,12 @@ public class ProfileController : MonoBehaviour {
 	{
 		var method = "user_profile_save.php";
 		// Name and comment are both sent from the labels, so each save writes both fields.
-		var header = new Dictionary<string, string> {
+		var parameters = new Dictionary<string, string> {
 			{"d", APIManager.GetDeviceID()},
 			{"nickname",TextUserName.text},
 			{"introduction",TextComment.text},
 		};
-		var col = APIManager.GetAPIManager ().GetData (method, header, null, () => {
+		var col = APIManager.GetAPIManager ().GetData (method, parameters, null, () => {
 			this.GetUserProfileSave();
 		});
 

@@ -1189,12 +1189,12 @@ public class AvatarSelectController : MonoBehaviour {
                 cardpath = beforeAvatar.avatar.file_id_icon + "";
                 nextpath = newAvatar.avatar.file_id_icon + "";
             }
-            IEnumerator col3 = DownloadManager.GetManager().IGetTexture(null, folder, cardpath, "", false, null);
-            yield return StartCoroutine(col3);
-            Texture2D beforetex = (Texture2D)col3.Current;
-            IEnumerator col4 = DownloadManager.GetManager().IGetTexture(null, folder, nextpath, "", false, null);
-            yield return StartCoroutine(col4);
-            Texture2D nexttex = (Texture2D)col4.Current;
+            IEnumerator col_before = DownloadManager.GetManager().IGetTexture(null, folder, cardpath, "", false, null);
+            yield return StartCoroutine(col_before);
+            Texture2D beforetex = (Texture2D)col_before.Current;
+            IEnumerator col_next = DownloadManager.GetManager().IGetTexture(null, folder, nextpath, "", false, null);
+            yield return StartCoroutine(col_next);
+            Texture2D nexttex = (Texture2D)col_next.Current;
 
             // All four materials are reset to the transparent texture first, so no texture from an
             // earlier evolution shows through.

@@ -522,13 +522,13 @@ public class AvatarSelectController : MonoBehaviour {
                         }
                         button.GetComponent<Button>().onClick.AddListener(() => {
                             if(type == SelectType.skilllist){
-                                var cardDetail = ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab"))).GetComponent<Modal.CardDetailController>();
+                                var cardDetail = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab")).GetComponent<Modal.CardDetailController>();
                                 cardDetail.Initialize(useravatar.avatar, useravatar, deck, () => {
                                 //ロック表示状態更新
                                 button.transform.Find("Lock").gameObject.SetActive(useravatar.lock_flag == 1);
                             });
                             }else{
-                                Modal.StillModalController modal = ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/StillModal"))).GetComponent<Modal.StillModalController>();
+                                Modal.StillModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/StillModal")).GetComponent<Modal.StillModalController>();
                                 modal.Initialize("" + useravatar.avatar.file_id_card);
                             }
                         });
@@ -1027,7 +1027,7 @@ public class AvatarSelectController : MonoBehaviour {
             switch(type){
             case SelectType.enhance:
                 if(isIncludeRare){
-                    ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a"))).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に使用してもよろしいですか？", null, null, () => {
+                    Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a")).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に使用してもよろしいですか？", null, null, () => {
                         EnhanceAvatar(baseAvatar, selectedAvatars);
                     });
                 }else{
@@ -1039,7 +1039,7 @@ public class AvatarSelectController : MonoBehaviour {
                 break;
             case SelectType.sell:
                 if(isIncludeRare){
-                    ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a"))).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に売却してもよろしいですか？", null, null, () => {
+                    Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a")).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に売却してもよろしいですか？", null, null, () => {
                         SellAvatar(selectedAvatars);
                     });
                 }else{
@@ -1366,7 +1366,7 @@ public class AvatarSelectController : MonoBehaviour {
     }
 
     public void ShowResult(AvatarAPI.UserAvatar oldAvatar, AvatarAPI.UserAvatar newAvatar, bool isEvolution){
-        Modal.CardDetailController cardDetail = ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab"))).GetComponent<Modal.CardDetailController>();
+        Modal.CardDetailController cardDetail = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab")).GetComponent<Modal.CardDetailController>();
         cardDetail.acceptText = "着替える";
         cardDetail.acceptAction = () => {
             OnClickTop();

@@ -130,13 +130,13 @@ public class EventTopController : MonoBehaviour
         Transform t04rankreward = H04.transform.Find("Modal/Tab/Content").GetChild(1).Find("Scroll View/Viewport/Content");
 
         // 報酬のボーダー
-        int temp = -1;
+        int previous = -1;
         GameObject box = null;
         List<RewardPoint> pointList = new List<RewardPoint>();
         foreach (RewardPoint point in result_eventinfo.response.reward_point)
         {
             pointList.Add(point);
-            if (point.ep != temp)
+            if (point.ep != previous)
             {
                 box = Instantiate(prefabRewardBox);
                 box.transform.SetParent(t04rewardbox);
@@ -144,7 +144,7 @@ public class EventTopController : MonoBehaviour
                 box.transform.Find("Header/Rank").gameObject.SetActive(false);
                 box.transform.Find("Header/Border/Text").GetComponent<Text>().text = "ボーダー: " + point.ep + " Pt";
 
-                temp = point.ep;
+                previous = point.ep;
             }
             GameObject elem = Instantiate(prefabRewardElement);
             elem.transform.SetParent(box.transform.Find("Rewards"));
@@ -154,20 +154,20 @@ public class EventTopController : MonoBehaviour
             elem.transform.Find("Text").GetComponent<Text>().text = point.name;
         }
         // みんなのEROCARABのランキングと報酬
-        temp = -1;
-        int tempMin = -1;
+        previous = -1;
+        int previousMin = -1;
         box = null;
         foreach (EventTopController.RewardRanking point in result_eventinfo.response.reward_ranking)
         {
-            if (tempMin != point.rank_min || temp != point.rank_max)
+            if (previousMin != point.rank_min || previous != point.rank_max)
             {
                 box = Instantiate(prefabRewardBox);
                 box.transform.SetParent(t04rankreward);
                 box.transform.localScale = new Vector3(1f, 1f, 1f);
                 box.transform.Find("Header/Rank/Text").GetComponent<Text>().text = point.rank_min + "〜" + point.rank_max + "位";
                 box.transform.Find("Header/Border").gameObject.SetActive(false);
-                tempMin = point.rank_min;
-                temp = point.rank_max;
+                previousMin = point.rank_min;
+                previous = point.rank_max;
             }
             GameObject elem = Instantiate(prefabRewardElement);
             elem.transform.SetParent(box.transform.Find("Rewards"));

@@ -407,13 +407,13 @@ public class AvatarSelectController : MonoBehaviour {
 
 		AvatarAPI.ResponseAvatarDeckAPI deck = AvatarAPI.GetAPI().result_AvatarDeck.response;
 
-        bool skilllistmode = type == SelectType.cardlist;
-		C11.Find("Tab/Tabs").gameObject.SetActive(!skilllistmode);
-		C11.Find("Tab/Inner").gameObject.SetActive(!skilllistmode);
+        bool cardlistmode = type == SelectType.cardlist;
+		C11.Find("Tab/Tabs").gameObject.SetActive(!cardlistmode);
+		C11.Find("Tab/Inner").gameObject.SetActive(!cardlistmode);
 		GridLayoutGroup grid = C11.Find("Tab/Content").GetChild(0).Find("Scroll View/Viewport/Content").GetComponent<GridLayoutGroup>();
 		// The card list uses three larger columns; the other modes use four.
-		grid.cellSize = skilllistmode ? new Vector2(380, 380) : new Vector2(276.56f, 276.56f);
-		grid.constraintCount = skilllistmode ? 3 : 4;
+		grid.cellSize = cardlistmode ? new Vector2(380, 380) : new Vector2(276.56f, 276.56f);
+		grid.constraintCount = cardlistmode ? 3 : 4;
 
 		C11.Find("Tab/Inner/Count/Value/Text").GetComponent<Text>().text = GetAvatarCount(deck.user_avatar) + "/" + AvatarAPI.GetAPI().result_AvatarDeck.response.me.avatar_capacity;
         Debug.Log("<color=orange>ReproTracked:カード獲得数</color>");
@@ -481,7 +481,7 @@ public class AvatarSelectController : MonoBehaviour {
                         Toggle toggle = element.transform.GetComponent<Toggle>();
                         toggle.onValueChanged.RemoveAllListeners();
                         toggle.interactable = useravatar.lock_flag == 0 && useravatar.equip_flag == 0;
-                        toggle.GetComponent<Toggle>().onValueChanged.AddListener((bool val) => {
+                        toggle.GetComponent<Toggle>().onValueChanged.AddListener((bool isOn) => {
                             UpdateSellUI();
                         });
 
@@ -522,13 +522,13 @@ public class AvatarSelectController : MonoBehaviour {
                         }
                         button.GetComponent<Button>().onClick.AddListener(() => {
                             if(type == SelectType.skilllist){
-                                var cardDetail = ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab"))).GetComponent<Modal.CardDetailController>();
+                                var cardDetail = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab")).GetComponent<Modal.CardDetailController>();
                                 cardDetail.Initialize(useravatar.avatar, useravatar, deck, () => {
                                 //ロック表示状態更新
                                 button.transform.Find("Lock").gameObject.SetActive(useravatar.lock_flag == 1);
                             });
                             }else{
-                                Modal.StillModalController modal = ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/StillModal"))).GetComponent<Modal.StillModalController>();
+                                Modal.StillModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/StillModal")).GetComponent<Modal.StillModalController>();
                                 modal.Initialize("" + useravatar.avatar.file_id_card);
                             }
                         });
@@ -761,7 +761,7 @@ public class AvatarSelectController : MonoBehaviour {
 
         Transform content = C12.transform.Find("Modal/Scroll View/Viewport/Content");
         // Every rule below is ANDed into this flag, and the flag alone enables the Accept button.
-        bool exceed_max = true;
+        bool canAccept = true;
 
         string newcost = "";
         if(isEvolution){
@@ -820,7 +820,7 @@ public class AvatarSelectController : MonoBehaviour {
             } else {
                 evoavatar_ok = false;
             }
-            exceed_max &= evoavatar_ok;
+            canAccept &= evoavatar_ok;
         }
 
 		int newLevel = 1;
@@ -855,7 +855,7 @@ public class AvatarSelectController : MonoBehaviour {
             int baseexp = baseAvatar.exp;
             if(selectedAvatars != null){
                 // Enhancing needs at least one selected material.
-                exceed_max &= 1 <= selectedAvatars.Count;
+                canAccept &= 1 <= selectedAvatars.Count;
                 foreach(AvatarAPI.UserAvatar ur in selectedAvatars){
                     float getForAvatar = AvatarAPI.GetEXPOnEnhance(baseAvatar, ur, deck);
                     getExp += getForAvatar;
@@ -895,14 +895,14 @@ public class AvatarSelectController : MonoBehaviour {
         int aftercount = HeaderController.me.heart - heartcost;
         // Accept stays disabled if paying would leave the heart balance negative. The negative
         // result is still shown, in red.
-        exceed_max &= 0 <= aftercount;
+        canAccept &= 0 <= aftercount;
         
         newcost = string.IsNullOrEmpty(evoText) ? "" : "進化には以下のスキルが必要です。(選択数/必要数/所持数)\n" + evoText + "\n";
         newcost += "ハートPtを消費します。\n　" + HeaderController.me.heart + " ▶ " + (0 <= aftercount ? "" + aftercount : "<color=#FF5D70>" + aftercount + "</color>") + (0 < heartcost ? " (-" + heartcost + ")" : "");
 
         //ステータスUI更新
         C12.transform.Find("Modal/Cost/Text").GetComponent<Text>().text = newcost;
-        C12.transform.Find("Modal/Buttons/Button_Accept").GetComponent<Button>().interactable = exceed_max;
+        C12.transform.Find("Modal/Buttons/Button_Accept").GetComponent<Button>().interactable = canAccept;
 
         var skillString = "";
         List<AvatarAPI.AvatarSkill> baseavatarskills = new List<AvatarAPI.AvatarSkill>();
@@ -1027,7 +1027,7 @@ public class AvatarSelectController : MonoBehaviour {
             switch(type){
             case SelectType.enhance:
                 if(isIncludeRare){
-                    ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a"))).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に使用してもよろしいですか？", null, null, () => {
+                    Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a")).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に使用してもよろしいですか？", null, null, () => {
                         EnhanceAvatar(baseAvatar, selectedAvatars);
                     });
                 }else{
@@ -1039,7 +1039,7 @@ public class AvatarSelectController : MonoBehaviour {
                 break;
             case SelectType.sell:
                 if(isIncludeRare){
-                    ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a"))).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に売却してもよろしいですか？", null, null, () => {
+                    Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a")).GetComponent<Modal.ModalController>().Initialize("消費するスキルの中にレア度の高いアバターが含まれています。本当に売却してもよろしいですか？", null, null, () => {
                         SellAvatar(selectedAvatars);
                     });
                 }else{
@@ -1067,7 +1067,7 @@ public class AvatarSelectController : MonoBehaviour {
         });
         yield return StartCoroutine(col);
 
-        if (AvatarAPI.result_avatargrow != null && AvatarAPI.result_avatargrow.status == 0) {
+        if (AvatarAPI.result_avatargrow != null && AvatarAPI.result_avatargrow.status == (int)APIResponseStatus.Success) {
             AvatarAPI.ResponseAvatarGrow giveResults = AvatarAPI.result_avatargrow.response;
             //新しいアバターを取得して置き換える
             AvatarAPI.UserAvatar newAvatar = baseAvatar;
@@ -1148,7 +1148,7 @@ public class AvatarSelectController : MonoBehaviour {
         yield return StartCoroutine(col);
         result = (AvatarAPI.AvatarEvolution)col.Current;
 
-        if (result != null && result.status == 0) {
+        if (result != null && result.status == (int)APIResponseStatus.Success) {
             C12.GetComponent<Modal.ModalController>().HideModal();
             C13.GetComponent<Modal.ModalController>().HideModal();
             // Touches stay blocked during the evolution effect and are released in EvoStaging_End.
@@ -1189,12 +1189,12 @@ public class AvatarSelectController : MonoBehaviour {
                 cardpath = beforeAvatar.avatar.file_id_icon + "";
                 nextpath = newAvatar.avatar.file_id_icon + "";
             }
-            IEnumerator col3 = DownloadManager.GetManager().IGetTexture(null, folder, cardpath, "", false, null);
-            yield return StartCoroutine(col3);
-            Texture2D beforetex = (Texture2D)col3.Current;
-            IEnumerator col4 = DownloadManager.GetManager().IGetTexture(null, folder, nextpath, "", false, null);
-            yield return StartCoroutine(col4);
-            Texture2D nexttex = (Texture2D)col4.Current;
+            IEnumerator col_before = DownloadManager.GetManager().IGetTexture(null, folder, cardpath, "", false, null);
+            yield return StartCoroutine(col_before);
+            Texture2D beforetex = (Texture2D)col_before.Current;
+            IEnumerator col_next = DownloadManager.GetManager().IGetTexture(null, folder, nextpath, "", false, null);
+            yield return StartCoroutine(col_next);
+            Texture2D nexttex = (Texture2D)col_next.Current;
 
             // All four materials are reset to the transparent texture first, so no texture from an
             // earlier evolution shows through.
@@ -1225,7 +1225,7 @@ public class AvatarSelectController : MonoBehaviour {
 				whitemask.DOFade(0f, 1f).OnComplete(() => {
 					// The effect prefab is picked by indexing the array with the attribute id, so
 					// the array needs an entry for every attribute id in use.
-					evoanimobj = Instantiate(prefabEvoAnimObjs[baseAvatar.avatar.avatar_attribute_id]) as GameObject;
+					evoanimobj = Instantiate(prefabEvoAnimObjs[baseAvatar.avatar.avatar_attribute_id]);
 					evoanimobj.transform.SetParent(C14.transform);
 					// EvoStaging_End runs when the SpriteStudio animation finishes.
 					evoanimobj.GetComponent<Script_SpriteStudio6_Root>().FunctionPlayEnd += EvoStaging_End;
@@ -1271,7 +1271,7 @@ public class AvatarSelectController : MonoBehaviour {
             SellAvatar(userAvatars);
         });
         yield return StartCoroutine(col);
-        if (AvatarAPI.result_avatarsell != null && AvatarAPI.result_avatarsell.status == 0) {
+        if (AvatarAPI.result_avatarsell != null && AvatarAPI.result_avatarsell.status == (int)APIResponseStatus.Success) {
             C13.GetComponent<Modal.ModalController>().HideModal();
             AvatarAPI.ResponseAvatarSell result = AvatarAPI.result_avatarsell.response;
             Modal.ParameterCheckDialog modal = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02bc") as GameObject).GetComponent<Modal.ParameterCheckDialog>();
@@ -1284,7 +1284,7 @@ public class AvatarSelectController : MonoBehaviour {
     }
 
     private void DeleteUserAvatarIcons(List<AvatarAPI.UserAvatar> deleteUserAvatars){
-        string folderToss = "";
+        string deletedIds = "";
 
         foreach(AvatarAPI.UserAvatar useravatar in deleteUserAvatars){
             // Marking as deleted makes later counts and selections skip these cards before the
@@ -1294,13 +1294,13 @@ public class AvatarSelectController : MonoBehaviour {
                 Transform root = C11.Find("Tab/Content").GetChild(i - 1).Find("Scroll View/Viewport/Content");
                 foreach(Transform child in root){
                     if (child.GetComponent<UserAvatarElement>() != null && child.GetComponent<UserAvatarElement>().userAvatar.id == useravatar.id) {
-                        folderToss += useravatar.id + ", ";
+                        deletedIds += useravatar.id + ", ";
                         Destroy(child.gameObject);
                     }
                 }
             }
         }
-        Debug.Log("DeleteUserAvatarIcons: " + folderToss);
+        Debug.Log("DeleteUserAvatarIcons: " + deletedIds);
         C11.Find("Tab/Inner/Count/Value/Text").GetComponent<Text>().text = GetAvatarCount(AvatarAPI.GetAPI().result_AvatarDeck.response.user_avatar) + "/" + AvatarAPI.GetAPI().result_AvatarDeck.response.me.avatar_capacity;
     }
 
@@ -1308,12 +1308,12 @@ public class AvatarSelectController : MonoBehaviour {
     /// Returns the first icon whose id matches, or null when no icon matches.
     /// </summary>
     private GameObject GetUserAvatarObjectById(AvatarAPI.UserAvatar userAvatar){
-        string folderToss = "";
+        string foundIds = "";
         for (int i = 1; i <= 5; i++) {
             Transform root = C11.Find("Tab/Content").GetChild(i - 1).Find("Scroll View/Viewport/Content");
             foreach (Transform child in root) {
                 if (child.GetComponent<UserAvatarElement>() != null && child.GetComponent<UserAvatarElement>().userAvatar.id == userAvatar.id) {
-                    folderToss += userAvatar.id + ", ";
+                    foundIds += userAvatar.id + ", ";
                     return child.gameObject;
                 }
             }
@@ -1325,11 +1325,11 @@ public class AvatarSelectController : MonoBehaviour {
     /// The total is the sum of each card's individual sell value.
     /// </summary>
     private int GetFPValue(List<AvatarAPI.UserAvatar> useravatars, AvatarAPI.ResponseAvatarDeckAPI result){
-        int val = 0;
+        int total = 0;
         foreach (AvatarAPI.UserAvatar ur in useravatars){
-            val += AvatarAPI.GetFPValueBySellAvatar(ur, result);
+            total += AvatarAPI.GetFPValueBySellAvatar(ur, result);
         }
-        return val;
+        return total;
     }
 
     public int GetAvatarCount(AvatarAPI.UserAvatar[] userAvatars){
@@ -1345,8 +1345,8 @@ public class AvatarSelectController : MonoBehaviour {
 
     private List<AvatarAPI.UserAvatar> GetSelectingUserElements(Transform[] contents){
         List<AvatarAPI.UserAvatar> avatars = new List<AvatarAPI.UserAvatar>();
-        foreach(Transform contents2 in contents){
-            avatars.AddRange(GetSelectingUserElements(contents2));
+        foreach(Transform content in contents){
+            avatars.AddRange(GetSelectingUserElements(content));
         }
         return avatars;
     }
@@ -1366,7 +1366,7 @@ public class AvatarSelectController : MonoBehaviour {
     }
 
     public void ShowResult(AvatarAPI.UserAvatar oldAvatar, AvatarAPI.UserAvatar newAvatar, bool isEvolution){
-        Modal.CardDetailController cardDetail = ((GameObject)Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab"))).GetComponent<Modal.CardDetailController>();
+        Modal.CardDetailController cardDetail = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y11ab")).GetComponent<Modal.CardDetailController>();
         cardDetail.acceptText = "着替える";
         cardDetail.acceptAction = () => {
             OnClickTop();
@@ -1411,7 +1411,7 @@ public class AvatarSelectController : MonoBehaviour {
             TutorialView.Show("", "忘れずに保存、ですね！", () => {
                 TutorialView.Show("Button_Back", canvasname: "Canvas", onNext: () => {
                     // Ending the tutorial here hands over to step 8 on the home scene.
-                    TutorialManager.CurrentStep = 8;
+                    TutorialManager.CurrentStep = TutorialManager.PuzzleStart;
                     SceneDirector.ShowHomeScene();
                 });
             }, positionX: 0f, canvasname: "Canvas");

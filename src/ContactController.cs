@@ -34,7 +34,7 @@ public class ContactController : ModalController
     public void OnClickHelp()
     {
         GameObject XG01 = Resources.Load("Common/Prefabs/Modal/XG01") as GameObject;
-        (Instantiate(XG01) as GameObject).GetComponent<HelpController>().Initialize();
+        Instantiate(XG01).GetComponent<HelpController>().Initialize();
     }
 
 
@@ -66,7 +66,7 @@ public class ContactController : ModalController
         
         yield return StartCoroutine(profilectrl.IGetUserProfile(() => { StartCoroutine(ICreateContactMail()); }));
 
-        if (profilectrl.result_userprofile == null || profilectrl.result_userprofile.status != 0)
+        if (profilectrl.result_userprofile == null || profilectrl.result_userprofile.status != (int)APIResponseStatus.Success)
         {
             yield break;
         }

@@ -119,7 +119,7 @@ public class EventTopController : MonoBehaviour
             SceneDirector.ShowHomeScene();
         }));
 
-        if (result_eventinfo == null || result_eventinfo.status != 0)
+        if (result_eventinfo == null || result_eventinfo.status != (int)APIResponseStatus.Success)
         {
             yield break;
         }
@@ -130,13 +130,13 @@ public class EventTopController : MonoBehaviour
         Transform t04rankreward = H04.transform.Find("Modal/Tab/Content").GetChild(1).Find("Scroll View/Viewport/Content");
 
         // 報酬のボーダー
-        int temp = -1;
+        int previous = -1;
         GameObject box = null;
         List<RewardPoint> pointList = new List<RewardPoint>();
         foreach (RewardPoint point in result_eventinfo.response.reward_point)
         {
             pointList.Add(point);
-            if (point.ep != temp)
+            if (point.ep != previous)
             {
                 box = Instantiate(prefabRewardBox);
                 box.transform.SetParent(t04rewardbox);
@@ -144,7 +144,7 @@ public class EventTopController : MonoBehaviour
                 box.transform.Find("Header/Rank").gameObject.SetActive(false);
                 box.transform.Find("Header/Border/Text").GetComponent<Text>().text = "ボーダー: " + point.ep + " Pt";
 
-                temp = point.ep;
+                previous = point.ep;
             }
             GameObject elem = Instantiate(prefabRewardElement);
             elem.transform.SetParent(box.transform.Find("Rewards"));
@@ -154,20 +154,20 @@ public class EventTopController : MonoBehaviour
             elem.transform.Find("Text").GetComponent<Text>().text = point.name;
         }
         // みんなのEROCARABのランキングと報酬
-        temp = -1;
-        int tempMin = -1;
+        previous = -1;
+        int previousMin = -1;
         box = null;
         foreach (EventTopController.RewardRanking point in result_eventinfo.response.reward_ranking)
         {
-            if (tempMin != point.rank_min || temp != point.rank_max)
+            if (previousMin != point.rank_min || previous != point.rank_max)
             {
                 box = Instantiate(prefabRewardBox);
                 box.transform.SetParent(t04rankreward);
                 box.transform.localScale = new Vector3(1f, 1f, 1f);
                 box.transform.Find("Header/Rank/Text").GetComponent<Text>().text = point.rank_min + "〜" + point.rank_max + "位";
                 box.transform.Find("Header/Border").gameObject.SetActive(false);
-                tempMin = point.rank_min;
-                temp = point.rank_max;
+                previousMin = point.rank_min;
+                previous = point.rank_max;
             }
             GameObject elem = Instantiate(prefabRewardElement);
             elem.transform.SetParent(box.transform.Find("Rewards"));
@@ -187,8 +187,8 @@ public class EventTopController : MonoBehaviour
             yield return StartCoroutine(col);
 
             Texture2D tex2d = (Texture2D)col.Current;
-            Sprite keisen = tex2d == null ? null : Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
-            howtocontents.Add(new TextAndImageTabModal.ModalContent(keisen, page.description));
+            Sprite pageSprite = tex2d == null ? null : Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
+            howtocontents.Add(new TextAndImageTabModal.ModalContent(pageSprite, page.description));
         }
 
         // Event card image
@@ -261,16 +261,16 @@ public class EventTopController : MonoBehaviour
     {
         this.cardtimer = 0f;
 
-        int temp = this.cardindex;
+        int previousIndex = this.cardindex;
         this.cardindex++;
 
         Transform cardcontents = H01.Find("Cards");
         // Wraps back to the first card; with exactly one card the index returns to itself and
         // nothing fades.
         if (cardcontents.childCount <= this.cardindex) { this.cardindex = 0; }
-        if (this.cardindex != temp)
+        if (this.cardindex != previousIndex)
         {
-            cardcontents.GetChild(temp).GetComponent<Image>().DOFade(0f, 1f);
+            cardcontents.GetChild(previousIndex).GetComponent<Image>().DOFade(0f, 1f);
             cardcontents.GetChild(this.cardindex).GetComponent<Image>().DOFade(1f, 1f);
         }
     }
@@ -382,7 +382,7 @@ public class EventTopController : MonoBehaviour
             result_eventinfo = null;
         }
 
-		if (result_eventinfo != null && result_eventinfo.status == 0) {
+		if (result_eventinfo != null && result_eventinfo.status == (int)APIResponseStatus.Success) {
 			HeaderController.UpdateValues(result_eventinfo.response.me);
 		}
     }

@@ -153,14 +153,14 @@ public class AvatarAPI : MonoBehaviour
 
 		public int GetRareRank0To3()
 		{
-			int num = (avatar_rank_id - 1) / 2;
+			int rank = (avatar_rank_id - 1) / 2;
 			// Each rank pair is one tier: 1-2 gives 0, 3-4 gives 1, 5-6 gives 2, 7-8 gives 3. Any
 			// result outside 0..3 is clamped to 0.
-			if (0 > num || 4 <= num)
+			if (0 > rank || 4 <= rank)
 			{
-				num = 0;
+				rank = 0;
 			}
-			return num;
+			return rank;
 		}
 
 		public override string ToString()
@@ -217,7 +217,7 @@ public class AvatarAPI : MonoBehaviour
 			{
 				level = 1;
 			}
-			List<int> list = new List<int>
+			List<int> skillIds = new List<int>
 			{
 				avatar_skill_id_1,
 				avatar_skill_id_2,
@@ -225,7 +225,7 @@ public class AvatarAPI : MonoBehaviour
 				avatar_skill_id_4,
 				avatar_skill_id_5
 			};
-			List<int> list2 = new List<int>
+			List<int> curveIds = new List<int>
 			{
 				avatar_curve_id_1,
 				avatar_curve_id_2,
@@ -233,7 +233,7 @@ public class AvatarAPI : MonoBehaviour
 				avatar_curve_id_4,
 				avatar_curve_id_5
 			};
-			List<float> list3 = new List<float>
+			List<float> minParams = new List<float>
 			{
 				avatar_skill_min_param_1,
 				avatar_skill_min_param_2,
@@ -241,7 +241,7 @@ public class AvatarAPI : MonoBehaviour
 				avatar_skill_min_param_4,
 				avatar_skill_min_param_5
 			};
-			List<float> list4 = new List<float>
+			List<float> maxParams = new List<float>
 			{
 				avatar_skill_max_param_1,
 				avatar_skill_max_param_2,
@@ -249,18 +249,18 @@ public class AvatarAPI : MonoBehaviour
 				avatar_skill_max_param_4,
 				avatar_skill_max_param_5
 			};
-			List<AvatarSkill> list5 = new List<AvatarSkill>();
-			for (int i = 0; i < list.Count; i++)
+			List<AvatarSkill> skills = new List<AvatarSkill>();
+			for (int i = 0; i < skillIds.Count; i++)
 			{
-				int num = list[i];
-				int num2 = list2[i];
+				int skillId = skillIds[i];
+				int curveId = curveIds[i];
 				// An id of 0 means the slot is unused.
-				if (num == 0 || num2 == 0)
+				if (skillId == 0 || curveId == 0)
 				{
 					continue;
 				}
-				AvatarSkill avatarSkillByID = AvatarAPI.GetAPI().GetAvatarSkillByID(num, result);
-				AvatarCurve avatarCurveByID = AvatarAPI.GetAPI().GetAvatarCurveByID(num2, result);
+				AvatarSkill avatarSkillByID = AvatarAPI.GetAPI().GetAvatarSkillByID(skillId, result);
+				AvatarCurve avatarCurveByID = AvatarAPI.GetAPI().GetAvatarCurveByID(curveId, result);
 				if (avatarSkillByID == null || avatarCurveByID == null)
 				{
 					continue;
@@ -268,31 +268,31 @@ public class AvatarAPI : MonoBehaviour
 				// Level progress as a fraction of max level. For example, level 30 of max 60 gives
 				// 0.5. If max_level is 0 the float division yields infinity or NaN, no curve point
 				// matches, and the value falls through to -1.
-				float num3 = (float)level / (float)max_level;
+				float progress = (float)level / max_level;
 				// Rounded to two decimals so it can match the curve table's x values through
 				// GetAvatarCurveParam. For example, 7/60 = 0.1166 becomes 0.12.
-				num3 = (float)Math.Round(num3, 2, MidpointRounding.AwayFromZero);
-				AvatarCurveParam avatarCurveParam = AvatarAPI.GetAPI().GetAvatarCurveParam(avatarCurveByID.id, num3, result);
-				float num4;
+				progress = (float)Math.Round(progress, 2, MidpointRounding.AwayFromZero);
+				AvatarCurveParam avatarCurveParam = AvatarAPI.GetAPI().GetAvatarCurveParam(avatarCurveByID.id, progress, result);
+				float value;
 				if (avatarCurveParam != null)
 				{
 					// Linear blend between the slot's min and max by the curve's y. For example,
 					// min 10, max 50 and y 0.25 give 10 + 40 × 0.25 = 20.
-					num4 = list3[i] + (list4[i] - list3[i]) * avatarCurveParam.y;
+					value = minParams[i] + (maxParams[i] - minParams[i]) * avatarCurveParam.y;
 				}
 				else
 				{
-					Debug.LogError("unknown x, x = " + num3.ToString() + ", curveID = " + avatarCurveByID.id);
+					Debug.LogError("unknown x, x = " + progress.ToString() + ", curveID = " + avatarCurveByID.id);
 					// -1 marks a level that has no curve point, so the skill is still listed.
-					num4 = -1f;
+					value = -1f;
 				}
 				// This writes into the AvatarSkill instance held in result.avatar_skill, so every
 				// avatar sharing that skill id sees the value from the latest call.
-				avatarSkillByID.value = num4;
+				avatarSkillByID.value = value;
 				avatarSkillByID.format = "N0";
-				list5.Add(avatarSkillByID);
+				skills.Add(avatarSkillByID);
 			}
-			return list5;
+			return skills;
 		}
 	}
 
@@ -838,15 +838,13 @@ public class AvatarAPI : MonoBehaviour
 				// Links each owned avatar to its master record by avatar_id. An owned avatar with
 				// no matching master keeps a null avatar, and the later helpers that read .avatar
 				// need it set.
-				UserAvatar[] user_avatar = result_AvatarDeck.response.user_avatar;
-				foreach (UserAvatar userAvatar in user_avatar)
+				foreach (UserAvatar userAvatar in result_AvatarDeck.response.user_avatar)
 				{
-					Avatar[] avatar = result_AvatarDeck.response.avatar;
-					foreach (Avatar avatar2 in avatar)
+					foreach (Avatar avatar in result_AvatarDeck.response.avatar)
 					{
-						if (avatar2.id == userAvatar.avatar_id)
+						if (avatar.id == userAvatar.avatar_id)
 						{
-							userAvatar.avatar = avatar2;
+							userAvatar.avatar = avatar;
 							break;
 						}
 					}
@@ -887,20 +885,18 @@ public class AvatarAPI : MonoBehaviour
 	public AvatarAPI.Avatar GetAvatarByUserAvatarId(string user_avatar_id, AvatarAPI.UserAvatar[] userAvatars, AvatarAPI.Avatar[] avatars)
 	{
 		UserAvatar userAvatar = null;
-		UserAvatar[] array = userAvatars;
 		// Ids are compared as strings because deck slots store them as text. There is no break, so
 		// if ids repeat, the last match wins.
-		foreach (UserAvatar userAvatar2 in array)
+		foreach (UserAvatar candidate in userAvatars)
 		{
-			if (userAvatar2.id + "" == user_avatar_id)
+			if (candidate.id + "" == user_avatar_id)
 			{
-				userAvatar = userAvatar2;
+				userAvatar = candidate;
 			}
 		}
 		if (userAvatar != null)
 		{
-			Avatar[] array2 = avatars;
-			foreach (Avatar avatar in array2)
+			foreach (Avatar avatar in avatars)
 			{
 				if (userAvatar.avatar_id == avatar.id)
 				{
@@ -913,8 +909,7 @@ public class AvatarAPI : MonoBehaviour
 
 	public AvatarAPI.UserAvatar GetUserAvatarByUserAvatarId(string user_avatar_id, AvatarAPI.UserAvatar[] userAvatars)
 	{
-		UserAvatar[] array = userAvatars;
-		foreach (UserAvatar userAvatar in array)
+		foreach (UserAvatar userAvatar in userAvatars)
 		{
 			if (userAvatar.id + "" == user_avatar_id)
 			{
@@ -926,8 +921,7 @@ public class AvatarAPI : MonoBehaviour
 
 	public static AvatarAPI.AvatarRank GetAvatarRank(int id, AvatarAPI.ResponseAvatarDeckAPI result)
 	{
-		AvatarAPI.AvatarRank[] avatar_rank = result.avatar_rank;
-		foreach (AvatarAPI.AvatarRank avatarRank in avatar_rank)
+		foreach (AvatarAPI.AvatarRank avatarRank in result.avatar_rank)
 		{
 			if (avatarRank.id == id)
 			{
@@ -939,8 +933,7 @@ public class AvatarAPI : MonoBehaviour
 
 	public AvatarAPI.Avatar GetAvatarByAvatarID(int avatar_id, AvatarAPI.Avatar[] avatars)
 	{
-		AvatarAPI.Avatar[] array = avatars;
-		foreach (AvatarAPI.Avatar avatar in array)
+		foreach (AvatarAPI.Avatar avatar in avatars)
 		{
 			if (avatar.id == avatar_id)
 			{
@@ -952,8 +945,7 @@ public class AvatarAPI : MonoBehaviour
 
 	public AvatarAPI.AvatarSkill GetAvatarSkillByID(int id, AvatarAPI.ResponseAvatarDeckAPI result)
 	{
-		AvatarAPI.AvatarSkill[] avatar_skill = result.avatar_skill;
-		foreach (AvatarAPI.AvatarSkill avatarSkill in avatar_skill)
+		foreach (AvatarAPI.AvatarSkill avatarSkill in result.avatar_skill)
 		{
 			if (avatarSkill.id == id)
 			{
@@ -965,8 +957,7 @@ public class AvatarAPI : MonoBehaviour
 
 	public AvatarAPI.AvatarCurve GetAvatarCurveByID(int id, AvatarAPI.ResponseAvatarDeckAPI result)
 	{
-		AvatarAPI.AvatarCurve[] avatar_curve = result.avatar_curve;
-		foreach (AvatarAPI.AvatarCurve avatarCurve in avatar_curve)
+		foreach (AvatarAPI.AvatarCurve avatarCurve in result.avatar_curve)
 		{
 			if (avatarCurve.id == id)
 			{
@@ -978,8 +969,7 @@ public class AvatarAPI : MonoBehaviour
 
 	public AvatarAPI.AvatarCurveParam GetAvatarCurveParam(int id, float x, AvatarAPI.ResponseAvatarDeckAPI result)
 	{
-		AvatarAPI.AvatarCurveParam[] avatar_curve_param = result.avatar_curve_param;
-		foreach (AvatarAPI.AvatarCurveParam avatarCurveParam in avatar_curve_param)
+		foreach (AvatarAPI.AvatarCurveParam avatarCurveParam in result.avatar_curve_param)
 		{
 			// Curve points are matched by x as text, with both sides right-padded with '0' to four
 			// characters. For example, 0.5 becomes "0.50" and matches a stored 0.50, and 1 becomes
@@ -1002,14 +992,12 @@ public class AvatarAPI : MonoBehaviour
 	public IEnumerator IGetAvatarDeckSave(AvatarAPI.UserDeck[] decks, UnityAction onClose)
 	{
 		string url = "avatar_deck_save.php";
-		new WWWForm();
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("d", APIManager.GetDeviceID());
 		// Empty deck slots are sent as "0". This change is written back into the caller's deck
 		// objects.
 		for (int i = 0; i < decks.Length; i++)
 		{
-			_ = decks[i];
 			if (string.IsNullOrEmpty(decks[i].user_avatar_id_1))
 			{
 				decks[i].user_avatar_id_1 = "0";
@@ -1065,7 +1053,6 @@ public class AvatarAPI : MonoBehaviour
 	public IEnumerator IAvatarSell(List<int> ids, UnityAction retryAction)
 	{
 		string url = "avatar_sell.php";
-		new WWWForm();
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("d", APIManager.GetDeviceID());
 		// Ids are sent as ids[0], ids[1] and so on in list order. An empty list sends only the
@@ -1109,7 +1096,6 @@ public class AvatarAPI : MonoBehaviour
 	public IEnumerator IAvatarGrow(List<int> ids, UnityAction retryAction)
 	{
 		string url = "avatar_grow.php";
-		new WWWForm();
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("d", APIManager.GetDeviceID());
 		for (int i = 0; i < ids.Count; i++)
@@ -1147,7 +1133,6 @@ public class AvatarAPI : MonoBehaviour
 	public IEnumerator IAvatarEvolution(List<int> ids, UnityAction retryAction)
 	{
 		string url = "avatar_evolution.php";
-		new WWWForm();
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("d", APIManager.GetDeviceID());
 		for (int i = 0; i < ids.Count; i++)
@@ -1186,7 +1171,6 @@ public class AvatarAPI : MonoBehaviour
 	public IEnumerator IAvatarLock(int id, int lock_flag, UnityAction retryAction)
 	{
 		string url = "avatar_lock.php";
-		new WWWForm();
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("d", APIManager.GetDeviceID());
 		dictionary.Add("id", id + "");
@@ -1226,10 +1210,10 @@ public class AvatarAPI : MonoBehaviour
 	{
 		GetAvatarRank(targetAvatar.avatar.avatar_rank_id, result);
 		AvatarAPI.AvatarRank avatarRank = GetAvatarRank(useAvatar.avatar.avatar_rank_id, result);
-		float num = ((targetAvatar.avatar.avatar_attribute_id == useAvatar.avatar.avatar_attribute_id) ? avatarRank.grow_bonus : 0f);
+		float bonus = ((targetAvatar.avatar.avatar_attribute_id == useAvatar.avatar.avatar_attribute_id) ? avatarRank.grow_bonus : 0f);
 		if (avatarRank != null)
 		{
-			return ((float)avatarRank.grow_base + (float)useAvatar.exp * avatarRank.grow_rate) * (1f + num);
+			return (avatarRank.grow_base + useAvatar.exp * avatarRank.grow_rate) * (1f + bonus);
 		}
 		Debug.LogError("useRank is Null");
 		return 0f;
@@ -1242,7 +1226,7 @@ public class AvatarAPI : MonoBehaviour
 	public static float GetFPCostOfEnhance(AvatarAPI.UserAvatar baseAvatar, float exp, int level, AvatarAPI.ResponseAvatarDeckAPI result)
 	{
 		AvatarAPI.AvatarRank avatarRank = GetAvatarRank(baseAvatar.avatar.avatar_rank_id, result);
-		return exp * avatarRank.grow_heart_exp + (float)level * avatarRank.grow_heart_level;
+		return exp * avatarRank.grow_heart_exp + level * avatarRank.grow_heart_level;
 	}
 
 	public static int GetAvatarEXPBaseByLevel(AvatarAPI.UserAvatar useravatar, int lv, AvatarAPI.ResponseAvatarDeckAPI result)
@@ -1259,7 +1243,7 @@ public class AvatarAPI : MonoBehaviour
 		AvatarAPI.AvatarRank avatarRank = GetAvatarRank(avatar.avatar_rank_id, result);
 		if (avatarRank != null)
 		{
-			return (int)(avatarRank.exp_curve_a * (float)lv * (float)lv + avatarRank.exp_curve_b * (float)lv + avatarRank.exp_curve_c);
+			return (int)(avatarRank.exp_curve_a * lv * lv + avatarRank.exp_curve_b * lv + avatarRank.exp_curve_c);
 		}
 		return 0;
 	}
@@ -1270,7 +1254,7 @@ public class AvatarAPI : MonoBehaviour
 	public static int GetFPValueBySellAvatar(AvatarAPI.UserAvatar useravatar, AvatarAPI.ResponseAvatarDeckAPI result)
 	{
 		AvatarAPI.AvatarRank avatarRank = GetAvatarRank(useravatar.avatar.avatar_rank_id, result);
-		return (int)((float)avatarRank.sell_base + (float)useravatar.exp * avatarRank.sell_rate);
+		return (int)(avatarRank.sell_base + useravatar.exp * avatarRank.sell_rate);
 	}
 
 	public static bool IsRareNormal(int avatar_rank_id)

@@ -230,11 +230,10 @@ public class APIManager : MonoBehaviour
 
     string messageDescription = "";
     string appURL = "";
-    string[] tmp = new string[2];
-    // A message without '|' makes tmp[1] throw, so no update dialog appears.
-    tmp = message.Split('|');
-    messageDescription = tmp[0];
-    appURL = tmp[1];
+    // A message without '|' makes parts[1] throw, so no update dialog appears.
+    string[] parts = message.Split('|');
+    messageDescription = parts[0];
+    appURL = parts[1];
 
     gameObject.GetComponent<ModalController>().Initialize(messageDescription, "アップデート", delegate() {
       Application.OpenURL(appURL);

@@ -92,13 +92,13 @@ public class DownloadManager : MonoBehaviour
         // Waits one frame before building the sprite.
         yield return null;
 
-        Sprite keisen = null;
+        Sprite sprite = null;
         if (texture != null)
         {
-            keisen = Sprite.Create(texture, new Rect(0f, 0f,
+            sprite = Sprite.Create(texture, new Rect(0f, 0f,
             texture.width, texture.height), new Vector2(0.5f, 0.5f));
             Debug.Log("DLManager: " + filename + ", " + texture.width + ", " + texture.height);
-            keisen.name = filename;
+            sprite.name = filename;
         }
 
         // The callback runs even when the download failed and no sprite was made.
@@ -107,7 +107,7 @@ public class DownloadManager : MonoBehaviour
             endAction();
         }
 
-        yield return keisen;
+        yield return sprite;
     }
 
     public IEnumerator IGetTexture(Image image, string filename, string id, string name = "")
@@ -175,11 +175,11 @@ public class DownloadManager : MonoBehaviour
         
         if (texture != null && image != null)
         {
-            Sprite keisen = Sprite.Create(texture, new Rect(0f, 0f,
+            Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f,
             texture.width, texture.height), new Vector2(0.5f, 0.5f));
             // The sprite is named after the id, not the cache path.
-            keisen.name = id ?? "";
-            image.sprite = keisen;
+            sprite.name = id ?? "";
+            image.sprite = sprite;
         } else if (image != null) {
             image.sprite = null;
             if (image.transform != null) {

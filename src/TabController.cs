@@ -91,24 +91,24 @@ public class TabController : MonoBehaviour
 		{
 			eventsystem = GameObject.Find("EventSystem").GetComponent<EventSystem>();
 
-			GameObject tabcontentsargumentobj = new GameObject("EventMaskObject");
-			eventmaskobjs.Add(tabcontentsargumentobj);
+			GameObject eventMaskObj = new GameObject("EventMaskObject");
+			eventmaskobjs.Add(eventMaskObj);
 			// Parented to the page first so the stretch anchors and unit scale are set against it,
 			// then moved under this object to sit as its last child.
-			tabcontentsargumentobj.transform.SetParent(tabcontents[i]);
-			RectTransform tabcontentsargumentobjRect = tabcontentsargumentobj.AddComponent<RectTransform>();
-			tabcontentsargumentobj.transform.localScale = new Vector3(1, 1, 1);
-			tabcontentsargumentobjRect.anchorMin = new Vector2(0, 0);
-			tabcontentsargumentobjRect.anchorMax = new Vector2(1, 1);
-			tabcontentsargumentobj.transform.SetParent(transform);
-			tabcontentsargumentobj.transform.localScale = new Vector3(1, 1, 1);
-			Image rayImage = tabcontentsargumentobj.AddComponent<Image>();
+			eventMaskObj.transform.SetParent(tabcontents[i]);
+			RectTransform eventMaskRect = eventMaskObj.AddComponent<RectTransform>();
+			eventMaskObj.transform.localScale = new Vector3(1, 1, 1);
+			eventMaskRect.anchorMin = new Vector2(0, 0);
+			eventMaskRect.anchorMax = new Vector2(1, 1);
+			eventMaskObj.transform.SetParent(transform);
+			eventMaskObj.transform.localScale = new Vector3(1, 1, 1);
+			Image rayImage = eventMaskObj.AddComponent<Image>();
 			// Alpha zero keeps it invisible while the Image still receives raycasts.
 			rayImage.color = new Color(0, 0, 0, 0);
 
 			//座標を同じにしておく
-			tabcontentsargumentobjRect.transform.position = tabcontents[i].transform.position;
-			tabcontentsargumentobjRect.sizeDelta = tabcontents[i].sizeDelta;
+			eventMaskRect.transform.position = tabcontents[i].transform.position;
+			eventMaskRect.sizeDelta = tabcontents[i].sizeDelta;
 
 			//スワイプジェスチャー
 			EventTrigger.Entry clickentry = new EventTrigger.Entry();
@@ -128,7 +128,7 @@ public class TabController : MonoBehaviour
 			endDragEntry.eventID = EventTriggerType.EndDrag;
 			endDragEntry.callback.AddListener((data) => { OnEndDrag(data); });
 
-			EventTrigger trigger = tabcontentsargumentobj.AddComponent<EventTrigger>();
+			EventTrigger trigger = eventMaskObj.AddComponent<EventTrigger>();
 			trigger.triggers = new List<EventTrigger.Entry>();
 			trigger.triggers.Add(clickentry);
 			trigger.triggers.Add(beginDragEntry);
@@ -529,13 +529,13 @@ public class TabController : MonoBehaviour
 				// The loop index is copied so each completion callback turns off its own page. A
 				// slide still running from an earlier click is stopped first, so its late completion
 				// cannot turn pages on or off.
-				int tmpi = i;
+				int pageIndex = i;
 				DOTween.Kill(content.GetChild(i).GetComponent<RectTransform>());
 				content.GetChild(i).GetComponent<RectTransform>().
 					//ページが遠い程早く目的ページに飛ぶように
 					DOAnchorPosX(i * canvaswidth - index * canvaswidth, Mathf.Abs(index - currentTabIndex) * speed).
 					SetEase(Ease.Linear).OnComplete(
-						() => { content.GetChild(tmpi).gameObject.SetActive((tmpi == index) ? true : false); });
+						() => { content.GetChild(pageIndex).gameObject.SetActive(pageIndex == index); });
 				CanvasGroup canvasGroup = content.GetChild(i).GetComponent<CanvasGroup>();
 
 				if (canvasGroup != null)
@@ -554,25 +554,25 @@ public class TabController : MonoBehaviour
 			}
 		}
 		currentTabIndex = index;
-		float speedtmp = 0.3f;
+		float fadeTime = 0.3f;
 		//最初と最後の時にIndicatorが消えるように
 		if (indicatorL != null && indicatorR != null)
 		{
 			// The arrow is faded out on the side where no further page exists.
 			if (currentTabIndex == 0)
 			{
-				indicatorL.DOFade(0, speedtmp);
-				indicatorR.DOFade(1, speedtmp);
+				indicatorL.DOFade(0, fadeTime);
+				indicatorR.DOFade(1, fadeTime);
 			}
 			else if (currentTabIndex == tabcontents[0].childCount - 1)
 			{
-				indicatorL.DOFade(1, speedtmp);
-				indicatorR.DOFade(0, speedtmp);
+				indicatorL.DOFade(1, fadeTime);
+				indicatorR.DOFade(0, fadeTime);
 			}
 			else
 			{
-				indicatorL.DOFade(1, speedtmp);
-				indicatorR.DOFade(1, speedtmp);
+				indicatorL.DOFade(1, fadeTime);
+				indicatorR.DOFade(1, fadeTime);
 			}
 		}
 		// Both the plain delegate and the UnityEvent fire on every call, even when the index is

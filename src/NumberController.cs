@@ -67,14 +67,14 @@ public class NumberController : MonoBehaviour
                 if (maxSize.y <= sp.rect.height) maxSize.y = sp.rect.height;
             }
 
-            var otherrect = transform.GetComponent<RectTransform>();
-            otherrect.sizeDelta = new Vector2(transform.GetComponent<RectTransform>().sizeDelta.x, maxSize.y);
+            var containerRect = transform.GetComponent<RectTransform>();
+            containerRect.sizeDelta = new Vector2(transform.GetComponent<RectTransform>().sizeDelta.x, maxSize.y);
             // When the container is stretched vertically, zero offsets keep it filling its
             // parent's height.
-            if (otherrect.anchorMin.y == 0 && otherrect.anchorMax.y == 1)
+            if (containerRect.anchorMin.y == 0 && containerRect.anchorMax.y == 1)
             {
-                otherrect.offsetMin = new Vector2(otherrect.offsetMin.x, 0);
-                otherrect.offsetMax = new Vector2(otherrect.offsetMax.x, 0);
+                containerRect.offsetMin = new Vector2(containerRect.offsetMin.x, 0);
+                containerRect.offsetMax = new Vector2(containerRect.offsetMax.x, 0);
             }
         }
 
@@ -161,20 +161,20 @@ public class NumberController : MonoBehaviour
             .SetEase(Ease.Linear)
             .SetUpdate(true)
             .OnUpdate(() => {
-                var cash = "";
+                var text = "";
                 if (showComma)
                 {
-                    cash = value.ToString("N0");
+                    text = value.ToString("N0");
                 }
                 else
                 {
-                    cash = value.ToString();
+                    text = value.ToString();
                 }
 
                 for (var i = 0; i < this.transform.childCount; i++)
                 {
                     var child = this.transform.GetChild(i).gameObject;
-                    if (i < cash.Length)
+                    if (i < text.Length)
                     {
                         child.SetActive(true);
                     }
@@ -185,21 +185,21 @@ public class NumberController : MonoBehaviour
                     }
                 }
 
-                for (var i = 0; i < cash.Length; i++)
+                for (var i = 0; i < text.Length; i++)
                 {
                     if (i < this.transform.childCount)
                     {
                         var image = this.transform.GetChild(i).GetComponent<Image>();
                         int n;
-                        if (int.TryParse(cash[i]+"", out n))
+                        if (int.TryParse(text[i]+"", out n))
                         {
                             // Positions past the target's length stay hidden, except for a 0
                             // directly after it.
                             image.enabled = i < digit || (i == digit && n == 0);
-                            var num = n - 1;
-                            if (num < 0) num = 9;
+                            var spriteIndex = n - 1;
+                            if (spriteIndex < 0) spriteIndex = 9;
 
-                            image.sprite = numberimg[num];
+                            image.sprite = numberimg[spriteIndex];
                             image.rectTransform.sizeDelta = this.originalSize;
 
                             image.name = $"{n} ({i})";
@@ -238,9 +238,9 @@ public class NumberController : MonoBehaviour
         digit.transform.SetParent(this.transform);
         digit.transform.localScale = new Vector3(1, 1, 1);
 
-        Vector3 ld = digit.GetComponent<RectTransform>().transform.localPosition;
-        ld.z = 0;
-        digit.GetComponent<RectTransform>().transform.localPosition = ld;
+        Vector3 position = digit.GetComponent<RectTransform>().transform.localPosition;
+        position.z = 0;
+        digit.GetComponent<RectTransform>().transform.localPosition = position;
 
         // 桁数可変なランキング用の調整
         if (!string.IsNullOrEmpty(this.path))

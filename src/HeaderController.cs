@@ -65,7 +65,7 @@ public class HeaderController : MonoBehaviour
             me.bp = Mathf.Min(basebp + (dSecond * me.bp_speed), me.bp_max);
         }
 
-        float apFill = (float)me.ap / me.ap_max;
+        float apFill = me.ap / me.ap_max;
         // Time left until the next whole AP point. For example, ap 3.25 with ap_speed 0.01 per
         // second gives 0.75 / 0.01 = 75 s, shown as 01:15.
         float nextAP = ((1.0f - (me.ap % 1.0f))) / me.ap_speed;
@@ -80,7 +80,7 @@ public class HeaderController : MonoBehaviour
         Image_APFill.fillAmount = apFill;
         // A second fill bar shows AP above the max. For example, ap 120 with max 100 gives 0.2.
         // Below the max the value is negative.
-        Image_APFill2.fillAmount = (float)(me.ap - me.ap_max) / (float)me.ap_max;
+        Image_APFill2.fillAmount = (me.ap - me.ap_max) / me.ap_max;
     }
 
     public void OnClickGoToMyPage()
@@ -126,7 +126,7 @@ public class HeaderController : MonoBehaviour
             var Image_LevelFill = header.transform.Find("Level/Slider/Background/Fill").GetComponent<Image>();
             var Text_Heart = header.transform.Find("Heart/Value").GetComponent<Text>();
             var Text_Diamond = header.transform.Find("Diamond/Value").GetComponent<Text>();
-            var i = header.transform.Find("Menu/Image/Notify").GetComponent<Image>();
+            var notifyImage = header.transform.Find("Menu/Image/Notify").GetComponent<Image>();
 
             Text_Level.text = me.level.ToString();
             // Progress within the current level. For example, exp 150, base 100 and next 200 give
@@ -140,7 +140,7 @@ public class HeaderController : MonoBehaviour
             Repro.SetIntUserProfile("HP_ハート保有数", me.heart);
             Repro.SetIntUserProfile("HP_ダイヤ保有数", me.diamond);
             // The friend-request badge is shown only when there is at least one pending request.
-            i.enabled = 0 < me.friend_request_count;
+            notifyImage.enabled = 0 < me.friend_request_count;
             baseap = me.ap;
             basebp = me.bp;
             Debug.Log("UpdateHeader");

@@ -7,7 +7,7 @@ public class BackgroundMoveController : MonoBehaviour
 	public float speed = 10.000f;
 
 	Image image;
-	float d = 0f;
+	float offset = 0f;
 
 	// Use this for initialization
 	void Start ()
@@ -19,11 +19,11 @@ public class BackgroundMoveController : MonoBehaviour
 	void Update ()
 	{
 		// At speed 10 the offset moves 0.1 per second, so one full loop takes 10 s.
-		d += Time.deltaTime / 100f * speed;
+		offset += Time.deltaTime / 100f * speed;
 		// Wrapping to [0,1) keeps the float from growing, and a repeating texture makes the wrap
 		// seamless.
-		d %= 1.000f;
-		this.image.material.mainTextureOffset = new Vector2 (0f,d);
+		offset %= 1.000f;
+		this.image.material.mainTextureOffset = new Vector2 (0f,offset);
 	}
 
 }

@@ -9,9 +9,9 @@ public class DoTextOnEnable : MonoBehaviour
     private void OnEnable()
     {
         var text = GetComponent<Text>();
-        var log = text.text;
+        var fullText = text.text;
         text.text = "";
         // Typing time scales with length: 20 characters at 0.1 s each take 2 s after the delay.
-        text.DOText(log, dtime * log.Length).SetDelay(delayTime).SetEase(Ease.Linear);
+        text.DOText(fullText, dtime * fullText.Length).SetDelay(delayTime).SetEase(Ease.Linear);
     }
 }

@@ -39,12 +39,12 @@ public class SetImageSize : MonoBehaviour
         // Waits for the end of the frame so layout has given the parent its final rect.
         yield return new WaitForEndOfFrame();
 
-        var parents = transform.parent.GetComponent<RectTransform>();
-        var size = transform.GetComponent<RectTransform>();
+        var targetRect = transform.parent.GetComponent<RectTransform>();
+        var rect = transform.GetComponent<RectTransform>();
 
         if (fitRootRect)
         {
-            parents = GameObject.Find("Canvas").GetComponent<RectTransform>();
+            targetRect = GameObject.Find("Canvas").GetComponent<RectTransform>();
         }
 
         Vector2 reSize = Vector2.zero;
@@ -74,10 +74,10 @@ public class SetImageSize : MonoBehaviour
         // without a sprite or a RawImage without a texture has no size to keep and is left as it is.
         if (isSet && reSize.x > 0 && reSize.y > 0)
         {
-            size.sizeDelta = parents.sizeDelta;
-            size.anchorMax = new Vector2(0.5f, 0.5f);
-            size.anchorMin = new Vector2(0.5f, 0.5f);
-            size.sizeDelta = GetSize(parents.rect.size, reSize);
+            rect.sizeDelta = targetRect.sizeDelta;
+            rect.anchorMax = new Vector2(0.5f, 0.5f);
+            rect.anchorMin = new Vector2(0.5f, 0.5f);
+            rect.sizeDelta = GetSize(targetRect.rect.size, reSize);
         }
     }
 
@@ -90,30 +90,30 @@ public class SetImageSize : MonoBehaviour
     {
         // A zero-sized child gives a GCD of 0, and the result becomes NaN or infinity; ISetSize
         // passes no such child.
-        var gcd = new Vector2(childsize.x, childsize.y) / (float)getGCD((int)childsize.x, (int)childsize.y);
+        var ratio = new Vector2(childsize.x, childsize.y) / (float)getGCD((int)childsize.x, (int)childsize.y);
         var size = new Vector2();
         size.y = parentsize.y;
         size.x = parentsize.x;
         if (fitMode == FitMode.EnvelopeTarget)
         {
-            if (size.x / gcd.x * gcd.y < size.y)
+            if (size.x / ratio.x * ratio.y < size.y)
             {
-                size.x = size.y / gcd.y * gcd.x;
+                size.x = size.y / ratio.y * ratio.x;
             }
             else
             {
-                size.y = size.x / gcd.x * gcd.y;
+                size.y = size.x / ratio.x * ratio.y;
             }
         }
         else if (fitMode == FitMode.FitInTarget)
         {
-            if (size.x / gcd.x * gcd.y > size.y)
+            if (size.x / ratio.x * ratio.y > size.y)
             {
-                size.x = size.y / gcd.y * gcd.x;
+                size.x = size.y / ratio.y * ratio.x;
             }
             else
             {
-                size.y = size.x / gcd.x * gcd.y;
+                size.y = size.x / ratio.x * ratio.y;
             }
         }
         return size;

@@ -195,7 +195,7 @@ public class AddAPI : APIManager
     /// APIをGameObjectからゲットする
     /// </summary>
     /// <returns></returns>
-    new public static AddAPI GetAPI()
+    public static AddAPI GetAPI()
     {
         AddAPI api = APIManager.GetAPIManager().GetComponent<AddAPI>();
 

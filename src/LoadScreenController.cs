@@ -96,7 +96,7 @@ public class LoadScreenController : MonoBehaviour {
 	/// The gauge is shown only while maxProgress is above zero.
 	/// </summary>
 	IEnumerator IUpdateGauge (float value) {
-		(transform.Find ("LoadCanvas/GaugeBack")).gameObject.SetActive ((0 < maxProgress) ? true : false);
+		(transform.Find ("LoadCanvas/GaugeBack")).gameObject.SetActive (0 < maxProgress);
 
 		// Waiting one frame lets the GaugeBack activation apply before the fill tween starts.
 		yield return null;

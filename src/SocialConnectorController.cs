@@ -110,7 +110,7 @@ public class SocialConnectorController : MonoBehaviour
     private void ShowErrorModal()
     {
         GameObject Y02a = Resources.Load("Common/Prefabs/Modal/Y02a") as GameObject;
-        (Instantiate(Y02a) as GameObject).GetComponent<Modal.ModalController>().Initialize("共有画像の撮影に失敗しました。");
+        Instantiate(Y02a).GetComponent<Modal.ModalController>().Initialize("共有画像の撮影に失敗しました。");
     }
 
     /// <summary>
@@ -123,7 +123,6 @@ public class SocialConnectorController : MonoBehaviour
             GameObject connector = Instantiate(Resources.Load("Common/Prefabs/Manager/SocialConnector")) as GameObject;
             connector.name = "SocialConnector";
         }
-        var component = GameObject.Find("SocialConnector").GetComponent<SocialConnectorController>();
-        return component;
+        return GameObject.Find("SocialConnector").GetComponent<SocialConnectorController>();
     }
 }

@@ -75,10 +75,9 @@ public class UIElementSlideInController : MonoBehaviour
         // one before it.
         float screenwidth = GameObject.Find("Canvas").GetComponent<RectTransform>().sizeDelta.x;
         for(int i=0;i<Objects.Length;i++){
-            int count = i;
-            float dtime = count*0.2f;
+            float dtime = i*0.2f;
 
-            Objects[count].DOAnchorPosX(-screenwidth,0.2f).SetDelay(dtime);
+            Objects[i].DOAnchorPosX(-screenwidth,0.2f).SetDelay(dtime);
         }
     }
 

@@ -34,8 +34,7 @@ public class VoiceController : MonoBehaviour
         }
         else
         {
-            var component = GameObject.Find("VoiceController").GetComponent<VoiceController>();
-            return component;
+            return GameObject.Find("VoiceController").GetComponent<VoiceController>();
         }
     }
 

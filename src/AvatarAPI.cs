@@ -1043,7 +1043,7 @@ public class AvatarAPI : MonoBehaviour
 			APIManager.ResponseBase responseBase = JsonUtility.FromJson<APIManager.ResponseBase>((string)coroutine.Current);
 			// The confirmation modal only appears for status 0. With any other status or no
 			// response nothing is shown, and onClose is not called from this method.
-			if (responseBase.status == 0)
+			if (responseBase.status == (int)APIResponseStatus.Success)
 			{
 				(UnityEngine.Object.Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a")) as GameObject).GetComponent<ModalController>().Initialize("スキルセットを保存しました。", null, onClose);
 			}

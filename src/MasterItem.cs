@@ -28,7 +28,7 @@ public class MasterItem
     /// The default of 0 maps to the first name in GetCharacterName.
     /// </summary>
     public int charaID = 0;
-    public Rare RareRank = 0;
+    public Rare RareRank = Rare.N;
     public int Price = 0;
     public Time limittime;
 

@@ -467,7 +467,7 @@ public class AvatarImageCreator : MonoBehaviour
       //アバターを探して
       AvatarAPI.Avatar avatar = AvatarAPI.GetAPI().GetAvatarByUserAvatarId(deck.GetUserAvatarID(categoryID), userAvatars, avatars);
 
-      bool find = false;
+      bool changed = false;
 
       if (avatar != null)
       {
@@ -487,15 +487,15 @@ public class AvatarImageCreator : MonoBehaviour
 
         if (avatarid != avatar.id)
         {
-          find = true;
+          changed = true;
         }
       }
       else
       {
-        find = true;
+        changed = true;
       }
 
-      if (avatar == null || !find)
+      if (avatar == null || !changed)
       {
         yield return null;
         continue;

@@ -230,11 +230,10 @@ public class APIManager : MonoBehaviour
 
     string messageDescription = "";
     string appURL = "";
-    string[] tmp = new string[2];
-    // A message without '|' makes tmp[1] throw, so no update dialog appears.
-    tmp = message.Split('|');
-    messageDescription = tmp[0];
-    appURL = tmp[1];
+    // A message without '|' makes parts[1] throw, so no update dialog appears.
+    string[] parts = message.Split('|');
+    messageDescription = parts[0];
+    appURL = parts[1];
 
     gameObject.GetComponent<ModalController>().Initialize(messageDescription, "アップデート", delegate() {
       Application.OpenURL(appURL);
@@ -468,7 +467,7 @@ public class AvatarImageCreator : MonoBehaviour
       //アバターを探して
       AvatarAPI.Avatar avatar = AvatarAPI.GetAPI().GetAvatarByUserAvatarId(deck.GetUserAvatarID(categoryID), userAvatars, avatars);
 
-      bool find = false;
+      bool changed = false;
 
       if (avatar != null)
       {
@@ -488,15 +487,15 @@ public class AvatarImageCreator : MonoBehaviour
 
         if (avatarid != avatar.id)
         {
-          find = true;
+          changed = true;
         }
       }
       else
       {
-        find = true;
+        changed = true;
       }
 
-      if (avatar == null || !find)
+      if (avatar == null || !changed)
       {
         yield return null;
         continue;

@@ -1001,7 +1001,7 @@ public class MiniGameController : MonoBehaviour
         // request ends here and leaves the retry to that dialog.
         yield return StartCoroutine(MiniGameDataController.GetController().IPeepEndAPI(getFPCount, getBoxCount, () => { GameEnd(); }));
 
-        if (MiniGameDataController.result_PeepEnd == null || MiniGameDataController.result_PeepEnd.status != 0)
+        if (MiniGameDataController.result_PeepEnd == null || MiniGameDataController.result_PeepEnd.status != (int)APIResponseStatus.Success)
         {
             yield break;
         }

@@ -36,7 +36,7 @@ public class MiniGameReadyController : MonoBehaviour
         yield return StartCoroutine(col);
 
         // Throws when the list call failed, because result_PeepList is then null.
-        if (MiniGameDataController.result_PeepList.status != 0)
+        if (MiniGameDataController.result_PeepList.status != (int)APIResponseStatus.Success)
         {
             yield break;
         }

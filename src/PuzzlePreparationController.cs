@@ -876,7 +876,7 @@ public class PuzzlePreparationController : MonoBehaviour
             var api = PuzzleDataController.GetController().result_PuzzleStart;
             // Status 0 is success; avatar ids are copied from the local deck into the six response
             // slots, so both lists must have six entries.
-            if (api.status == 0)
+            if (api.status == (int)APIResponseStatus.Success)
             {
                 for(int i = 0; i < 6; i++) {
                     api.response.avatar[i].avatar_id = userAvatars[i].avatar_id;

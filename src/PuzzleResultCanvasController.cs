@@ -369,7 +369,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
                 GameObject modalobject = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a")) as GameObject;
                 Modal.ModalController c = modalobject.GetComponent<Modal.ModalController>();
                 c.Initialize(PuzzleDataController.friend.nickname + "さんは既にフレンド登録済みです。");
-            }else if (f.friend_request_flag == 1 || (friendctrl.response_friendrequestadd != null && friendctrl.response_friendrequestadd.status == 0 && friendctrl.response_friendrequestadd.response.affected == 1))
+            }else if (f.friend_request_flag == 1 || (friendctrl.response_friendrequestadd != null && friendctrl.response_friendrequestadd.status == (int)APIResponseStatus.Success && friendctrl.response_friendrequestadd.response.affected == 1))
             {
                 GameObject modalobject = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a")) as GameObject;
                 Modal.ModalController c = modalobject.GetComponent<Modal.ModalController>();

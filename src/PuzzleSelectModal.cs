@@ -48,7 +48,7 @@ public class PuzzleSelectModal : Modal.ModalController
 		yield return StartCoroutine( IPuzzleListAPI() );
 		// result_PuzzleList is set to null when the request fails or the JSON cannot be parsed;
 		// the modal closes then too.
-		if(result_PuzzleList == null || result_PuzzleList.status!=0){
+		if(result_PuzzleList == null || result_PuzzleList.status!=(int)APIResponseStatus.Success){
 			HideModal();
 			yield break;
 		}

@@ -139,7 +139,7 @@ public class ScenarioController : MonoBehaviour {
     {
         // The completion rate is only written on status 0, but the map list below runs for any
         // non-null result, including error statuses.
-        if (result != null && result.status == 0)
+        if (result != null && result.status == (int)APIResponseStatus.Success)
         {
             Text compRateText = GameObject.Find("Canvas/Content/E01").transform.Find("CompRate/Value/Text").GetComponent<Text>();
             compRateText.text = result.response.comp_current + " / " + result.response.comp_max;

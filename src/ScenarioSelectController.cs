@@ -1035,7 +1035,7 @@ public class ScenarioSelectController : MonoBehaviour
         {
             // Only status 0 goes on; other statuses and failures are dropped here without any
             // message.
-            if (result_ResponseScenarioRead.status == 0)
+            if (result_ResponseScenarioRead.status == (int)APIResponseStatus.Success)
             {
                 HeaderController.UpdateValues(result_ResponseScenarioRead.response.me);
                 ScenarioReadCheck(result_ResponseScenarioRead, cell, endAction);

@@ -235,7 +235,7 @@ public class TutorialController : MonoBehaviour {
 			yield return StartCoroutine (col_deviceadd);
 
 			var result_ResponseDeviceAdd = (AddAPI.ResponseDeviceAdd)col_deviceadd.Current;
-			if(result_ResponseDeviceAdd.status == 0) {
+			if(result_ResponseDeviceAdd.status == (int)APIResponseStatus.Success) {
 				AddAPI.SetDeviceID(result_ResponseDeviceAdd.response.d);
 			}
 		}
@@ -248,7 +248,7 @@ public class TutorialController : MonoBehaviour {
 		var result_ResponseUserAdd = (APIManager.ResponseBase)col_useradd.Current;
 
 		// The end screen needs both a successful user add and a stored device ID.
-		if(result_ResponseUserAdd.status == 0 && !string.IsNullOrEmpty(APIManager.GetDeviceID())) {
+		if(result_ResponseUserAdd.status == (int)APIResponseStatus.Success && !string.IsNullOrEmpty(APIManager.GetDeviceID())) {
 				ShowEnd();
 		}
 
@@ -308,7 +308,7 @@ public class TutorialController : MonoBehaviour {
 				result_ResponseScenarioRead = null;
 			}
 
-			if(result_ResponseScenarioRead != null && result_ResponseScenarioRead.status == 0) {
+			if(result_ResponseScenarioRead != null && result_ResponseScenarioRead.status == (int)APIResponseStatus.Success) {
 					var content = result_ResponseScenarioRead.response.content;
 					ReadScenario(content, ()=>{
 						TutorialManager.CurrentStep = 4;

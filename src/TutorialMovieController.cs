@@ -112,7 +112,7 @@ public class TutorialMovieController : MonoBehaviour
         }
         
         // Only status 0 continues to the story; other statuses stop here silently.
-        if (result_ResponseScenarioRead != null && result_ResponseScenarioRead.status == 0)
+        if (result_ResponseScenarioRead != null && result_ResponseScenarioRead.status == (int)APIResponseStatus.Success)
         {
             var content = result_ResponseScenarioRead.response.content;
             ReadScenario(content, () =>

@@ -1103,7 +1103,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
     private void ShowTutorial3(){
         TutorialView.Show("", "なんだか俺、\n少しだけ変われる気がします……！", () => {
             TutorialView.Show("Button_Back_Result3", "", () => {
-                TutorialManager.CurrentStep = 5;
+                TutorialManager.CurrentStep = TutorialManager.Scenario002;
                 SceneDirector.ShowHomeScene();
             }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "ResultCanvas");
         }, 0, 0, 0, 0, TutorialView.ShowType.Background , 0, "ResultCanvas");

@@ -1132,15 +1132,15 @@ public class ScenarioSelectController : MonoBehaviour
     {
         // Tutorial steps 3, 5 and 6 each press one story cell; any other step sends the player to
         // the back button.
-        if (TutorialManager.CurrentStep == 3)
+        if (TutorialManager.CurrentStep == TutorialManager.Scenario001)
         {
             TutorialScenario001();
         }
-        else if (TutorialManager.CurrentStep == 5)
+        else if (TutorialManager.CurrentStep == TutorialManager.Scenario002)
         {
             TutorialScenario002();
         }
-        else if (TutorialManager.CurrentStep == 6)
+        else if (TutorialManager.CurrentStep == TutorialManager.Scenario003)
         {
             TutorialScenario003();
         }
@@ -1157,7 +1157,7 @@ public class ScenarioSelectController : MonoBehaviour
             GameObject.Find("cell_2").GetComponent<Button>().onClick.Invoke();
             // The step is advanced after the click handler runs, so that handler still sees the
             // earlier step.
-            TutorialManager.CurrentStep = 5;
+            TutorialManager.CurrentStep = TutorialManager.Scenario002;
         });
     }
 
@@ -1166,7 +1166,7 @@ public class ScenarioSelectController : MonoBehaviour
         TutorialView.Show("cell_3", "", () =>
         {
             GameObject.Find("cell_3").GetComponent<Button>().onClick.Invoke();
-            TutorialManager.CurrentStep = 6;
+            TutorialManager.CurrentStep = TutorialManager.Scenario003;
         });
     }
 
@@ -1175,7 +1175,7 @@ public class ScenarioSelectController : MonoBehaviour
         TutorialView.Show("cell_4", "", () =>
         {
             GameObject.Find("cell_4").GetComponent<Button>().onClick.Invoke();
-            TutorialManager.CurrentStep = 7;
+            TutorialManager.CurrentStep = TutorialManager.ScenarioDone;
         });
     }
 
@@ -1185,7 +1185,7 @@ public class ScenarioSelectController : MonoBehaviour
         {
             // Jumps straight to step 10 before advancing, so step 7 always leads past the steps in
             // between.
-            TutorialManager.CurrentStep = 10;
+            TutorialManager.CurrentStep = TutorialManager.Last;
             TutorialManager.GoNextStep();
         });
     }

@@ -42,10 +42,10 @@ public class TutorialController : MonoBehaviour {
 
 			// Step 0 means the terms have not been accepted yet. Any other step skips signup and
 			// resumes at the intro story as step 3.
-			if(TutorialManager.CurrentStep == 0) {
+			if(TutorialManager.CurrentStep == TutorialManager.SetupBegin) {
 				ShowAgreementModal();
 			} else {
-				TutorialManager.CurrentStep = 3;
+				TutorialManager.CurrentStep = TutorialManager.Scenario001;
 				ShowTutorialScenario();
 			}
 	}
@@ -267,12 +267,12 @@ public class TutorialController : MonoBehaviour {
 			if(TutorialManager.IsPlaying) {
 				// Step 1 marks signup done before the prompt. Reading moves to step 3 and skipping
 				// to step 4.
-				TutorialManager.CurrentStep = 1;
+				TutorialManager.CurrentStep = TutorialManager.SetupEnd;
 				TutorialManager.Confirm("チュートリアルが始まります。ストーリーを読みますか？", "はい", "スキップ", () => {
-					TutorialManager.CurrentStep = 3;
+					TutorialManager.CurrentStep = TutorialManager.Scenario001;
 					ShowTutorialScenario();
 				}, () => {
-					TutorialManager.CurrentStep = 4;
+					TutorialManager.CurrentStep = TutorialManager.Gacha;
 					SceneDirector.ShowHomeScene();
 				});
 			} else {
@@ -311,7 +311,7 @@ public class TutorialController : MonoBehaviour {
 			if(result_ResponseScenarioRead != null && result_ResponseScenarioRead.status == (int)APIResponseStatus.Success) {
 					var content = result_ResponseScenarioRead.response.content;
 					ReadScenario(content, ()=>{
-						TutorialManager.CurrentStep = 4;
+						TutorialManager.CurrentStep = TutorialManager.Gacha;
 						TutorialManager.GoNextStep();
 					});
 			}

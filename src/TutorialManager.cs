@@ -89,26 +89,26 @@ public class TutorialManager : MonoBehaviour
     /// </summary>
     public static void GoNextStep(){
         switch(CurrentStep){
-            case 0:
-            case 1:
+            case SetupBegin:
+            case SetupEnd:
                  SceneDirector.ShowTutorialScene();
                  break;
-            case 3:
+            case Scenario001:
                 SceneDirector.ShowTutorialScene();
                 break;
-            case 4:
+            case Gacha:
                 SceneDirector.ShowHomeScene();
                 break;
-            case 5:
-            case 6:
+            case Scenario002:
+            case Scenario003:
                 SceneDirector.ShowHomeScene();
                 break;
-            case 7:
+            case ScenarioDone:
                 // Step 7 opens map 1 in scenario select.
                 ScenarioSelectController.mapID = "1";
                 SceneDirector.ShowScenarioSelectScene();
                 break;
-            case 8:
+            case PuzzleStart:
                 PuzzleDataController.puzzleID = 1;
                 // forceLoad is set so the first puzzle scene is loaded with that flag even from
                 // the scenario flow.

@@ -417,7 +417,7 @@ public class MiniGameController : MonoBehaviour
     private void InitializeUIs()
     {
         GameObject.Find("Canvas/Game/StageName/Text").GetComponent<Text>().text = MiniGameDataController.peep.name;
-        ((RectTransform)ScoreRect.transform.Find("FP/Image").GetComponent<Image>().transform).DOScale(new Vector3(1.1f, 1.1f, 1.1f), 1f).SetLoops(-1, LoopType.Yoyo);
+        ScoreRect.transform.Find("FP/Image").GetComponent<Image>().transform.DOScale(new Vector3(1.1f, 1.1f, 1.1f), 1f).SetLoops(-1, LoopType.Yoyo);
     }
 
     private void InitializeObjects()
@@ -529,7 +529,7 @@ public class MiniGameController : MonoBehaviour
             // so 150 gives 1.5.
             if (block.scale != 0)
             {
-                float scalef = (float)block.scale / 100;
+                float scalef = block.scale / 100;
                 obj.transform.localScale = new Vector3(scalef, scalef, scalef);
             }
         }
@@ -1313,7 +1313,7 @@ public class MiniGameController : MonoBehaviour
         }
         // Fr is the share of a character's grid cells the camera renders; e.g. 30 visible of 40
         // cells gives 0.75. With no cells at all this divides zero by zero and yields NaN.
-        float Fr = (float)(areaInCnt) / (float)(areaAllCnt);
+        float Fr = (float)areaInCnt / areaAllCnt;
         // isFound uses the success threshold against Fr alone, not against the full judge value.
         isFound = MiniGameDataController.peep.success_cond <= Fr;
         return Fr;

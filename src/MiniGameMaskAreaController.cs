@@ -28,10 +28,10 @@ public class MiniGameMaskAreaController : MonoBehaviour
     public Vector3 GetScale(float scalemagnification)
     {
         //メインカメラのスクリーンの縦幅と横幅だけの情報をワールド空間の長さに変換して
-        float thisCameraHight = (float)(Camera.main.orthographicSize * 2);
+        float thisCameraHight = Camera.main.orthographicSize * 2;
         // World-space width taken from the height and the screen aspect; e.g. height 10 on a
         // 1920x1080 screen gives about 17.8.
-        float thisCameraWeite = (float)(thisCameraHight / Screen.height * Screen.width);
+        float thisCameraWeite = thisCameraHight / Screen.height * Screen.width;
         float sizeX = sr.sprite.bounds.size.x;
         float sizeY = sr.sprite.bounds.size.y;
 
@@ -41,11 +41,11 @@ public class MiniGameMaskAreaController : MonoBehaviour
         // and sprite 2x2 gives 8.9, not 5.
         if (thisCameraWeite / sizeX < thisCameraHight / sizeY)
         {
-            magnification = (float)thisCameraHight / sizeY;
+            magnification = thisCameraHight / sizeY;
         }
         else
         {
-            magnification = (float)thisCameraWeite / sizeX;
+            magnification = thisCameraWeite / sizeX;
         }
 
         //カメラ情報を取得して
@@ -54,7 +54,7 @@ public class MiniGameMaskAreaController : MonoBehaviour
         cameraPos.z = 0;
         transform.position = cameraPos;
 
-        return new Vector3((float)magnification, (float)magnification, 1) * scalemagnification;
+        return new Vector3(magnification, magnification, 1) * scalemagnification;
     }
 
 }

@@ -377,7 +377,7 @@ public class PuzzleDataController : MonoBehaviour
                         }
                     }
                     
-                    float toChargeValue = (float)destroyCount  * gaugeBonuses[item.avatar_category_id]  * puzzleskill.gaugeChargeMagnification / 100;
+                    float toChargeValue = destroyCount  * gaugeBonuses[item.avatar_category_id]  * puzzleskill.gaugeChargeMagnification / 100;
                     puzzleskill.skillGauge += toChargeValue;
                 }
             }

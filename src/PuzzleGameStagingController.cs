@@ -601,22 +601,22 @@ public class PuzzleGameStagingController : MonoBehaviour
                     // The attribute id is cast straight to a list index, so both face image lists
                     // need an entry at every attribute id in use, including index 0 if ids start
                     // at 1.
-                    skill_Laugh.mainTexture = LaughtFaceImages[(int)effect.avatar_attribute_id];
-                    skill_Worried.mainTexture = WorriedFaceImages[(int)effect.avatar_attribute_id];
+                    skill_Laugh.mainTexture = LaughtFaceImages[effect.avatar_attribute_id];
+                    skill_Worried.mainTexture = WorriedFaceImages[effect.avatar_attribute_id];
                 }
                 else if (AvatarAPI.IsRareRare(effect.avatar_rank_id))
                 {
                     original_animation = avatarskill_r.gameObject;
-                    skill_Laugh.mainTexture = LaughtFaceImages[(int)effect.avatar_attribute_id];
-                    skill_Worried.mainTexture = WorriedFaceImages[(int)effect.avatar_attribute_id];
+                    skill_Laugh.mainTexture = LaughtFaceImages[effect.avatar_attribute_id];
+                    skill_Worried.mainTexture = WorriedFaceImages[effect.avatar_attribute_id];
                 }
                 else
                 {
                     // Rank id maps to a voice slot by (rank - 1) / 2, so ranks 1 and 2 give 0, 3
                     // and 4 give 1, and 5 and 6 give 2. Each character's skill voice list must
                     // hold enough entries for the highest rank that reaches this branch.
-                    int voicenum = ((int)effect.avatar_rank_id - 1) / 2;
-                    switch ((int)effect.avatar_attribute_id)
+                    int voicenum = (effect.avatar_rank_id - 1) / 2;
+                    switch (effect.avatar_attribute_id)
                     {
 
                         case 1:
@@ -693,7 +693,7 @@ public class PuzzleGameStagingController : MonoBehaviour
             // callback. Starting a second skill before the first ends replaces the reference, and
             // only the newer mask gets destroyed.
             fademask = new GameObject("FadeMask").AddComponent<Image>();
-            fademask.transform.SetParent((RectTransform)bigMessage);
+            fademask.transform.SetParent(bigMessage);
             fademask.color = new Color(0, 0, 0, 0f);
             fademask.DOFade(0.5f, 1f).SetEase(Ease.Linear);
         }

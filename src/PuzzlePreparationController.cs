@@ -349,7 +349,7 @@ public class PuzzlePreparationController : MonoBehaviour
         }
 
         HeaderController.UpdateValues(result_PuzzleList.me);
-        ((RectTransform)D01b.Find("Map")).GetComponent<TabController>().InitializeTab();
+        D01b.Find("Map").GetComponent<TabController>().InitializeTab();
         load.Hide();
 
 		SEController.AttachSEEmitter(GameObject.Find("Canvas").transform);
@@ -415,7 +415,7 @@ public class PuzzlePreparationController : MonoBehaviour
         {
             StageDetailModalCtrl.transform.Find("Modal/Mission/Text").GetComponent<Text>().text = mission.name;
             // progress / cond_count as floats, e.g. 3 of 5 fills the gauge to 0.6.
-            StageDetailModalCtrl.transform.Find("Modal/Mission/Gauge/Fill").GetComponent<Image>().fillAmount = (float)user_mission.progress / (float)mission.cond_count;
+            StageDetailModalCtrl.transform.Find("Modal/Mission/Gauge/Fill").GetComponent<Image>().fillAmount = (float)user_mission.progress / mission.cond_count;
             StageDetailModalCtrl.transform.Find("Modal/Mission/Gauge/Text").GetComponent<Text>().text = user_mission.progress + "/" + mission.cond_count;
         }
         else
@@ -542,7 +542,7 @@ public class PuzzlePreparationController : MonoBehaviour
             // another.
             if (PuzzleDataController.friend == null) SelectFriend(friend);
 
-            GameObject friendElement = Instantiate(friend.friend_flag == 1 ? prefabs_Friend : prefab_Guest) as GameObject;
+            GameObject friendElement = Instantiate(friend.friend_flag == 1 ? prefabs_Friend : prefab_Guest);
             friendElement.transform.SetParent(content);
             friendElement.transform.localScale = new Vector3(1, 1, 1);
             friendElement.transform.localPosition = new Vector3(0, 0, 0);
@@ -700,7 +700,7 @@ public class PuzzlePreparationController : MonoBehaviour
     }
 
     public void OnMapChange() {
-        var tabindex = ((RectTransform)D01b.Find("Map")).GetComponent<TabController>().currentTabIndex;
+        var tabindex = D01b.Find("Map").GetComponent<TabController>().currentTabIndex;
         D01b.transform.Find("Map/StageName/Text").GetComponent<Text>().text = D01b.Find("Map/Contents").GetChild(tabindex).name;
         UpdateMapChangeTabColor();
     }
@@ -717,7 +717,7 @@ public class PuzzlePreparationController : MonoBehaviour
 
     private void UpdateMapChangeTabColor()
     {
-        var tabindex = ((RectTransform)D01b.transform.Find("Map")).GetComponent<TabController>().currentTabIndex;
+        var tabindex = D01b.transform.Find("Map").GetComponent<TabController>().currentTabIndex;
         var typeid = D01b.transform.Find("Map/Contents").GetChild(tabindex).GetComponent<PuzzleMap>().map.typeorder;
         for (int i = 0; i < D01b.transform.Find("Map/BottomPin").childCount; i++) {
             var bottomobj = D01b.transform.Find("Map/BottomPin").GetChild(i);
@@ -726,7 +726,7 @@ public class PuzzlePreparationController : MonoBehaviour
             bool isselected = bottomobj.name == typeid.ToString();
             bottomobj.Find("Selected").gameObject.SetActive(isselected);
             bottomobj.Find("Pin").gameObject.SetActive(isselected);
-            (bottomobj.Find("Text").GetComponent<Text>() as Graphic).color = selectcolor[isselected ? typeid : 0];
+            bottomobj.Find("Text").GetComponent<Text>().color = selectcolor[isselected ? typeid : 0];
         }
     }
 

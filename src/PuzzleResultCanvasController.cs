@@ -248,7 +248,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
         // Treasures start as a closed box with the icon hidden; IShowReward uses the disabled icon
         // to pick which cells to open.
         foreach (PuzzleDataController.Treasure t in getTreasures){
-            GameObject treasureParent = Instantiate(treasureObject) as GameObject;
+            GameObject treasureParent = Instantiate(treasureObject);
             treasureParent.name = "Treasure_" + t.name + " x" + t.quantity;
             Debug.Log("Get" + treasureParent.name);
             treasureParent.transform.gameObject.SetActive(true);
@@ -264,7 +264,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
         // Revenues are shown already open, with icon and count visible, so IShowReward skips them.
         foreach (PuzzleDataController.Treasure t in getRevenues)
         {
-            GameObject treasureParent = Instantiate(treasureObject) as GameObject;
+            GameObject treasureParent = Instantiate(treasureObject);
             treasureParent.name = "Revenue_" + t.name + " x" + t.quantity;
             Debug.Log("Get" + treasureParent.name);
             treasureParent.transform.gameObject.SetActive(true);
@@ -375,7 +375,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
                 Modal.ModalController c = modalobject.GetComponent<Modal.ModalController>();
                 c.Initialize(PuzzleDataController.friend.nickname + "さんには既にフレンド申請を送っています。");
             }else{
-                Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>()) as Modal.ModalController;
+                Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>());
                 modal.Initialize(PuzzleDataController.friend.nickname + "さんをフレンド登録します。よろしいですか？", null, null, () => {
                     StartCoroutine(friendctrl.IFriendRequestAdd(PuzzleDataController.friend.user_id, PuzzleDataController.friend.nickname));
                 });
@@ -475,7 +475,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
             from.anchorMax = new Vector2(1f, 1f);
             from.offsetMin = new Vector2(0f, 0f);
             from.offsetMax = new Vector2(0f, 0f);
-            from.DOAnchorPosX((float)-r.sizeDelta.x, time);
+            from.DOAnchorPosX(-r.sizeDelta.x, time);
         }
         if (to != null)
         {
@@ -1063,7 +1063,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
             tween_ShowBonusPuzzleBanner.Add(backimg.DOFade(0f, 1f).SetDelay(delaytime));
             tween_ShowBonusPuzzleBanner.Add(
                 forwardimg.rectTransform.DOAnchorPosX(-screenSize.x * 2f, 0.5f).SetEase(Ease.InSine).SetDelay(delaytime).OnComplete(() => {
-                    Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>()) as Modal.ModalController;
+                    Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>());
                     modal.Initialize("ボーナスパズル発生！\nボーナスパズルに進みますか？", null, null, () => {
                         PuzzleDataController.puzzleID = response.bonus.puzzle_id;
                         SceneDirector.ShowPuzzleReadyScene();

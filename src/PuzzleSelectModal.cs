@@ -68,7 +68,7 @@ public class PuzzleSelectModal : Modal.ModalController
 
     private void CreateListButton(Map map)
     {
-        GameObject go = Instantiate(originalObj) as GameObject;
+        GameObject go = Instantiate(originalObj);
         go.transform.SetParent(content);
         go.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
         // puzzle_type_id is used directly as an index into buttonTypes, so every type id from the

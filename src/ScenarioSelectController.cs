@@ -815,12 +815,12 @@ public class ScenarioSelectController : MonoBehaviour
 
     void MoveCharaceter(RectTransform charaRect, RectTransform cellRect, Vector2 pos, bool playWalkAnimation)
     {
-        var oriCharaPos = (Vector2)charaRect.anchoredPosition;
+        var oriCharaPos = charaRect.anchoredPosition;
         var cellPos = cellRect.anchoredPosition + pos;
         // Speed is 1000 px per second. For example, 500 px takes 0.5 s. With no walk animation the
         // tween has zero duration and snaps.
         var time = Vector2.Distance(oriCharaPos, cellPos) / 1000f; //1000でばらす.pxあたりの時間
-        charaRect.DOAnchorPos((Vector2)cellPos, playWalkAnimation ? time : 0, false).SetEase(Ease.Linear)
+        charaRect.DOAnchorPos(cellPos, playWalkAnimation ? time : 0, false).SetEase(Ease.Linear)
         .OnStart(() =>
         {
             charaRect.GetComponent<UGUIImageAnimController>().ChangeAnimation("run");

@@ -18,9 +18,9 @@ namespace PuzzleGameSkill
         public enum skillType { time, count, once }
 
         public PuzzleSkill.skillType type { set; get; } //once=特殊スキル
-        public float skillGauge { set; get; } = (float)0.0;
-        public float skillGaugeMax { set; get; } = (float)10;
-        public float gaugeChargeMagnification = (float)100; //アバターの強化度(+0~+100％)
+        public float skillGauge { set; get; } = 0f;
+        public float skillGaugeMax { set; get; } = 10f;
+        public float gaugeChargeMagnification = 100f; //アバターの強化度(+0~+100％)
         public PuzzleGameController gamectrl;
         private bool isSetPath;
         public string code; //スキルのタイプ、例：time=ti_fever, count=ta_super, once=on_justone

@@ -29,7 +29,7 @@ public class CellController : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     int _spriteType;
     int _connection;
 
-    string tmpname;
+    string previousName;
 
 	private bool isSkillTargetEffectCreated = false;
 
@@ -123,7 +123,7 @@ public class CellController : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     public void UpdateCell() {
 
         // 計算結果の反映
-        tmpname = gameObject.name;
+        previousName = gameObject.name;
         // The name holds the grid position, so the debug label pulses only when the cell has moved
         // since the last call.
         gameObject.name = row + ", " + col;
@@ -134,7 +134,7 @@ public class CellController : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 
 
         // ------------ デバッグ表示部分 --------------------
-        if (debugText != null && tmpname != gameObject.name) {
+        if (debugText != null && previousName != gameObject.name) {
             debugText.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
             debugText.transform.DOScale(new Vector3(1, 1, 1), 2);
             debugText.text = "";
@@ -181,9 +181,9 @@ public class CellController : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     public void DestoryCell()
     {
         // canvas直下
-        var debug = GameObject.Find("Canvas/Main/StagingOverlay");
+        var overlay = GameObject.Find("Canvas/Main/StagingOverlay");
 
-        this.transform.SetParent(debug.transform);
+        this.transform.SetParent(overlay.transform);
 
         GetComponent<Button>().enabled = false;
 

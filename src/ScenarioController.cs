@@ -202,15 +202,15 @@ public class ScenarioController : MonoBehaviour {
 			downloadinfo.Add( new DownloadManager.DataInfo(image, "map/file_id_banner", "" + map.file_id_banner) );
 			
             var lockimg = go.transform.Find("Lock").GetComponent<Image>();
-            // Despite its name, isLocked is true when the map id is in map_unlock, meaning the map
-            // is enterable. The lock image shows only when it is false.
-            bool isLocked = 0 <= System.Array.IndexOf(result.response.map_unlock, map.id);
-            lockimg.gameObject.SetActive(!isLocked);
+            // isUnlocked is true when the map id is in map_unlock, meaning the map is enterable. The
+            // lock image shows only when it is false.
+            bool isUnlocked = 0 <= System.Array.IndexOf(result.response.map_unlock, map.id);
+            lockimg.gameObject.SetActive(!isUnlocked);
 			// Story maps that are not yet enterable are hidden entirely, while other types stay
 			// visible but disabled.
-			if(idx==1){ go.SetActive(isLocked); }
+			if(idx==1){ go.SetActive(isUnlocked); }
 
-            btn.interactable = isLocked;
+            btn.interactable = isUnlocked;
 
             // マップ進行データ
             float gauge = 0;

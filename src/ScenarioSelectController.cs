@@ -336,9 +336,9 @@ public class ScenarioSelectController : MonoBehaviour
 
 
             // Zオーダーを調整するために追加
-            var transform = cellrect.transform.localPosition;
-            transform.z = 0.0f;
-            cellrect.transform.localPosition = transform;
+            var localPos = cellrect.transform.localPosition;
+            localPos.z = 0.0f;
+            cellrect.transform.localPosition = localPos;
 
             // 解放状態を取得
             cell.isUnlocked = (System.Array.IndexOf(ret.response.unlock, cell.id) >= 0);
@@ -346,8 +346,8 @@ public class ScenarioSelectController : MonoBehaviour
             cell.transform = cellrect.transform;
 
             // ボタン元データ取得
-            var btn = cellrect.transform.Find("Icon");
-            if (btn != null)
+            var icon = cellrect.transform.Find("Icon");
+            if (icon != null)
             {
                 var iconImage = cellrect.transform.Find("Icon").GetComponent<Image>();
                 if (cell.cell_type_id == 5)
@@ -673,28 +673,28 @@ public class ScenarioSelectController : MonoBehaviour
 
         for (var l = 0; l < connect.Length; l++)
         {
-            var con_ = connect[l];
+            var link = connect[l];
 
             CellButton firstCell = null;
             CellButton secondCell = null;
 
             // Lines are drawn only when both ends are cells with a CellButton; links to missing or
             // type 8 cells are silently dropped.
-            if (mapContent.Find("cell_" + con_.cell_id_from) != null)
+            if (mapContent.Find("cell_" + link.cell_id_from) != null)
             {
-                firstCell = mapContent.Find("cell_" + con_.cell_id_from).GetComponent<CellButton>();
+                firstCell = mapContent.Find("cell_" + link.cell_id_from).GetComponent<CellButton>();
             }
 
-            if (mapContent.Find("cell_" + con_.cell_id) != null)
+            if (mapContent.Find("cell_" + link.cell_id) != null)
             {
-                secondCell = mapContent.Find("cell_" + con_.cell_id).GetComponent<CellButton>();
+                secondCell = mapContent.Find("cell_" + link.cell_id).GetComponent<CellButton>();
             }
 
 
             if (firstCell != null && secondCell != null)
             {
                 var lineO = GameObject.Instantiate(lineobj).GetComponent<RectTransform>();
-                lineO.name = "line_" + con_.cell_id_from + "_" + con_.cell_id;
+                lineO.name = "line_" + link.cell_id_from + "_" + link.cell_id;
 
                 RectTransform secondCellRect = secondCell.GetComponent<RectTransform>();
                 RectTransform firstCellRect = firstCell.GetComponent<RectTransform>();
@@ -733,13 +733,13 @@ public class ScenarioSelectController : MonoBehaviour
             goalchara.transform.SetAsLastSibling();
             goalcharas.transform.SetAsLastSibling();
 
-            foreach (Transform v in mapContent)
+            foreach (Transform child in mapContent)
             {
                 // The walking character is placed instantly on the last cell the player reached;
                 // if no cell matches, it stays at its scene position.
-                if (v.GetComponent<CellButton>() != null && v.GetComponent<CellButton>().cell.id == ret.response.user_map_data.cell_id_last)
+                if (child.GetComponent<CellButton>() != null && child.GetComponent<CellButton>().cell.id == ret.response.user_map_data.cell_id_last)
                 {
-                    MoveCharaceter(mapchara, v.GetComponent<RectTransform>(), new Vector2(100, 15), false);
+                    MoveCharaceter(mapchara, child.GetComponent<RectTransform>(), new Vector2(100, 15), false);
                 }
             }
 

@@ -219,8 +219,7 @@ public class MiniGameController : MonoBehaviour
             {
                 var span = DownloadManager.GetManager().IGetSprite("MinigameCharacter", new[] { chara.file_id_emotion_1, chara.file_id_emotion_2, chara.file_id_emotion_3, chara.file_id_emotion_4 }[i - 1], "", null, false);
                 yield return StartCoroutine(span);
-                Sprite sp = (Sprite)span.Current;
-                chara.spriteEmotions[i] = sp;
+                chara.spriteEmotions[i] = (Sprite)span.Current;
             }
             load.AddProgress();
             yield return null;
@@ -485,18 +484,18 @@ public class MiniGameController : MonoBehaviour
             foreach (Transform col in target.transform)
             {
                 Vector2 p = col.transform.position;
-                Vector2[] b = new Vector2[5] { p, p + new Vector2(colCellSize.x, colCellSize.y) / 2, p + new Vector2(colCellSize.x, -colCellSize.y) / 2, p + new Vector2(-colCellSize.x, colCellSize.y) / 2, p + new Vector2(-colCellSize.x, -colCellSize.y) / 2 };
-                bool f = false;
-                foreach (Vector2 a in b)
+                Vector2[] points = new Vector2[5] { p, p + new Vector2(colCellSize.x, colCellSize.y) / 2, p + new Vector2(colCellSize.x, -colCellSize.y) / 2, p + new Vector2(-colCellSize.x, colCellSize.y) / 2, p + new Vector2(-colCellSize.x, -colCellSize.y) / 2 };
+                bool hit = false;
+                foreach (Vector2 point in points)
                 {
-                    RaycastHit2D ray = Physics2D.Raycast(a, Vector3.forward, 2f, targetLayer);
+                    RaycastHit2D ray = Physics2D.Raycast(point, Vector3.forward, 2f, targetLayer);
                     if (ray.collider && ray.collider.gameObject == target.gameObject)
                     {
-                        f = true;
+                        hit = true;
                         break;
                     }
                 }
-                if (f)
+                if (hit)
                 {
                     col.GetComponent<Renderer>().material.color = new Color(1, 1, 1, 0);
                 }
@@ -516,21 +515,21 @@ public class MiniGameController : MonoBehaviour
         Transform objects = GameObject.Find("Objects").transform;
         foreach (MiniGameDataController.Block block in MiniGameDataController.result_PeepStart.response.peep.block)
         {
-            GameObject obj = new GameObject();
-            obj.AddComponent<BlockController>().block = block;
-            block.spriteRenderer = obj.AddComponent<SpriteRenderer>();
+            GameObject blockObject = new GameObject();
+            blockObject.AddComponent<BlockController>().block = block;
+            block.spriteRenderer = blockObject.AddComponent<SpriteRenderer>();
             block.spriteRenderer.sprite = block.sprite;
             block.spriteRenderer.sortingOrder = block.z;
-            obj.transform.SetParent(objects);
-            obj.layer = LayerMask.NameToLayer("MiniGameObject");
-            obj.transform.localPosition = new Vector3(block.x * posscale, block.y * posscale, -block.z);
+            blockObject.transform.SetParent(objects);
+            blockObject.layer = LayerMask.NameToLayer("MiniGameObject");
+            blockObject.transform.localPosition = new Vector3(block.x * posscale, block.y * posscale, -block.z);
 
             // A scale of 0 means unset and keeps the default scale; otherwise it is a percentage,
             // so 150 gives 1.5.
             if (block.scale != 0)
             {
                 float scalef = block.scale / 100;
-                obj.transform.localScale = new Vector3(scalef, scalef, scalef);
+                blockObject.transform.localScale = new Vector3(scalef, scalef, scalef);
             }
         }
         foreach (MiniGameDataController.BG bg in MiniGameDataController.result_PeepStart.response.peep.bg)
@@ -788,11 +787,11 @@ public class MiniGameController : MonoBehaviour
                 // Background for the next change.
                 Transform newBackground = Instantiate(Background);
                 newBackground.name = "Background_" + BackgroundIndex;
-                SpriteRenderer index1 = newBackground.GetComponent<SpriteRenderer>();
-                index1.sprite = newBG.sprite;
-                index1.color = new Color(1, 1, 1, 0f);
+                SpriteRenderer newRenderer = newBackground.GetComponent<SpriteRenderer>();
+                newRenderer.sprite = newBG.sprite;
+                newRenderer.color = new Color(1, 1, 1, 0f);
                 Background.GetComponent<SpriteRenderer>().DOFade(0f, delayTime).SetEase(Ease.Linear);
-                index1.DOFade(1f, delayTime).SetEase(Ease.Linear);
+                newRenderer.DOFade(1f, delayTime).SetEase(Ease.Linear);
                 BackgroundShowingTime = 0;
                 SetMove();
                 Background = newBackground;
@@ -1183,8 +1182,8 @@ public class MiniGameController : MonoBehaviour
         // 画面に宝箱エフェクトが出る感じで
         getBoxCount++;
         // Two instances are created here, and only the outer one is parented and animated.
-        GameObject obj = Instantiate(Instantiate(PrefabBox));
-        RectTransform rect = obj.GetComponent<RectTransform>();
+        GameObject box = Instantiate(Instantiate(PrefabBox));
+        RectTransform rect = box.GetComponent<RectTransform>();
         rect.transform.SetParent(ScoreRect.transform.Find("Items"));
         rect.transform.localScale = new Vector3(0, 0, 0);
         // Both scale tweens start together on the same transform.
@@ -1289,20 +1288,20 @@ public class MiniGameController : MonoBehaviour
     float GetFr()
     {
         int areaInCnt = 0, areaAllCnt = 0;
-        bool f = true;
+        bool isVisible = true;
         foreach (SpriteRenderer target in targetImages)
         {
             foreach (Transform col in target.transform)
             {
-                f = true;
+                isVisible = true;
                 // isVisible reports whether any camera renders the cell, which is why the cells
                 // keep a renderer with a fully transparent colour instead of being disabled.
-                f = col.transform.GetComponent<Renderer>().isVisible;
-                if (f) { areaInCnt++; }
+                isVisible = col.transform.GetComponent<Renderer>().isVisible;
+                if (isVisible) { areaInCnt++; }
                 areaAllCnt++;
                 if (isShowCollider)
                 {
-                    if (f) { col.GetComponent<MeshRenderer>().material.color = new Color(0f, 1f, 0f, 0.5f); }
+                    if (isVisible) { col.GetComponent<MeshRenderer>().material.color = new Color(0f, 1f, 0f, 0.5f); }
                     else { col.GetComponent<MeshRenderer>().material.color = new Color(1f, 0f, 0f, 0.5f); }
                 }
                 else
@@ -1396,9 +1395,9 @@ public class MiniGameController : MonoBehaviour
         Time.timeScale = 1;
         isGameActive = false;
         menuctrl.Initialize();
-        Vector3 tmp = menuctrl.transform.localPosition;
-        tmp.z = 0;
-        menuctrl.transform.localPosition = tmp;
+        Vector3 pos = menuctrl.transform.localPosition;
+        pos.z = 0;
+        menuctrl.transform.localPosition = pos;
     }
 
     public void OnClickHelpButton()

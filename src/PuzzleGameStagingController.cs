@@ -159,21 +159,21 @@ public class PuzzleGameStagingController : MonoBehaviour
         foreach (CharacterData data in this.charadatas)
         {
             // インスタンス
-            GameObject obj = Instantiate(characterPrefab);
-            obj.transform.SetParent(characters);
+            GameObject charaObject = Instantiate(characterPrefab);
+            charaObject.transform.SetParent(characters);
             // This turns off the Image on the prefab asset itself, not on the clone, so it affects
             // every later instantiation.
             characterPrefab.GetComponent<Image>().enabled = false;
-            obj.transform.localScale = new Vector3(1f, 1f, 1f);
-            RectTransform rectransform = obj.transform.GetComponent<RectTransform>();
+            charaObject.transform.localScale = new Vector3(1f, 1f, 1f);
+            RectTransform rectransform = charaObject.transform.GetComponent<RectTransform>();
             rectransform.pivot = new Vector2(0.5f, 0f);
 
 
-            data.charaImage = obj.transform.GetComponent<Image>();
-            data.effectImage = obj.transform.Find("Effect").GetComponent<Image>();
+            data.charaImage = charaObject.transform.GetComponent<Image>();
+            data.effectImage = charaObject.transform.Find("Effect").GetComponent<Image>();
 
             // パラメータ設定
-            obj.name = data.name;
+            charaObject.name = data.name;
             // The character is placed one full container width off screen, on the same side as its
             // target x, and then eases in over one second. A target x of 0 counts as the right
             // side.
@@ -184,10 +184,10 @@ public class PuzzleGameStagingController : MonoBehaviour
             FuwaFuwa(i++);
         }
 
-        var data1 = GameObject.Find("PuzzleDataController").GetComponent<PuzzleDataController>().result_PuzzlePrepare;
-        var data2 = GameObject.Find("PuzzleDataController").GetComponent<PuzzleDataController>().result_PuzzleStart;
+        var prepareResult = GameObject.Find("PuzzleDataController").GetComponent<PuzzleDataController>().result_PuzzlePrepare;
+        var startResult = GameObject.Find("PuzzleDataController").GetComponent<PuzzleDataController>().result_PuzzleStart;
         GameObject tmpobj = new GameObject("TmpObject");
-        yield return StartCoroutine(AvatarImageCreator.GetManager().CreateAvatarsImage(tmpobj.transform, data2.response.user_deck, data1.response.user_avatar, data1.response.avatar, data1.response.avatar_layer));
+        yield return StartCoroutine(AvatarImageCreator.GetManager().CreateAvatarsImage(tmpobj.transform, startResult.response.user_deck, prepareResult.response.user_avatar, prepareResult.response.avatar, prepareResult.response.avatar_layer));
         // Children are walked backwards because SetParent removes each one from tmpobj as it goes.
         for (int j = tmpobj.transform.childCount - 1; j >= 0; j--)
         {
@@ -306,7 +306,7 @@ public class PuzzleGameStagingController : MonoBehaviour
             );
     }
 
-    public void DanceChara(int type, int type2)
+    public void DanceChara(int type, int deletedCount)
     {
 
 
@@ -317,7 +317,7 @@ public class PuzzleGameStagingController : MonoBehaviour
                 // The first type picks a reaction by the second value: up to 3 is a double jump,
                 // above that a turn plus jump. The first mover is random, and the other follows
                 // 0.2s later.
-                if (type2 <= 3)
+                if (deletedCount <= 3)
                 {
                     if (UnityEngine.Random.value < 0.5f)
                     {

@@ -196,12 +196,12 @@ public class PuzzlePreparationController : MonoBehaviour
         }
         result_PuzzleList = ((PuzzleSelectModal.PuzzleList)col_list.Current).response;
 
-        foreach (var list in result_PuzzleList.map) {
-            if (list.enable_flag != 0) {
+        foreach (var map in result_PuzzleList.map) {
+            if (map.enable_flag != 0) {
                 var mapElement = Instantiate(prefabs_MapElement).transform;
-                mapElement.gameObject.name = list.name;
+                mapElement.gameObject.name = map.name;
 
-                yield return StartCoroutine(DownloadManager.GetManager().IGetTexture(mapElement.transform.Find("Background").GetComponent<Image>(), "MapBackground", list.file_id_bg ?? ""));
+                yield return StartCoroutine(DownloadManager.GetManager().IGetTexture(mapElement.transform.Find("Background").GetComponent<Image>(), "MapBackground", map.file_id_bg ?? ""));
                 mapElement.transform.Find("Background").GetComponent<SetImageSize>().SetSize();
 
                 mapElement.SetParent(D01b.transform.Find("Map/Contents"));
@@ -209,22 +209,22 @@ public class PuzzlePreparationController : MonoBehaviour
                 mapElement.transform.GetComponent<RectTransform>().offsetMin = Vector2.zero;
                 mapElement.transform.GetComponent<RectTransform>().offsetMax = Vector2.zero;
 
-                mapElement.gameObject.AddComponent<PuzzleMap>().Initialize(list);
+                mapElement.gameObject.AddComponent<PuzzleMap>().Initialize(map);
 
                 // Type 2 and type 3 swap places in typeorder so display order differs from the
                 // server's type id; typeorder also indexes pinImages and selectcolor, so those
                 // arrays need an entry for every resulting value.
-                if (list.puzzle_type_id == 2) {
-                    list.typeorder = 3;
-                } else if (list.puzzle_type_id == 3) {
-                    list.typeorder = 2;
+                if (map.puzzle_type_id == 2) {
+                    map.typeorder = 3;
+                } else if (map.puzzle_type_id == 3) {
+                    map.typeorder = 2;
                 } else {
-                    list.typeorder = list.puzzle_type_id;
+                    map.typeorder = map.puzzle_type_id;
                 }
                 
                 // Each stage copies into tmpstage so the click lambda below captures this
                 // iteration's cell rather than a shared loop variable.
-                foreach (var stage in list.cell)
+                foreach (var stage in map.cell)
                 {
                     var tmpstage = stage;
 
@@ -250,23 +250,23 @@ public class PuzzlePreparationController : MonoBehaviour
                     conditionbase.gameObject.SetActive(stage.cond_text.Length!=0);
                     // The first child of Cond is the template; each condition is a copy of it, and
                     // the template is hidden after the loop so only the copies show.
-                    var obj = conditionbase.GetChild(0).gameObject;
-                    obj.name = "original";
+                    var template = conditionbase.GetChild(0).gameObject;
+                    template.name = "original";
 
                     string conditiondebug = "";
                     for (int j = 0; j < stage.cond_text.Length; j++) {
-                        var nobj = Instantiate(obj);
-                        nobj.name = stage.cond_text[j].text;
+                        var condition = Instantiate(template);
+                        condition.name = stage.cond_text[j].text;
                         // puzzle_cond_icon_id indexes condicon directly, so an id beyond the array
                         // length throws here.
-                        nobj.transform.Find("Icon").GetComponent<Image>().sprite = condicon[stage.cond_text[j].puzzle_cond_icon_id];
-                        nobj.transform.Find("Text").GetComponent<Text>().text = stage.cond_text[j].text;
-                        nobj.gameObject.SetActive(true);
-                        nobj.transform.SetParent(conditionbase.transform);
-                        nobj.transform.localScale = new Vector3(1, 1, 1);
+                        condition.transform.Find("Icon").GetComponent<Image>().sprite = condicon[stage.cond_text[j].puzzle_cond_icon_id];
+                        condition.transform.Find("Text").GetComponent<Text>().text = stage.cond_text[j].text;
+                        condition.gameObject.SetActive(true);
+                        condition.transform.SetParent(conditionbase.transform);
+                        condition.transform.localScale = new Vector3(1, 1, 1);
                         conditiondebug += "iconid: " + stage.cond_text[j].puzzle_cond_icon_id + ", text: " + stage.cond_text[j].text + "\n";
                     }
-                    obj.SetActive(false);
+                    template.SetActive(false);
 
                     stageElement.Find("New").gameObject.SetActive(isNewStage);
 
@@ -292,11 +292,11 @@ public class PuzzlePreparationController : MonoBehaviour
 
 
                     Debug.Log(lockdbg);
-                    stageElement.transform.Find("PinImage").GetComponent<Image>().sprite = pinImages[list.typeorder];
+                    stageElement.transform.Find("PinImage").GetComponent<Image>().sprite = pinImages[map.typeorder];
 
                     // The mask reuses the map's select colour at 80% alpha so locked stages stay
                     // tinted by map type.
-                    var maskcolor = selectcolor[list.typeorder];
+                    var maskcolor = selectcolor[map.typeorder];
                     maskcolor.a = 0.8f;
                     stageElement.transform.Find("CondMask").GetComponent<Image>().color = maskcolor;
 
@@ -629,9 +629,9 @@ public class PuzzlePreparationController : MonoBehaviour
         else
         {
             bonusRect.DOScaleX(1, 0.5f);
-            float posx = bonusTime - HeaderController.dSecond;
+            float remain = bonusTime - HeaderController.dSecond;
             // Remaining seconds as mm:ss, e.g. 125.7 gives "02:05".
-            timerText.text = ((int)(posx / 60)).ToString().PadLeft(2, '0') + ":" + ((int)(posx % 60)).ToString().PadLeft(2, '0');
+            timerText.text = ((int)(remain / 60)).ToString().PadLeft(2, '0') + ":" + ((int)(remain % 60)).ToString().PadLeft(2, '0');
         }
     }
     #endregion

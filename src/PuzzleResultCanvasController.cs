@@ -611,26 +611,26 @@ public class PuzzleResultCanvasController : MonoBehaviour {
         yield return new WaitForSeconds(delaytime + 0.5f);
 
         int attrid = gamectrl.characterAttributeID;
-        AudioClip acp = null;
+        AudioClip voice = null;
         // The voice arrays are indexed by rank, so each one needs an entry for every rank that can
         // arrive; attributes outside 0 to 4 leave the clip null.
         switch (attrid){
             case 0:
             case 2:
-                acp = shiro_rankvoices[response.result.rank];
+                voice = shiro_rankvoices[response.result.rank];
                 break;
             case 1:
-                acp = kuro_rankvoices[response.result.rank];
+                voice = kuro_rankvoices[response.result.rank];
                 break;
             case 3:
-                acp = huwa_rankvoices[response.result.rank];
+                voice = huwa_rankvoices[response.result.rank];
                 break;
             case 4:
-                acp = natsu_rankvoices[response.result.rank];
+                voice = natsu_rankvoices[response.result.rank];
                 break;
         }
 
-        VoiceController.GetController().PlayVoice(acp);
+        VoiceController.GetController().PlayVoice(voice);
 
         ShowRankEnd();
     }
@@ -706,11 +706,11 @@ public class PuzzleResultCanvasController : MonoBehaviour {
             if (missionProgress / response.puzzle_mission.cond_count >= 1)
             {
                 Color Huwa = new Color(0.9921f, 0.9804f, 0.7882f);
-                Color Green = new Color(0.3725f, 0.3725f, 0.3725f);
+                Color Gray = new Color(0.3725f, 0.3725f, 0.3725f);
 
 
                 rectTransform_Result2.transform.Find("Modal/Mission/Background/Image").GetComponent<Image>().DOColor(Huwa, 0.5f);
-                missionText.DOColor(Green, 0.5f);
+                missionText.DOColor(Gray, 0.5f);
 
                 missionHeaderText.transform.parent.DOScaleX(0f, 0.5f).OnComplete(() => {
                     missionHeaderText.text = "ステージミッションクリア!!";

@@ -400,9 +400,9 @@ public class PuzzleDataController : MonoBehaviour
     public static int GetBaseScore(int attribute_id){
         int score = 0;   
         
-        foreach (PuzzleCell support in PuzzleDataController.GetController().result_PuzzleStart.response.puzzle_cell) {
-            if (support.puzzle_cell_id == attribute_id){
-                score += support.score;
+        foreach (PuzzleCell stageCell in PuzzleDataController.GetController().result_PuzzleStart.response.puzzle_cell) {
+            if (stageCell.puzzle_cell_id == attribute_id){
+                score += stageCell.score;
             }
         }
 
@@ -417,9 +417,9 @@ public class PuzzleDataController : MonoBehaviour
     }
     public static int GetBaseScoreBonus(int attribute_id){
         int bonus = 0;   
-        foreach (PuzzleCell support in PuzzleDataController.GetController().result_PuzzleStart.response.puzzle_cell) {
-            if (support.puzzle_cell_id == attribute_id){
-                bonus += support.bonus;
+        foreach (PuzzleCell stageCell in PuzzleDataController.GetController().result_PuzzleStart.response.puzzle_cell) {
+            if (stageCell.puzzle_cell_id == attribute_id){
+                bonus += stageCell.bonus;
             }
         }
 
@@ -596,16 +596,15 @@ public class PuzzleDataController : MonoBehaviour
 
     public static int GetTermsOfBomb(){
         List<AvatarEffect> avatars = GetAllAvatarEffects();
-        float var = 0;
+        float bombCond = 0;
         foreach (AvatarEffect item in avatars){
-            var += item.bomb_cond;
+            bombCond += item.bomb_cond;
         }
-        return (int)var;
+        return (int)bombCond;
     }
 
     public static int GetBombPower(){
-        float var = 1;
-        return (int)var;
+        return 1;
     }
 
     public static int GetAPCost(){
@@ -774,8 +773,8 @@ public class PuzzleDataController : MonoBehaviour
         List<AvatarEffect> list = new List<AvatarEffect>();
         // Needs a completed start request: result_PuzzleStart and its response must be set before
         // any static getter here is called, otherwise every caller fails on the first dereference.
-        AvatarEffect pvpPuzzle = GetController().result_PuzzleStart.response.puzzle;
-        list.Add(pvpPuzzle);
+        AvatarEffect stagePuzzle = GetController().result_PuzzleStart.response.puzzle;
+        list.Add(stagePuzzle);
 
         
         list.Add(supportItem);

@@ -35,14 +35,14 @@ namespace TenCount.Story
         {
             get
             {
-                if (FlashMode || SkipMode)
+                if (FlushMode || SkipMode)
                     return SkipSpeed;
                 else
                     return _displaySpeed;
             }
         }
 
-        bool FlashMode;
+        bool FlushMode;
         bool SkipMode;
 
 
@@ -124,12 +124,12 @@ namespace TenCount.Story
 
         public void Flush()
         {
-            FlashMode = true;
+            FlushMode = true;
         }
 
         public void FlushEnd()
         {
-            FlashMode = false;
+            FlushMode = false;
         }
 
         public void SetTextColor(string color)

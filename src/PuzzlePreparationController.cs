@@ -1013,9 +1013,9 @@ public class PuzzlePreparationController : MonoBehaviour
             TutorialView.Show("", "パズルを頑張れば、\n俺もきっと、成長できる……", () => {
                 TutorialView.Show("カフェ", "", () => {
                     GameObject.Find("カフェ").GetComponent<Button>().onClick.Invoke();
-                }, 0, 0, 0, 0, 3, 0f, "Canvas");
-            }, 0, 0, 0, 0, 3, 0f, "Canvas");
-        }, 0, 0, 0, 0, 3, 0f, "Canvas");
+                }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
+            }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
+        }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
     }
 
     private void ShowTutorialDetail() {
@@ -1026,10 +1026,10 @@ public class PuzzlePreparationController : MonoBehaviour
                         TutorialView.Show("Button_Start", "", () => {
                             var btn = GameObject.Find("Button_Start");
                             btn.GetComponent<Button>().onClick.Invoke();
-                        }, 0, 0, 0, 0, 3, 0f, "Canvas");
-                    }, 0, 0, 0, 0, 3, 0f, "Canvas");
-                }, 0, 0, 0, 0, 3, 0f, "Canvas");
-            }, 0, 0, 0, 0, 3, 0f, "Canvas");
-        }, 0, 0, 0, 0, 3, 0f, "Canvas");
+                        }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
+                    }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
+                }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
+            }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
+        }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "Canvas");
     }
 }

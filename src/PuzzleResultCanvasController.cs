@@ -248,7 +248,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
         // Treasures start as a closed box with the icon hidden; IShowReward uses the disabled icon
         // to pick which cells to open.
         foreach (PuzzleDataController.Treasure t in getTreasures){
-            GameObject treasureParent = Instantiate(treasureObject) as GameObject;
+            GameObject treasureParent = Instantiate(treasureObject);
             treasureParent.name = "Treasure_" + t.name + " x" + t.quantity;
             Debug.Log("Get" + treasureParent.name);
             treasureParent.transform.gameObject.SetActive(true);
@@ -264,7 +264,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
         // Revenues are shown already open, with icon and count visible, so IShowReward skips them.
         foreach (PuzzleDataController.Treasure t in getRevenues)
         {
-            GameObject treasureParent = Instantiate(treasureObject) as GameObject;
+            GameObject treasureParent = Instantiate(treasureObject);
             treasureParent.name = "Revenue_" + t.name + " x" + t.quantity;
             Debug.Log("Get" + treasureParent.name);
             treasureParent.transform.gameObject.SetActive(true);
@@ -369,13 +369,13 @@ public class PuzzleResultCanvasController : MonoBehaviour {
                 GameObject modalobject = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a")) as GameObject;
                 Modal.ModalController c = modalobject.GetComponent<Modal.ModalController>();
                 c.Initialize(PuzzleDataController.friend.nickname + "さんは既にフレンド登録済みです。");
-            }else if (f.friend_request_flag == 1 || (friendctrl.response_friendrequestadd != null && friendctrl.response_friendrequestadd.status == 0 && friendctrl.response_friendrequestadd.response.affected == 1))
+            }else if (f.friend_request_flag == 1 || (friendctrl.response_friendrequestadd != null && friendctrl.response_friendrequestadd.status == (int)APIResponseStatus.Success && friendctrl.response_friendrequestadd.response.affected == 1))
             {
                 GameObject modalobject = Instantiate(Resources.Load("Common/Prefabs/Modal/Y02a")) as GameObject;
                 Modal.ModalController c = modalobject.GetComponent<Modal.ModalController>();
                 c.Initialize(PuzzleDataController.friend.nickname + "さんには既にフレンド申請を送っています。");
             }else{
-                Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>()) as Modal.ModalController;
+                Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>());
                 modal.Initialize(PuzzleDataController.friend.nickname + "さんをフレンド登録します。よろしいですか？", null, null, () => {
                     StartCoroutine(friendctrl.IFriendRequestAdd(PuzzleDataController.friend.user_id, PuzzleDataController.friend.nickname));
                 });
@@ -475,7 +475,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
             from.anchorMax = new Vector2(1f, 1f);
             from.offsetMin = new Vector2(0f, 0f);
             from.offsetMax = new Vector2(0f, 0f);
-            from.DOAnchorPosX((float)-r.sizeDelta.x, time);
+            from.DOAnchorPosX(-r.sizeDelta.x, time);
         }
         if (to != null)
         {
@@ -611,26 +611,26 @@ public class PuzzleResultCanvasController : MonoBehaviour {
         yield return new WaitForSeconds(delaytime + 0.5f);
 
         int attrid = gamectrl.characterAttributeID;
-        AudioClip acp = null;
+        AudioClip voice = null;
         // The voice arrays are indexed by rank, so each one needs an entry for every rank that can
         // arrive; attributes outside 0 to 4 leave the clip null.
         switch (attrid){
             case 0:
             case 2:
-                acp = shiro_rankvoices[response.result.rank];
+                voice = shiro_rankvoices[response.result.rank];
                 break;
             case 1:
-                acp = kuro_rankvoices[response.result.rank];
+                voice = kuro_rankvoices[response.result.rank];
                 break;
             case 3:
-                acp = huwa_rankvoices[response.result.rank];
+                voice = huwa_rankvoices[response.result.rank];
                 break;
             case 4:
-                acp = natsu_rankvoices[response.result.rank];
+                voice = natsu_rankvoices[response.result.rank];
                 break;
         }
 
-        VoiceController.GetController().PlayVoice(acp);
+        VoiceController.GetController().PlayVoice(voice);
 
         ShowRankEnd();
     }
@@ -706,11 +706,11 @@ public class PuzzleResultCanvasController : MonoBehaviour {
             if (missionProgress / response.puzzle_mission.cond_count >= 1)
             {
                 Color Huwa = new Color(0.9921f, 0.9804f, 0.7882f);
-                Color Green = new Color(0.3725f, 0.3725f, 0.3725f);
+                Color Gray = new Color(0.3725f, 0.3725f, 0.3725f);
 
 
                 rectTransform_Result2.transform.Find("Modal/Mission/Background/Image").GetComponent<Image>().DOColor(Huwa, 0.5f);
-                missionText.DOColor(Green, 0.5f);
+                missionText.DOColor(Gray, 0.5f);
 
                 missionHeaderText.transform.parent.DOScaleX(0f, 0.5f).OnComplete(() => {
                     missionHeaderText.text = "ステージミッションクリア!!";
@@ -1063,7 +1063,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
             tween_ShowBonusPuzzleBanner.Add(backimg.DOFade(0f, 1f).SetDelay(delaytime));
             tween_ShowBonusPuzzleBanner.Add(
                 forwardimg.rectTransform.DOAnchorPosX(-screenSize.x * 2f, 0.5f).SetEase(Ease.InSine).SetDelay(delaytime).OnComplete(() => {
-                    Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>()) as Modal.ModalController;
+                    Modal.ModalController modal = Instantiate(Resources.Load<GameObject>("Common/Prefabs/Modal/Y01a").GetComponent<Modal.ModalController>());
                     modal.Initialize("ボーナスパズル発生！\nボーナスパズルに進みますか？", null, null, () => {
                         PuzzleDataController.puzzleID = response.bonus.puzzle_id;
                         SceneDirector.ShowPuzzleReadyScene();
@@ -1103,7 +1103,7 @@ public class PuzzleResultCanvasController : MonoBehaviour {
     private void ShowTutorial3(){
         TutorialView.Show("", "なんだか俺、\n少しだけ変われる気がします……！", () => {
             TutorialView.Show("Button_Back_Result3", "", () => {
-                TutorialManager.CurrentStep = 5;
+                TutorialManager.CurrentStep = TutorialManager.Scenario002;
                 SceneDirector.ShowHomeScene();
             }, 0, 0, 0, 0, TutorialView.ShowType.Background, 0f, "ResultCanvas");
         }, 0, 0, 0, 0, TutorialView.ShowType.Background , 0, "ResultCanvas");

@@ -48,7 +48,7 @@ public class PuzzleSelectModal : Modal.ModalController
 		yield return StartCoroutine( IPuzzleListAPI() );
 		// result_PuzzleList is set to null when the request fails or the JSON cannot be parsed;
 		// the modal closes then too.
-		if(result_PuzzleList == null || result_PuzzleList.status!=0){
+		if(result_PuzzleList == null || result_PuzzleList.status!=(int)APIResponseStatus.Success){
 			HideModal();
 			yield break;
 		}
@@ -68,7 +68,7 @@ public class PuzzleSelectModal : Modal.ModalController
 
     private void CreateListButton(Map map)
     {
-        GameObject go = Instantiate(originalObj) as GameObject;
+        GameObject go = Instantiate(originalObj);
         go.transform.SetParent(content);
         go.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
         // puzzle_type_id is used directly as an index into buttonTypes, so every type id from the

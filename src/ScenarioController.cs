@@ -139,7 +139,7 @@ public class ScenarioController : MonoBehaviour {
     {
         // The completion rate is only written on status 0, but the map list below runs for any
         // non-null result, including error statuses.
-        if (result != null && result.status == 0)
+        if (result != null && result.status == (int)APIResponseStatus.Success)
         {
             Text compRateText = GameObject.Find("Canvas/Content/E01").transform.Find("CompRate/Value/Text").GetComponent<Text>();
             compRateText.text = result.response.comp_current + " / " + result.response.comp_max;
@@ -202,15 +202,15 @@ public class ScenarioController : MonoBehaviour {
 			downloadinfo.Add( new DownloadManager.DataInfo(image, "map/file_id_banner", "" + map.file_id_banner) );
 			
             var lockimg = go.transform.Find("Lock").GetComponent<Image>();
-            // Despite its name, isLocked is true when the map id is in map_unlock, meaning the map
-            // is enterable. The lock image shows only when it is false.
-            bool isLocked = 0 <= System.Array.IndexOf(result.response.map_unlock, map.id);
-            lockimg.gameObject.SetActive(!isLocked);
+            // isUnlocked is true when the map id is in map_unlock, meaning the map is enterable. The
+            // lock image shows only when it is false.
+            bool isUnlocked = 0 <= System.Array.IndexOf(result.response.map_unlock, map.id);
+            lockimg.gameObject.SetActive(!isUnlocked);
 			// Story maps that are not yet enterable are hidden entirely, while other types stay
 			// visible but disabled.
-			if(idx==1){ go.SetActive(isLocked); }
+			if(idx==1){ go.SetActive(isUnlocked); }
 
-            btn.interactable = isLocked;
+            btn.interactable = isUnlocked;
 
             // マップ進行データ
             float gauge = 0;

@@ -336,9 +336,9 @@ public class ScenarioSelectController : MonoBehaviour
 
 
             // Zオーダーを調整するために追加
-            var transform = cellrect.transform.localPosition;
-            transform.z = 0.0f;
-            cellrect.transform.localPosition = transform;
+            var localPos = cellrect.transform.localPosition;
+            localPos.z = 0.0f;
+            cellrect.transform.localPosition = localPos;
 
             // 解放状態を取得
             cell.isUnlocked = (System.Array.IndexOf(ret.response.unlock, cell.id) >= 0);
@@ -346,8 +346,8 @@ public class ScenarioSelectController : MonoBehaviour
             cell.transform = cellrect.transform;
 
             // ボタン元データ取得
-            var btn = cellrect.transform.Find("Icon");
-            if (btn != null)
+            var icon = cellrect.transform.Find("Icon");
+            if (icon != null)
             {
                 var iconImage = cellrect.transform.Find("Icon").GetComponent<Image>();
                 if (cell.cell_type_id == 5)
@@ -673,28 +673,28 @@ public class ScenarioSelectController : MonoBehaviour
 
         for (var l = 0; l < connect.Length; l++)
         {
-            var con_ = connect[l];
+            var link = connect[l];
 
             CellButton firstCell = null;
             CellButton secondCell = null;
 
             // Lines are drawn only when both ends are cells with a CellButton; links to missing or
             // type 8 cells are silently dropped.
-            if (mapContent.Find("cell_" + con_.cell_id_from) != null)
+            if (mapContent.Find("cell_" + link.cell_id_from) != null)
             {
-                firstCell = mapContent.Find("cell_" + con_.cell_id_from).GetComponent<CellButton>();
+                firstCell = mapContent.Find("cell_" + link.cell_id_from).GetComponent<CellButton>();
             }
 
-            if (mapContent.Find("cell_" + con_.cell_id) != null)
+            if (mapContent.Find("cell_" + link.cell_id) != null)
             {
-                secondCell = mapContent.Find("cell_" + con_.cell_id).GetComponent<CellButton>();
+                secondCell = mapContent.Find("cell_" + link.cell_id).GetComponent<CellButton>();
             }
 
 
             if (firstCell != null && secondCell != null)
             {
                 var lineO = GameObject.Instantiate(lineobj).GetComponent<RectTransform>();
-                lineO.name = "line_" + con_.cell_id_from + "_" + con_.cell_id;
+                lineO.name = "line_" + link.cell_id_from + "_" + link.cell_id;
 
                 RectTransform secondCellRect = secondCell.GetComponent<RectTransform>();
                 RectTransform firstCellRect = firstCell.GetComponent<RectTransform>();
@@ -733,13 +733,13 @@ public class ScenarioSelectController : MonoBehaviour
             goalchara.transform.SetAsLastSibling();
             goalcharas.transform.SetAsLastSibling();
 
-            foreach (Transform v in mapContent)
+            foreach (Transform child in mapContent)
             {
                 // The walking character is placed instantly on the last cell the player reached;
                 // if no cell matches, it stays at its scene position.
-                if (v.GetComponent<CellButton>() != null && v.GetComponent<CellButton>().cell.id == ret.response.user_map_data.cell_id_last)
+                if (child.GetComponent<CellButton>() != null && child.GetComponent<CellButton>().cell.id == ret.response.user_map_data.cell_id_last)
                 {
-                    MoveCharaceter(mapchara, v.GetComponent<RectTransform>(), new Vector2(100, 15), false);
+                    MoveCharaceter(mapchara, child.GetComponent<RectTransform>(), new Vector2(100, 15), false);
                 }
             }
 
@@ -815,12 +815,12 @@ public class ScenarioSelectController : MonoBehaviour
 
     void MoveCharaceter(RectTransform charaRect, RectTransform cellRect, Vector2 pos, bool playWalkAnimation)
     {
-        var oriCharaPos = (Vector2)charaRect.anchoredPosition;
+        var oriCharaPos = charaRect.anchoredPosition;
         var cellPos = cellRect.anchoredPosition + pos;
         // Speed is 1000 px per second. For example, 500 px takes 0.5 s. With no walk animation the
         // tween has zero duration and snaps.
         var time = Vector2.Distance(oriCharaPos, cellPos) / 1000f; //1000でばらす.pxあたりの時間
-        charaRect.DOAnchorPos((Vector2)cellPos, playWalkAnimation ? time : 0, false).SetEase(Ease.Linear)
+        charaRect.DOAnchorPos(cellPos, playWalkAnimation ? time : 0, false).SetEase(Ease.Linear)
         .OnStart(() =>
         {
             charaRect.GetComponent<UGUIImageAnimController>().ChangeAnimation("run");
@@ -1035,7 +1035,7 @@ public class ScenarioSelectController : MonoBehaviour
         {
             // Only status 0 goes on; other statuses and failures are dropped here without any
             // message.
-            if (result_ResponseScenarioRead.status == 0)
+            if (result_ResponseScenarioRead.status == (int)APIResponseStatus.Success)
             {
                 HeaderController.UpdateValues(result_ResponseScenarioRead.response.me);
                 ScenarioReadCheck(result_ResponseScenarioRead, cell, endAction);
@@ -1132,15 +1132,15 @@ public class ScenarioSelectController : MonoBehaviour
     {
         // Tutorial steps 3, 5 and 6 each press one story cell; any other step sends the player to
         // the back button.
-        if (TutorialManager.CurrentStep == 3)
+        if (TutorialManager.CurrentStep == TutorialManager.Scenario001)
         {
             TutorialScenario001();
         }
-        else if (TutorialManager.CurrentStep == 5)
+        else if (TutorialManager.CurrentStep == TutorialManager.Scenario002)
         {
             TutorialScenario002();
         }
-        else if (TutorialManager.CurrentStep == 6)
+        else if (TutorialManager.CurrentStep == TutorialManager.Scenario003)
         {
             TutorialScenario003();
         }
@@ -1157,7 +1157,7 @@ public class ScenarioSelectController : MonoBehaviour
             GameObject.Find("cell_2").GetComponent<Button>().onClick.Invoke();
             // The step is advanced after the click handler runs, so that handler still sees the
             // earlier step.
-            TutorialManager.CurrentStep = 5;
+            TutorialManager.CurrentStep = TutorialManager.Scenario002;
         });
     }
 
@@ -1166,7 +1166,7 @@ public class ScenarioSelectController : MonoBehaviour
         TutorialView.Show("cell_3", "", () =>
         {
             GameObject.Find("cell_3").GetComponent<Button>().onClick.Invoke();
-            TutorialManager.CurrentStep = 6;
+            TutorialManager.CurrentStep = TutorialManager.Scenario003;
         });
     }
 
@@ -1175,7 +1175,7 @@ public class ScenarioSelectController : MonoBehaviour
         TutorialView.Show("cell_4", "", () =>
         {
             GameObject.Find("cell_4").GetComponent<Button>().onClick.Invoke();
-            TutorialManager.CurrentStep = 7;
+            TutorialManager.CurrentStep = TutorialManager.ScenarioDone;
         });
     }
 
@@ -1185,7 +1185,7 @@ public class ScenarioSelectController : MonoBehaviour
         {
             // Jumps straight to step 10 before advancing, so step 7 always leads past the steps in
             // between.
-            TutorialManager.CurrentStep = 10;
+            TutorialManager.CurrentStep = TutorialManager.Last;
             TutorialManager.GoNextStep();
         });
     }
